@@ -1,0 +1,33 @@
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+
+namespace JALDATIX.Utils
+{
+    public class ByteSerializer
+    {
+        #region Public Methods
+
+
+        public static byte[] Serialize<T>(T data)
+        {
+            BinaryFormatter bf = new BinaryFormatter();
+            using (MemoryStream ms = new MemoryStream())
+            {
+                bf.Serialize(ms, data);
+                return ms.GetBuffer();
+            }
+        }
+
+        public static T Deserialize<T>(byte[] data)
+        {
+            BinaryFormatter bf = new BinaryFormatter();
+            using (MemoryStream ms = new MemoryStream(data))
+            {
+                return (T)bf.Deserialize(ms);
+            }
+        }
+
+        #endregion
+
+    }
+}

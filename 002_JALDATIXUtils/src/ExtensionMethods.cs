@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Data;
+
+namespace JALDATIX.Utils
+{
+    public static class ExtensionMethods
+    {
+        public static HashSet<T> FindDuplicates<T>(IEnumerable<T> list, IEqualityComparer<T> comparer)
+        {
+            HashSet<T> result = new HashSet<T>(comparer);
+            HashSet<T> itemsFound = new HashSet<T>(comparer);
+            foreach (T item in list)
+            {
+                // found item in result. It means has duplicates.
+                if (result.Contains(item))
+                {
+                    if (!itemsFound.Contains(item))
+                    {
+                        itemsFound.Add(item);
+                    }
+                }
+                else
+                {
+                    result.Add(item);
+                }
+            }
+            return itemsFound;
+        }
+
+        /// <summary>
+        /// Converts IList to DataTable
+        /// </summary>
+        public static DataTable ToDataTable<T>(IList<T> data)
+        {
+            DataTable table = new DataTable(typeof(T).Name);
+            try
+            {
+                PropertyInfo[] prop = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance);
+
+                foreach (var item in prop)
+                {
+                    table.Columns.Add(item.Name, Nullable.GetUnderlyingType(item.PropertyType) ?? item.PropertyType);
+                }
+                foreach (var item in data)
+                {
+                    var values = new object[prop.Length];
+                    for (int i = 0; i < prop.Length; i++)
+                    {
+                        //inserting property values to datatable rows
+                        values[i] = prop[i].GetValue(item, null);
+                    }
+                    table.Rows.Add(values);
+                }
+            }
+            catch (Exception Exc)
+            {
+                Console.WriteLine(Exc.Message);
+            }
+            return table;
+        }
+    }
+
+}

@@ -1,0 +1,9 @@
+namespace MPA.Shared.DTOs
+{
+    /// <summary>
+    /// Marker base for single takes; it adds no members to GenericTakeDto.
+    /// </summary>
+    public abstract class GenericSingleTakeDto : GenericTakeDto
+    {
+    }
+}
