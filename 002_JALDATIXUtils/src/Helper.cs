@@ -27,7 +27,7 @@ namespace JALDATIX.Utils
         public static bool IsAlphaNumeric(string strToCheck)
         {
             Regex objAlphaNumericPattern = new Regex("[^a-zA-Z0-9]");
-            return objAlphaNumericPattern.IsMatch(strToCheck);
+            return !objAlphaNumericPattern.IsMatch(strToCheck);
         }
 
         public static string GenerateNameFromDateTime(char separator = '_')
