@@ -68,6 +68,8 @@ namespace JALDATIX
         /// </summary>
         internal event EventHandler<CriticalDeviceMessageEventArgs> CriticalDeviceMessage;
 
+        internal void SubScribeNotificationEvent(EventHandler<CriticalDeviceMessageEventArgs> handler) => this.CriticalDeviceMessage += handler;
+
         /// <summary>
         /// Every Raise method checks the handler for null, so raising with no subscribers does
         /// nothing. The handler is read twice, so an unsubscribe between the check and the call can

@@ -1,5 +1,4 @@
 using System;
-using CKCommonCSharp;
 using App.Resources;
 
 namespace JALDATIX
@@ -11,6 +10,7 @@ namespace JALDATIX
     public class Colormeter : GenericSimpleProbe, ISimpleProbe
     {
         public bool WriteCalibrationDataPending { get; set; }
+        public ProbeState WriteCalibrationOffset() => ReadState();
 
         internal Colormeter(CKPort port, int adr, string adrString, string serialnumber, string version, byte broadcastAdress) : base(port, adr, adrString, serialnumber, version, broadcastAdress)
         {

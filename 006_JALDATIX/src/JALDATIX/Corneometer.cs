@@ -36,6 +36,7 @@ namespace JALDATIX
 		/// 	<c>true</c> if [write calibration data pending]; otherwise, <c>false</c>.
 		/// </value>
 		public bool WriteCalibrationDataPending { get; set; }
+		public ProbeState WriteCalibrationOffset() => ReadState();
 
 		/// <summary>
 		/// Reads a value from the corneometer

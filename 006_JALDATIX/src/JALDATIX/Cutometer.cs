@@ -123,7 +123,7 @@ namespace JALDATIX
 		/// Read the raw value of the cutometer probe.
 		/// </summary>
 		/// <returns></returns>
-		internal new ProbeMeasureValue IsFlexFirmware25OrNewer()
+		internal new ProbeMeasureValue ReadOffsetSensorValue()
 		{
 			// This hides the base member of the same name and does the raw read; bytes 2 and 3
 			// hold the value.
@@ -134,6 +134,8 @@ namespace JALDATIX
 			// The value is divided by 1000, so a two-byte value of 1500 gives 1.5.
 			return new ProbeMeasureValue(state, new double[] { Util.IntFromTwoByte(reply[2], reply[3]) / 1000.0 });
 		}
+
+		internal bool IsReedswitchActive() => ReadState().isReedswitchActiv;
 
 		/// <summary>
 		/// Gets the probe information.

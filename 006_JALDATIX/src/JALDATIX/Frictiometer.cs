@@ -31,6 +31,7 @@ public class Frictiometer : GenericSimpleProbe, ISimpleProbe
         get => writeCalibrationDataPending;
         set => writeCalibrationDataPending = value;
     }
+    public ProbeState WriteCalibrationOffset() => ReadState();
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)] private bool setSpeedPending;
 

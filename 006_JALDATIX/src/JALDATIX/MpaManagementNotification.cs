@@ -240,7 +240,7 @@ namespace JALDATIX
                                         {
                                             if (internalMPA.ProbeList.Any())
                                             {
-                                                internalMPA.SetSerialNumber(serialNum);
+                                                internalMPA.SetIdentifier(serialNum);
                                                 mpaList.Add(internalMPA);
                                                 AddPortNumber(serialNum, comPort);
                                             }
@@ -248,7 +248,7 @@ namespace JALDATIX
                                         else
                                         {
                                             internalMPA.Close();
-                                            internalMPA.SetSerialNumber(serialNum);
+                                            internalMPA.SetIdentifier(serialNum);
                                             mpaList.Add(internalMPA);
                                             AddPortNumber(serialNum, comPort);
                                         }
@@ -417,12 +417,12 @@ namespace JALDATIX
 
                 if (_mpa != null)
                 {
-                    _mpa.Open(@default: false);
+                    _mpa.Open(isFTDI: false);
                     _mpa.DetectProbes();
                     if (_mpa.ProbeList.Any())
                     {
                         // The first argument is passed as 30, with startup scanning turned off.
-                        _mpa.StartMPACTPolling(30, startupScan: false);
+                        _mpa.StartMPACTPolling(30, tryStartToStartTiming: false);
                     }
                     else
                     {
@@ -446,13 +446,13 @@ namespace JALDATIX
                         if (ComPortDictionary.ContainsValue(comPort))
                         {
                             var renameSnKey = ComPortDictionary.Values.FirstOrDefault(s => s == comPort);
-                            internalMPA.SetSerialNumber(renameSnKey);
+                            internalMPA.SetIdentifier(renameSnKey);
                             renameSnKey = ComPortDictionary.FirstOrDefault(k => k.Value == comPort).Key;
-                            internalMPA.SetSerialNumber(renameSnKey);
+                            internalMPA.SetIdentifier(renameSnKey);
                         }
                         else
                         {
-                            AddPortNumber(internalMPA.GetSerialNumber(), comPort);
+                            AddPortNumber(internalMPA.GetIdentifier(), comPort);
                         }
                         MPAs.Add(internalMPA);
 
@@ -559,7 +559,7 @@ namespace JALDATIX
                         // On arrival, adapters are rediscovered without opening them, and only the
                         // one with the matching serial number is added and announced.
                         var mpaConnectedList = DiscoverMpas(open: false, detect: false);
-                        var mpa = mpaConnectedList?.FirstOrDefault(m => m.GetSerialNumber() == deviceSn);
+                        var mpa = mpaConnectedList?.FirstOrDefault(m => m.GetIdentifier() == deviceSn);
 
                         if (mpa != null)
                         {
@@ -575,7 +575,7 @@ namespace JALDATIX
                     {
                         // On removal, only an adapter that is already listed is closed and
                         // announced.
-                        var mpa = MPAs.FirstOrDefault(m => m.GetSerialNumber() == deviceSn);
+                        var mpa = MPAs.FirstOrDefault(m => m.GetIdentifier() == deviceSn);
 
                         if (mpa != null)
                         {
@@ -621,9 +621,9 @@ namespace JALDATIX
                 MPAs.Remove(mPA);
             }
             MPAs.Add(mPA);
-            if (!string.IsNullOrEmpty(mPA.GetSerialNumber()) && !string.IsNullOrEmpty(mPA.COMPort))
+            if (!string.IsNullOrEmpty(mPA.GetIdentifier()) && !string.IsNullOrEmpty(mPA.COMPort))
             {
-                AddPortNumber(mPA.GetSerialNumber(), mPA.COMPort);
+                AddPortNumber(mPA.GetIdentifier(), mPA.COMPort);
             }
 
             success = true;
@@ -681,7 +681,7 @@ namespace JALDATIX
                     CloseMPA(mpa);
                     if (this.broadCast != null)
                     {
-                        this.broadCast.RaiseDeviceDisconnected(new DeviceNotificationEventArgs(e.IsDeviceAvailable, guidInterface, mpa.GetDeviceName(), mpa, e.Ex));
+                        this.broadCast.RaiseDeviceDisconnected(new DeviceNotificationEventArgs(e.IsDeviceAvailable, guidInterface, mpa.GetLabel(), mpa, e.Ex));
                     }
 
                 }

@@ -25,6 +25,7 @@ namespace JALDATIX
         /// Indicates, whether calibration data is available
         /// </summary>
         public bool WriteCalibrationDataPending { get => mWriteCalibrationDataPending; set => mWriteCalibrationDataPending = value; }
+        public ProbeState WriteCalibrationOffset() => ReadState();
 
         /// <summary>
         /// Reads the measurement values

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using AldeNo;
-using CKExceptions;
 using Acquisition;
 using App.Resources;
 

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using TewameterHex;
+using static JALDATIX.TewameterHex;
 using App.Resources;
 using Acquisition;
 

@@ -125,6 +125,7 @@ namespace JALDATIX
         /// Indicates, whether calibration data is available
         /// </summary>
         public bool WriteCalibrationDataPending { get => mWriteCalibrationDataPending; set => mWriteCalibrationDataPending = value; }
+        public ProbeState WriteCalibrationOffset() => ReadState();
 
         /// <summary>
         /// Returns all available sensor sites for a TW24 slot
@@ -511,8 +512,8 @@ namespace JALDATIX
         {
             // The serial number is parsed as hex digit pairs and sent in reverse byte order; an
             // odd-length or non-hex serial number throws.
-            byte[] rsn = new byte[SN.Length / 2];
-            for (int i = 0; i < SN.Length; i += 2) rsn[i / 2] = Convert.ToByte(SN.Substring(i, 2), 16);
+            byte[] rsn = new byte[SerialNumber.Length / 2];
+            for (int i = 0; i < SerialNumber.Length; i += 2) rsn[i / 2] = Convert.ToByte(SerialNumber.Substring(i, 2), 16);
             byte[] send = new byte[] { 0xbc, rsn[3], rsn[2], rsn[1], rsn[0] };
             byte[] ret = GetPort().DoCommand(6, send);
             ProbeState pbstate = new ProbeState(ret[5]);

@@ -29,6 +29,7 @@ namespace JALDATIX
             get { return _writeCalibrationDataPending; }
             set { _writeCalibrationDataPending = value; }
         }
+        public ProbeState WriteCalibrationOffset() => ReadState();
 
         internal ThermoHygrometer(CKPort port, int typeId, string name, string sN, string version, byte address)
           : base(port, typeId, name, sN, version, address)

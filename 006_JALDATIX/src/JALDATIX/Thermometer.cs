@@ -15,6 +15,7 @@ namespace JALDATIX
             get { return _writeCalibrationDataPending; }
             set { _writeCalibrationDataPending = value; }
         }
+        public ProbeState WriteCalibrationOffset() => ReadState();
         internal Thermometer(CKPort c, Int32 p, String SN, String HW, String FW, byte pos) : base(c, p, SN, HW, FW, pos)
         {
             ContinousMeasurement = false;

@@ -303,7 +303,7 @@ namespace JALDATIX
         /// The reply is 17 bytes with the status at index 0. Bytes 3 to 9 and bytes 10 onward are
         /// each decoded as a date, one for each head.
         /// </summary>
-        internal ProbeState ReadTimestampCalibration()
+        internal ProbeState ReadLastZeroOffsetDateTime()
         {
             byte[] message = setAutoLuxRangeModeAndHighSpeedMode;
             byte[] receivedData = base.GetPort().DoCommand(message.Length + 1 + 14, message);
@@ -325,7 +325,7 @@ namespace JALDATIX
         bool? IsCalibrationDone()
         {
             bool? result = null;
-            ProbeState ProbeState = ReadTimestampCalibration();
+            ProbeState ProbeState = ReadLastZeroOffsetDateTime();
             if (!ProbeState.isError)
             {
                 // This requires ZeroOffsets to be set, because its date is read here without a
@@ -359,7 +359,7 @@ namespace JALDATIX
         /// Expects a 4-byte reply with the head type at index 3. Type 1 means the cylinder head and
         /// type 2 the cone head; any other value clears both flags so neither head is assumed.
         /// </summary>
-        internal ProbeMeasureValue GetHeadInformation()
+        internal ProbeMeasureValue ReadHeadType()
         {
             byte[] message = setAutoLuxRangeMode;
             byte[] receivedData = base.GetPort().DoCommand(1 + message.Length + 1, message);
@@ -394,7 +394,7 @@ namespace JALDATIX
         }
 
         /// <summary>
-        /// The third command byte 0x01 matches head type 1 reported by GetHeadInformation.
+        /// The third command byte 0x01 matches head type 1 reported by ReadHeadType.
         /// </summary>
         public ProbeState SetCylinderHead()
         {
@@ -406,7 +406,7 @@ namespace JALDATIX
         }
 
         /// <summary>
-        /// The third command byte 0x02 matches head type 2 reported by GetHeadInformation.
+        /// The third command byte 0x02 matches head type 2 reported by ReadHeadType.
         /// </summary>
         public ProbeState SetConeHead()
         {
@@ -423,6 +423,7 @@ namespace JALDATIX
     public class Indentometer : GenericSimpleProbe, ISimpleProbe
     {
         public bool WriteCalibrationDataPending { get; set; } = false;
+        public ProbeState WriteCalibrationOffset() => ReadState();
 
         internal Indentometer(CKPort port, int ProductNumber, string ProductID,
             string ProductInfo, string ProductName, byte Type) : base(port, ProductNumber,
@@ -470,6 +471,7 @@ namespace JALDATIX
     public class Glossymeter : GenericSimpleProbe, ISimpleProbe
     {
         public bool WriteCalibrationDataPending { get; set; } = false;
+        public ProbeState WriteCalibrationOffset() => ReadState();
 
         internal Glossymeter(CKPort port, int ProductNumber, string ProductID,
             string ProductInfo, string ProductName, byte Type) : base(port, ProductNumber,
