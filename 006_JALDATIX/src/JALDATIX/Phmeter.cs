@@ -62,7 +62,7 @@ namespace JALDATIX
             var _retph2 = Util.IntFromTwoByte(ret[6], ret[7]) / 10.00;
 
 
-            return new ProbeMeasureValue(new ProbeState(ret[1]), new double[] { _retph1, _retph2 });
+            return new ProbeMeasureValue(new ProbeState(ret[3]), new double[] { _retph1, _retph2 });
         }
 
         protected override string ErrorMessage(int code)

@@ -337,16 +337,7 @@ namespace JALDATIX
                 nCols,
                 Tvalues,
                 rHvalues,
-                T0Filtered,
-                T0H,
-                T1Filtered,
-                T1H,
-                T2Filtered,
-                T2H,
-                mainT,
-                TEWL,
-                T3Filtered,
-                T3H);
+                newTEWL: TEWL);
             Console.WriteLine(ResourceStrings.Text151(), state.StateByte);
             return probeMeasureValueTMHex;
         }
@@ -394,16 +385,7 @@ namespace JALDATIX
                 nCols,
                 Tvalues,
                 rHvalues,
-                T0Filtered,
-                T0H,
-                T1Filtered,
-                T1H,
-                T2Filtered,
-                T2H,
-                mainT,
-                TEWL,
-                T3Filtered,
-                T3H);
+                newTEWL: TEWL);
             return probeMeasureValueTMHex;
 
         }

@@ -88,14 +88,14 @@ namespace JALDATIX
         }
 
         /// <summary>
-        /// Scales by 100 and adds 0.5 before truncating, so 1.235 becomes 124 and 1.234 becomes
-        /// 123. Values above 327.67 do not fit in Int16. BitConverter writes the bytes in machine
-        /// order.
+        /// Scales by 100 and adds 0.5 before rounding down, so 1.235 becomes 124, 1.234 becomes
+        /// 123 and -1.234 becomes -123. Values above 327.67 do not fit in Int16. BitConverter
+        /// writes the bytes in machine order.
         /// </summary>
         public static byte[] TwoBytesFromDecimal(double source)
         {
             // Rundungsfehler auf zwei Stellen ⇒ + 0.005 !
-            Int16 val = (Int16)((source * 100.0) + 0.5);
+            Int16 val = (Int16)Math.Floor((source * 100.0) + 0.5);
             var returnValue = BitConverter.GetBytes(val);
 
 

@@ -401,7 +401,7 @@ namespace JALDATIX
             byte[] message = new byte[] { 0xB4, 0x07, 0x01 };
             byte[] receivedData = base.GetPort().DoCommand(message.Length + 2, message);
             Thread.SpinWait(2);
-            ProbeState ProbeState = new ProbeState(receivedData[1]);
+            ProbeState ProbeState = new ProbeState(receivedData[message.Length]);
             return ProbeState;
         }
 
@@ -413,7 +413,7 @@ namespace JALDATIX
             byte[] message = new byte[] { 0xB4, 0x07, 0x02 };
             byte[] receivedData = base.GetPort().DoCommand(message.Length + 2, message);
             Thread.SpinWait(2);
-            ProbeState ProbeState = new ProbeState(receivedData[1]);
+            ProbeState ProbeState = new ProbeState(receivedData[message.Length]);
             return ProbeState;
         }
     }
