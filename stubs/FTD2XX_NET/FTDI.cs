@@ -1,7 +1,11 @@
 // Stand-in for FTDI's D2XX wrapper (FTD2XX_NET), which no registry serves and whose driver
-// needs a USB converter. It holds only the members the device library calls. With no
-// converter behind it, it answers as a machine with none attached: no devices, and
-// FT_DEVICE_NOT_FOUND on open.
+// needs a USB converter. It holds only the members the device library calls. Instead of USB
+// converters it serves simulated adapters (SimulatedAdapter.cs): one plain text file an
+// adapter, named after its serial number, in the folder MPA_SIMULATOR_DIR names (the current
+// folder when unset). With no such file it answers as a machine with no converter attached:
+// no devices, and FT_DEVICE_NOT_FOUND on open.
+using System.Linq;
+
 namespace FTD2XX_NET
 {
     public class FTDI
@@ -58,34 +62,46 @@ namespace FTD2XX_NET
             public string Description;
         }
 
-        public bool IsOpen { get; private set; }
+        private SimulatedAdapter adapter;
+
+        public bool IsOpen => adapter != null;
 
         public FT_STATUS GetNumberOfDevices(ref uint devcount)
         {
-            devcount = 0;
+            devcount = (uint)SimulatedAdapter.List().Length;
             return FT_STATUS.FT_OK;
         }
 
         public FT_STATUS GetDeviceList(FT_DEVICE_INFO_NODE[] devicelist)
         {
-            return devicelist.Length == 0 ? FT_STATUS.FT_OK : FT_STATUS.FT_DEVICE_NOT_FOUND;
+            var serials = SimulatedAdapter.List();
+            for (int i = 0; i < devicelist.Length && i < serials.Length; i++)
+            {
+                devicelist[i] = new FT_DEVICE_INFO_NODE { Type = FT_DEVICE.FT_DEVICE_232R, ID = 0x434B5532, SerialNumber = serials[i], Description = "MPA" };
+            }
+            return FT_STATUS.FT_OK;
         }
 
         public FT_STATUS OpenBySerialNumber(string serialnumber)
         {
-            return FT_STATUS.FT_DEVICE_NOT_FOUND;
+            if (!SimulatedAdapter.List().Contains(serialnumber)) return FT_STATUS.FT_DEVICE_NOT_FOUND;
+            adapter = new SimulatedAdapter(serialnumber);
+            return FT_STATUS.FT_OK;
         }
 
         public FT_STATUS Close()
         {
-            IsOpen = false;
+            adapter = null;
             return FT_STATUS.FT_OK;
         }
 
+        /// <summary>
+        /// A name that is no serial device of the machine, so opening it as a COM port fails.
+        /// </summary>
         public FT_STATUS GetCOMPort(out string ComPortName)
         {
-            ComPortName = string.Empty;
-            return IsOpen ? FT_STATUS.FT_OK : FT_STATUS.FT_DEVICE_NOT_OPENED;
+            ComPortName = IsOpen ? "SIM-" + adapter.SerialNumber : string.Empty;
+            return Status();
         }
 
         public FT_STATUS SetBaudRate(uint BaudRate) => Status();
@@ -102,23 +118,39 @@ namespace FTD2XX_NET
 
         public FT_STATUS RestartInTask() => Status();
 
-        public FT_STATUS Purge(uint purgemask) => Status();
+        /// <summary>
+        /// Bit 0 of the mask (purge RX) drops the bytes still queued for reading.
+        /// </summary>
+        public FT_STATUS Purge(uint purgemask)
+        {
+            if (IsOpen && (purgemask & 1) != 0) adapter.Received.Clear();
+            return Status();
+        }
 
         public FT_STATUS GetRxBytesAvailable(ref uint RxQueue)
         {
-            RxQueue = 0;
+            RxQueue = IsOpen ? (uint)adapter.Received.Count : 0;
             return Status();
         }
 
         public FT_STATUS Write(byte[] dataBuffer, int numBytesToWrite, ref uint numBytesWritten)
         {
             numBytesWritten = 0;
-            return Status();
+            if (!IsOpen) return Status();
+            adapter.Send(dataBuffer.Take(numBytesToWrite).ToArray());
+            numBytesWritten = (uint)numBytesToWrite;
+            return FT_STATUS.FT_OK;
         }
 
+        /// <summary>
+        /// Takes at most numBytesToRead of the queued bytes; fewer are read when fewer are queued,
+        /// as on a read timeout.
+        /// </summary>
         public FT_STATUS Read(byte[] dataBuffer, uint numBytesToRead, ref uint numBytesRead)
         {
             numBytesRead = 0;
+            while (IsOpen && numBytesRead < numBytesToRead && adapter.Received.Count > 0)
+                dataBuffer[numBytesRead++] = adapter.Received.Dequeue();
             return Status();
         }
 

@@ -132,17 +132,15 @@ namespace JALDATIX
                         System.Console.WriteLine(ResourceStrings.Text023() + _ftStatus.ToString() + ResourceStrings.Text004());
                         throw new Exception(ResourceStrings.Text023() + _ftStatus.ToString()+ResourceStrings.Text004());
                     }
-                    // Sets a 1000 ms read timeout and a write timeout of 0. DoCommandWithTimeOut
-                    // ignores its own timeout in D2XX mode, so this value governs reads there.
+                    // Sets a 1000 ms read timeout and a write timeout of 0; DoCommandWithTimeOut
+                    // sets its own read timeout for each command.
                     _ftStatus = _portFTDI.SetTimeouts(1000, 0);
                     if (_ftStatus != FTD2XX_NET.FTDI.FT_STATUS.FT_OK)
                     {
                         System.Console.WriteLine(ResourceStrings.Text024()+ _ftStatus.ToString() + ResourceStrings.Text004());
                         throw new Exception(ResourceStrings.Text024() + _ftStatus.ToString() + ResourceStrings.Text004());
                     }
-                    // The SetDTR status is not captured, so the check below re-tests the earlier
-                    // SetTimeouts result.
-                    _portFTDI.SetDTR(true);
+                    _ftStatus = _portFTDI.SetDTR(true);
                     Thread.Sleep(500);
                     if (_ftStatus != FTD2XX_NET.FTDI.FT_STATUS.FT_OK)
                     {
@@ -270,6 +268,7 @@ namespace JALDATIX
                 uint ftWrittenBytes = 0;
                 uint ftReadBytes = 0;
 
+                _portFTDI.SetTimeouts((uint)timeOut_ms, 0);
                 // Write the data
                 _ftStatus = _portFTDI.Write(cmdBuffer, cmdBuffer.Length, ref ftWrittenBytes);
                 if (_ftStatus != FTD2XX_NET.FTDI.FT_STATUS.FT_OK)
