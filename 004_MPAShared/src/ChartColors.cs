@@ -10,6 +10,7 @@ namespace MPA.Shared
     /// </summary>
     #region Attributes
     [System.Configuration.SettingsSerializeAs(System.Configuration.SettingsSerializeAs.Binary)]
+    [System.Serializable]
     #endregion
     public class ChartColors
     {

@@ -5,6 +5,7 @@ namespace MPA.Shared.DTOs
     /// <summary>
     /// Base for takes that run over a period of time, not a single instant.
     /// </summary>
+    [Serializable]
     public abstract class GenericContinuousTakeDto : GenericTakeDto
     {
         /// <summary>

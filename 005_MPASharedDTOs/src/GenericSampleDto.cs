@@ -6,6 +6,7 @@ namespace MPA.Shared.DTOs
     /// Generisches Klasse bzw. gemeinsames Interface eines Einzelmesssignals eines Gerätes
     /// z.B. Ausgabewert eines Pixels aus einem Spektrophotometer oder eines einzelnen MessPoints der Tewameter
     /// </summary>
+    [Serializable]
     public abstract class GenericSampleDto
     {
         /// <summary>

@@ -6,6 +6,7 @@ namespace MPA.Shared.DTOs
     /// Shared base for single and continuous takes. Index counts from 0 within a take list and
     /// stays 0 outside one. All ambient fields may be null when no reading was taken.
     /// </summary>
+    [Serializable]
     public abstract class GenericTakeDto
     {
         /// <summary>

@@ -1,0 +1,6 @@
+namespace MPA.Shared.Model
+{
+    public interface IPerson
+    {
+    }
+}
