@@ -176,7 +176,7 @@ namespace JALDATIX.Utils
             double r = 0;
             for (int i = 0; i < x.Length - 1; i++)
             {
-                if (xval >= x[i] && xval < x[i + 1])
+                if (xval >= x[i] && xval <= x[i + 1])
                 {
                     r = y[i] + (xval - x[i]) * (y[i + 1] - y[i]) / (x[i + 1] - x[i]);
                 }

@@ -261,8 +261,9 @@ namespace JALDATIX.Utils
                             // rewind
                             iP = rP;
                             // rS is post-incremented so each rewind starts one source char further
-                            // than the last; mS and mE are kept.
+                            // than the last; mS is kept and the matching start is found again.
                             iS = rS++;
+                            mE = -1;
                         }
                     }
                     if( iP == lenP ) break;

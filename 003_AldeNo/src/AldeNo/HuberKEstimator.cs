@@ -37,11 +37,11 @@ namespace AldeNo
         /// Huber's t function estimates the location and scale of a sample z using Huber's method.
         /// </summary>
         /// <param name="z"></param>
-        /// <param name="epsilon"></param>
-        /// <param name="k"></param>
-        public HuberKEstimator(Double[] z, Double epsilon = 0.0001, double k = 1.34)
+        /// <param name="AccuracyOfMean"></param>
+        /// <param name="ConstantK"></param>
+        public HuberKEstimator(Double[] z, Double AccuracyOfMean = 0.0001, double ConstantK = 1.34)
         {
-            r = k;
+            r = ConstantK;
 
             // Remove NaN-values from input-vector
             Vector<double> vectorZ;
@@ -89,9 +89,9 @@ namespace AldeNo
                 // weights counted as 0.
                 munew = wideW.PointwiseMultiply(vectorZ).Map(v => Double.IsNaN(v) ? 0 : v, Zeros.AllowSkip)
                     .Sum() / wideW.Map(v => Double.IsNaN(v) ? 0 : v, Zeros.AllowSkip).Sum();
-                // The loop stops once the location moves by no more than epsilon; sigma then keeps
+                // The loop stops once the location moves by no more than AccuracyOfMean; sigma then keeps
                 // the value from the previous pass.
-                if (Math.Abs(munew - wideS) <= epsilon)
+                if (Math.Abs(munew - wideS) <= AccuracyOfMean)
                 {
                     break;
                 }
@@ -160,7 +160,7 @@ namespace AldeNo
         public static Vector<double> RemoveNaNs(Vector<double> z)
         {
             //  Count the NaNs in the vector
-            var numberNans = (int) z.Map(v => Double.IsNaN(v) ? 1 : 0).Sum();
+            var numberNans = (int) z.Map(v => Double.IsNaN(v) ? 1d : 0d).Sum();
 
             // When there are no NaNs the same vector instance is returned, not a copy.
             if (numberNans < 1)

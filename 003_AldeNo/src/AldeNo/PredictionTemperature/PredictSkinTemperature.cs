@@ -55,6 +55,7 @@ namespace AldeNo.PredictionTemperature
         private Tuple<double, double> Params2 { get; set; }
         private Tuple<double, double> Params3 { get; set; }
         private int TMax;
+        private int _windowStart;
 
         public double _tau;
 
@@ -256,6 +257,7 @@ namespace AldeNo.PredictionTemperature
             // For example, with TMax = 30 and 35 readings, readings 0 to 4 are turned off for all
             // four models.
             var decNum = nData - TMax;
+            _windowStart = Math.Max(decNum, 0);
             if (decNum > 0)
                 for (var i = 0; i < decNum; i++)
                 {
@@ -475,9 +477,8 @@ namespace AldeNo.PredictionTemperature
             T1Res.Add(tempResidue);
             T1Err1.Add(errUb);
             T1Err2.Add(errLb);
-            // Counts the validity flags as they stood before this fit, not the flags the fit just
-            // produced.
-            nValid.Add(tempMad.Where(k=>k).Count());
+            // Counts the validity flags the fit just produced.
+            nValid.Add(tempIsValid.Where(k=>k).Count());
 
 
             EstimatePredictModel(out Params, out tempEstRemoveOut, out tempResidue, out tempIsValid, tempTime,
@@ -718,12 +719,12 @@ namespace AldeNo.PredictionTemperature
                         .RootMeanSquare(tempEst);
 
                 // Residuals are taken over all readings, not just valid ones, so a reading dropped
-                // earlier can come back once the curve moves.
+                // earlier can come back once the curve moves; readings before the window cannot.
                 var tempAbsErr = Res(observed, predict, Params, _Model).Select(Math.Abs).ToArray();
                 var huber = new HuberKEstimator(tempAbsErr, 0.0001, 1.34);
                 var mu = huber.mu; // tempMedian
                 for (var i = 0; i < data_dim; i++)
-                    tempIsValid_1[i] = tempAbsErr[i] < mu * shortCount;
+                    tempIsValid_1[i] = i >= _windowStart && tempAbsErr[i] < mu * shortCount;
 
                 if (tempIsValid.SequenceEqual(tempIsValid_1))
                     break;
