@@ -107,6 +107,7 @@ namespace JALDATIX.Algorithms.MPA580 {
             // pressure list is accepted here, and only mode 2 checks it.
             _deep_time_samples = depth_Time_Samples;
             _pressure_deep_samples = pressure_Depth_Samples;
+            _cutoSamples = depth_Time_Samples.Zip(pressure_Depth_Samples ?? new List<Pressure_Depth_Sample>(), (d, p) => new CutometerSample { Depth = d.Depth, Pressure = p.Pressure, Count = d.Count }).ToList();
             _bTime = bTime;
             _aTime = aTime;
             _repetition = repetition;
@@ -277,10 +278,10 @@ namespace JALDATIX.Algorithms.MPA580 {
             if (indexT0 > 0) indexT0--;
             if (indexT > 0) indexT--;
 
-            // Take uses the end index as a count, not as a length from the start. The rounded
+            // Take gets the window length, end index minus start index. The rounded
             // depth sum times 0.01 treats each sample as 0.01 s wide; e.g. a sum of 12.3456 gives
             // 0.123456.
-            return Math.Round((_deep_time_samples.Skip(indexT0).Take(indexT).Select(c => c).Sum(x => (double)x.Depth)), 4) * .01;
+            return Math.Round((_deep_time_samples.Skip(indexT0).Take(indexT - indexT0).Select(c => c).Sum(x => (double)x.Depth)), 4) * .01;
         }
 
         internal static InflectionPointProcessing AnalyzeExtension(double[][] datas, int time) {

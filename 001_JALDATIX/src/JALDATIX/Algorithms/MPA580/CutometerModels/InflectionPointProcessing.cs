@@ -1,4 +1,3 @@
-using JALDATIX.Algorithms.MPA580.CutometerExtentions;
 using System.Windows;
 
 namespace JALDATIX.Algorithms.MPA580.CutometerModels

@@ -16,6 +16,8 @@ namespace JALDATIX.Algorithms.MPA580.CutometerModels
         /// Sb Slope
         /// </summary>
         public double Slope { get; set; }
+        public double C0 { get => Intercept; set => Intercept = value; }
+        public double C1 { get => Slope; set => Slope = value; }
         /// <summary>
         /// nRsQ
         /// </summary>

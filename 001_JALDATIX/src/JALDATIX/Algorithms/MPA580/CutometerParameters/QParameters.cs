@@ -346,6 +346,8 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
                 item6,
                 item7
             }.Max();
+            CorelineRecC0 = lineRegressionModel.Intercept;
+            CorelineRecC1 = lineRegressionModel.Slope;
             // Judgment position.
             var num22 = -1;
             var list = new List<Point>();

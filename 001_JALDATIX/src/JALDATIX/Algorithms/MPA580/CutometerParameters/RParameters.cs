@@ -1,8 +1,4 @@
-using JALDATIX.Algorithms.MPA580.CutometerConverters;
-using JALDATIX.Algorithms.MPA580.CutometerExtentions;
 using JALDATIX.Algorithms.MPA580.CutometerModels;
-using JALDATIX.Algorithms.MPA580.CutometerProcessings;
-using JALDATIX.Algorithms.MPA580.CutometerUtilities;
 using JALDATIX.HMath;
 using Strings;
 using System;
