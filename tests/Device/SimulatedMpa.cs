@@ -29,7 +29,7 @@ namespace Tests.Device
         private readonly string dir = Path.Combine(Path.GetTempPath(), "mpa-sim-" + Guid.NewGuid().ToString("N"));
         private readonly List<EventArgs> events = new List<EventArgs>();
 
-        public MPA Mpa { get; }
+        public JALDATIX.MPA Mpa { get; }
 
         public SimulatedMpa(IEnumerable<string> lines)
         {
@@ -41,7 +41,7 @@ namespace Tests.Device
             broadcast.ProbeError += (s, e) => Add(e);
             broadcast.SebumMeasurement += (s, e) => Add(e);
             broadcast.CriticalMessage += (s, e) => Add(e);
-            Mpa = new MPA(Serial, broadcast);
+            Mpa = new JALDATIX.MPA(Serial, broadcast);
             Mpa.Open(true);
             Mpa.DetectProbes();
         }
