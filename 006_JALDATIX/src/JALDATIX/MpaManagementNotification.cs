@@ -450,15 +450,11 @@ namespace JALDATIX
                             renameSnKey = ComPortDictionary.FirstOrDefault(k => k.Value == comPort).Key;
                             internalMPA.SetIdentifier(renameSnKey);
                         }
-                        else
-                        {
-                            AddPortNumber(internalMPA.GetIdentifier(), comPort);
-                        }
                         MPAs.Add(internalMPA);
 
 
                     }
-                    return false;
+                    return internalMPA != null;
 
                 }
                 return true;
@@ -563,7 +559,7 @@ namespace JALDATIX
 
                         if (mpa != null)
                         {
-
+                            mpa.SetLabel(caption);
                             AddMPA(mpa);
                             if (this.broadCast != null)
                             {
@@ -673,7 +669,13 @@ namespace JALDATIX
                         // OpenMPA removes the MPA itself when no probes are found; CloseMPA below
                         // then finds it gone and returns false, but the notification is still
                         // raised.
-                        if (OpenMPA(devicePort)) return;
+                        try
+                        {
+                            if (OpenMPA(devicePort)) return;
+                        }
+                        catch (Exception)
+                        {
+                        }
 
                     }
 
