@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using App.Resources;
 using JALDATIX;
 using Xunit;
 
@@ -19,15 +20,21 @@ namespace Tests.Device
             File.WriteAllText(Path.Combine(dir, "CKU2A002"), "probe 46 00000002 10\n");
             var old = Environment.GetEnvironmentVariable("MPA_SIMULATOR_DIR");
             Environment.SetEnvironmentVariable("MPA_SIMULATOR_DIR", dir);
+            var console = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(log);
             try
             {
                 var management = new MpaManagementNotification(new Broadcast());
 
                 Assert.Empty(management.GetMPAList());
                 Assert.Empty(management.MPAs);
+                Assert.Contains(string.Format(ResourceStrings.Text068(), "SIM-CKU2A001"), log.ToString());
+                Assert.Contains(string.Format(ResourceStrings.Text068(), "SIM-CKU2A002"), log.ToString());
             }
             finally
             {
+                Console.SetOut(console);
                 Environment.SetEnvironmentVariable("MPA_SIMULATOR_DIR", old);
                 Directory.Delete(dir, true);
             }
