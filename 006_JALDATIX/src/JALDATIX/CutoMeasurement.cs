@@ -51,9 +51,7 @@ namespace JALDATIX
             if (probeState.isError)
             {
                 ProbeError probeError = cutometer.ReadError();
-                // ReadError is called twice, so the raised error comes from a second read, not
-                // from the value held in probeError.
-                RaiseProbeError(cutometer, cutometer.ReadError());
+                RaiseProbeError(cutometer, probeError);
                 return;
             }
             cutometer.SetAutoMode();
@@ -112,9 +110,10 @@ namespace JALDATIX
                         int millisecond = Util.IntFromTwoByte(numList[1], numList[2]);
                         int num2 = numList[3]*2;
                         int num3 = Util.IntFromTwoByte(numList[5], numList[6]); //stretch value
-                        // A stretch of 0xFFFF marks failure. One Failure event is raised, and
-                        // every later progress and End event is suppressed.
-                        if (num3 == ushort.MaxValue & proceed) {
+                        // A stretch of 0xFFFF marks failure (IntFromTwoByte reads it signed, as
+                        // -1). One Failure event is raised, and every later progress and End event
+                        // is suppressed.
+                        if ((ushort)num3 == ushort.MaxValue & proceed) {
                             proceed = false;
                             if (broadcast != null)
                                 broadcast.RaiseCutoMeasurement(new CutometerMeasurementEventArgs() {step = CutometerMeasurementEventArgs.StepType.Failure});

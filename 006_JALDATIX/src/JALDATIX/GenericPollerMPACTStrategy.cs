@@ -505,7 +505,8 @@ namespace JALDATIX
 
                         if (isValidateVersions)
                         {
-                            if (leftCutoPressure == AirBoxCmd.UnsetValue)
+                            // IntFromTwoByte reads signed, so the unset marker 0xFFFF comes as -1.
+                            if ((ushort)leftCutoPressure == AirBoxCmd.UnsetValue)
                             {
                                 isValidateVersions = false;
 
@@ -778,7 +779,7 @@ namespace JALDATIX
 
                         if (CFP.IsReadCalibrationDataPending)
                         {
-                            CFP.IsReadHeadTypePending = false;
+                            CFP.IsReadCalibrationDataPending = false;
                             CFP.GetPort();
                         }
 

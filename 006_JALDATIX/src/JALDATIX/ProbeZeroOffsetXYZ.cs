@@ -44,11 +44,13 @@ namespace JALDATIX
 
 
         /// <summary>
-        /// A value passes only if it lies strictly inside (offset - Tolerance, offset + Tolerance)
-        /// on all three axes. With offset 1.0 and tolerance 0.5, the value 1.5 fails.
+        /// The probe's own verdict once one has been set; until then a value passes only if it lies
+        /// strictly inside (offset - Tolerance, offset + Tolerance) on all three axes. With offset
+        /// 1.0 and tolerance 0.5, the value 1.5 fails.
         /// </summary>
         public bool IsResultBeforeZeroOffsetOK { 
             get {
+                if (isResultBeforeZeroOffsetOK.HasValue) return isResultBeforeZeroOffsetOK.Value;
                 bool xUnderBound = XValueBeforeZeroCalibration < ZeroOffsetValueX + Tolerance;
                 bool xOverBound = XValueBeforeZeroCalibration > ZeroOffsetValueX - Tolerance;
                 bool yUnderBound = YValueBeforeZeroCalibration < ZeroOffsetValueY + Tolerance;
@@ -57,23 +59,22 @@ namespace JALDATIX
                 bool zOverBound = ZValueBeforeZeroCalibration > ZeroOffsetValueZ - Tolerance;
                 return xUnderBound && xOverBound && yUnderBound && yOverBound && zUnderBound && zOverBound;
             } 
-            // The getter always recomputes from the values, so a value assigned here is stored but
-            // never returned.
             set
             {
                 isResultBeforeZeroOffsetOK = value;
             } 
         }
 
-        private bool isResultBeforeZeroOffsetOK;
+        private bool? isResultBeforeZeroOffsetOK;
 
         /// <summary>
-        /// This uses the same strict band test as the "before" result, applied to the values taken
-        /// after calibration.
+        /// Like the "before" result: the probe's verdict once set, else the same strict band test
+        /// applied to the values taken after calibration.
         /// </summary>
         public  bool IsResultAfterZeroOffsetOK {
             get
             {
+                if (isResultAfterZeroOffsetOK.HasValue) return isResultAfterZeroOffsetOK.Value;
                 bool xUnderBound = XValueAfterZeroCalibration < ZeroOffsetValueX + Tolerance;
                 bool xOverBound = XValueAfterZeroCalibration > ZeroOffsetValueX - Tolerance;
                 bool yUnderBound = YValueAfterZeroCalibration < ZeroOffsetValueY + Tolerance;
@@ -94,7 +95,7 @@ namespace JALDATIX
         }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private bool isResultAfterZeroOffsetOK;
+        private bool? isResultAfterZeroOffsetOK;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private bool isZeroCalibrationData;
