@@ -31,6 +31,9 @@ namespace Tests.Device
 
         public JALDATIX.MPA Mpa { get; }
 
+        /// <summary>The adapter's Broadcast, for events this helper does not keep.</summary>
+        public Broadcast Broadcast { get; }
+
         public SimulatedMpa(IEnumerable<string> lines)
         {
             Directory.CreateDirectory(dir);
@@ -41,6 +44,7 @@ namespace Tests.Device
             broadcast.ProbeError += (s, e) => Add(e);
             broadcast.SebumMeasurement += (s, e) => Add(e);
             broadcast.CriticalMessage += (s, e) => Add(e);
+            Broadcast = broadcast;
             Mpa = new JALDATIX.MPA(Serial, broadcast);
             Mpa.Open(true);
             Mpa.DetectProbes();
