@@ -42,7 +42,7 @@ B2 01 01 C8 2C 01 2C 01 = 00 {frames}", m => m.StartPolling(), expected.Split('|
         }
 
         // J6: the timed runs have the hub to themselves: the Meibometer starts only after the
-        // sebum End. Sebumeter (2): MaxTicks 2, value 0x00A0 = 160. Meibometer (33): the result is
+        // sebum End. Sebumeter (2): StartMPACTPolling(2) gives MaxTicks 2, value 0x00A0 = 160. Meibometer (33): the result is
         // the largest tick reading. Without an air box no CutoDual and no baseline seeking.
         [Fact]
         public void StartMPACTPolling_SebumThenMeibometerRun()
@@ -59,7 +59,6 @@ B1 = 04 64 00
 B1 = 04 2C 01
 B1 = 04 C8 00", m =>
             {
-                m.ProbeList.OfType<Sebumeter>().Single().MaxTicks = 2;
                 m.StartMPACTPolling(2);
             }, "Meibo End 0  300");
 

@@ -96,6 +96,7 @@ namespace JALDATIX
             IsCutoDualAvailable = (this.cutometerList != null && this.cutometerList.Count > 0 && this.airbox != null);
 
             this.sebumeter = mpa.ProbeList.OfType<Sebumeter>().FirstOrDefault();
+            if (this.sebumeter != null && sebumTicker.HasValue) this.sebumeter.MaxTicks = sebumTicker.Value;
 
             this.meibometer = mpa.ProbeList.OfType<Meibometer>().FirstOrDefault();
 
