@@ -13,53 +13,36 @@ namespace FTD2XX_NET
         public enum FT_STATUS
         {
             FT_OK,
-            FT_INVALID_HANDLE,
             FT_DEVICE_NOT_FOUND,
-            FT_DEVICE_NOT_OPENED,
-            FT_IO_ERROR,
-            FT_INSUFFICIENT_RESOURCES,
-            FT_INVALID_PARAMETER,
-            FT_INVALID_BAUD_RATE,
-            FT_OTHER_ERROR = 18
+            FT_DEVICE_NOT_OPENED
         }
 
         public enum FT_DEVICE
         {
-            FT_DEVICE_BM,
-            FT_DEVICE_AM,
-            FT_DEVICE_100AX,
             FT_DEVICE_UNKNOWN,
-            FT_DEVICE_2232,
             FT_DEVICE_232R
         }
 
         public class FT_DATA_BITS
         {
             public const byte FT_BITS_8 = 8;
-            public const byte FT_BITS_7 = 7;
         }
 
         public class FT_STOP_BITS
         {
             public const byte FT_STOP_BITS_1 = 0;
-            public const byte FT_STOP_BITS_2 = 2;
         }
 
         public class FT_PARITY
         {
             public const byte FT_PARITY_NONE = 0;
-            public const byte FT_PARITY_ODD = 1;
-            public const byte FT_PARITY_EVEN = 2;
         }
 
         public class FT_DEVICE_INFO_NODE
         {
-            public uint Flags;
             public FT_DEVICE Type;
             public uint ID;
-            public uint LocId;
             public string SerialNumber;
-            public string Description;
         }
 
         private SimulatedAdapter adapter;
@@ -77,7 +60,7 @@ namespace FTD2XX_NET
             var serials = SimulatedAdapter.List();
             for (int i = 0; i < devicelist.Length && i < serials.Length; i++)
             {
-                devicelist[i] = new FT_DEVICE_INFO_NODE { Type = FT_DEVICE.FT_DEVICE_232R, ID = 0x434B5532, SerialNumber = serials[i], Description = "MPA" };
+                devicelist[i] = new FT_DEVICE_INFO_NODE { Type = FT_DEVICE.FT_DEVICE_232R, ID = 0x434B5532, SerialNumber = serials[i] };
             }
             return FT_STATUS.FT_OK;
         }

@@ -310,21 +310,12 @@ namespace JALDATIX
         }
         public ProbeMeasureValue ReadMeasureValue()
         {
-            // The 42-byte reply is echo (1), state (1) and ten little-endian floats starting at
-            // byte 2.
+            // The 42-byte reply is echo (1), state (1) and ten little-endian floats from byte 2;
+            // only the last, the TEWL at byte 38, is kept.
             Byte[] paramcmd = { 0xB1 };
             Byte[] result = GetPort().DoCommand(42, paramcmd);
             ProbeState state = new ProbeState(result[1]);
 
-            Double T0Filtered = BitConverter.ToSingle(result, 2);
-            Double T0H = BitConverter.ToSingle(result, 6);
-            Double T1Filtered = BitConverter.ToSingle(result, 10);
-            Double T1H = BitConverter.ToSingle(result, 14);
-            Double T2Filtered = BitConverter.ToSingle(result, 18);
-            Double T2H = BitConverter.ToSingle(result, 22);
-            Double T3Filtered = BitConverter.ToSingle(result, 26);
-            Double T3H = BitConverter.ToSingle(result, 30);
-            Double mainT = BitConverter.ToSingle(result, 34);
             Double TEWL = BitConverter.ToSingle(result, 38);
 
             // Grid arrays stay null here; use ReadMeasureValueIncludingRawData to fill them.
@@ -348,15 +339,6 @@ namespace JALDATIX
             Byte[] result = GetPort().DoCommand(42, paramcmd);
             ProbeState state = new ProbeState(result[1]);
 
-            Double T0Filtered = BitConverter.ToSingle(result, 2);
-            Double T0H = BitConverter.ToSingle(result, 6);
-            Double T1Filtered = BitConverter.ToSingle(result, 10);
-            Double T1H = BitConverter.ToSingle(result, 14);
-            Double T2Filtered = BitConverter.ToSingle(result, 18);
-            Double T2H = BitConverter.ToSingle(result, 22);
-            Double T3Filtered = BitConverter.ToSingle(result, 26);
-            Double T3H = BitConverter.ToSingle(result, 30);
-            Double mainT = BitConverter.ToSingle(result, 34);
             Double TEWL = BitConverter.ToSingle(result, 38);
 
             Double[,] Tvalues = null;
