@@ -67,7 +67,7 @@ B1 = 04 C8 00", m =>
                 "Meibo Start 0  0|Meibo Tick 1 100 0|Meibo Tick 2 300 0|Meibo Tick 3 200 0|Meibo End 0  300", Logged());
         }
 
-        // J6: a Cutometer (4) with an air box (17). Its pressure request: the box reads 0x64 * 2 =
+        // J6: a Cutometer (4, version 2.2: its B8 reply gives diameter 0x55 / 10 = 8.5) with an air box (17). Its pressure request: the box reads 0x64 * 2 =
         // 200 below the 300 asked, opens a valve until it reads 300. The CutoDual run: baseline
         // (1000 + 9 * 2000) / 10 / 1000 = 1.9; frames B3, test mode lo/hi, repeats (sent doubled),
         // state, pressure lo/hi (/1000; test mode 0 gives the baseline), 0xFFFF marks failure.
@@ -78,8 +78,9 @@ B1 = 04 C8 00", m =>
         public void StartMPACTPolling_CutoDualThroughAirBox(string frames, string expected)
         {
             var mpa = Run($@"
-probe 4 04000001 10
+probe 4 04000001 22
 select 00
+B8 = 00 00 00 55 E8 07 03 0F 0A 14 1E
 B1 = 04 E8 03
 B0 = 00
 B2 = 00
@@ -105,6 +106,7 @@ B2 01 01 96 64 00 64 00 = 00 {frames}", m =>
             }, expected.Split('|').Last());
 
             Assert.True(mpa.IsCutoDualAvailable);
+            Assert.Equal(8.5, mpa.ProbeList.OfType<Cutometer>().Single().Diameter);
             Assert.Equal(expected, Logged("Cuto"));
             Assert.Equal("Offset 1", Logged("Offset").Split('|')[0]);
             Assert.Equal("Box MeasureValues 200|Box MeasureValues 300|Box End 300|Box MeasureValues 300|Box MeasureValues 0|Box End 0", Logged("Box"));

@@ -156,7 +156,7 @@ namespace JALDATIX
 				byte diameter = reply[4];
 				DateTime? calibrationDate = Util.BytesToDateTime(reply.Skip(5).ToArray(), 0);
 
-				this.Diameter = diameter / 10;
+				this.Diameter = diameter / 10d;
 
 				// If the date bytes cannot be converted, the previous CalibrationDate is kept
 				// (DateTime.MinValue if it was never set).
