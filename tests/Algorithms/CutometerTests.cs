@@ -104,6 +104,16 @@ namespace Tests.Algorithms
         }
 
         [Fact]
+        public void EachInstanceComputesOnItsOwnSamples()
+        {
+            var c = Make();
+            // A second measurement, twice as deep, is taken before the first one computes.
+            new Cutometer(Curve().Select(s => new CutometerSample { Count = s.Count, Depth = 2 * s.Depth, Pressure = s.Pressure }).ToList(), 2, 1, 1);
+            c.ComputeMode3();
+            AssertR(c.Rparams);
+        }
+
+        [Fact]
         public void RefusesBadArguments()
         {
             Assert.Throws<ArgumentException>(() => new Cutometer(null, null, 2, 1, 1));

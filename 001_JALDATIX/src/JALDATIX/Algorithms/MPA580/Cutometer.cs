@@ -21,13 +21,16 @@ namespace JALDATIX.Algorithms.MPA580 {
         private int _bTime;
 
         /// <summary>List of samples.</summary>
-        private static List<Depth_Time_Sample> _deep_time_samples;
+        private List<Depth_Time_Sample> _deep_time_samples;
 
         /// <summary>List of samples.</summary>
-        private static List<Pressure_Depth_Sample> _pressure_deep_samples;
+        private List<Pressure_Depth_Sample> _pressure_deep_samples;
 
         /// <summary>List of samples.</summary>
-        private static List<CutometerSample> _cutoSamples;
+        private List<CutometerSample> _cutoSamples;
+
+        /// <summary>The instance whose samples the static helpers read: the one computing last.</summary>
+        private static Cutometer _active;
 
         /// <summary>
         /// The data.
@@ -60,6 +63,7 @@ namespace JALDATIX.Algorithms.MPA580 {
         /// General pre-processing of data.
         /// </summary>
         private void Pre_processing() {
+            _active = this;
             // Each row is as long as the depth/time list. With pressure enabled, the pressure list
             // must be at least that long.
             int countOfSamples = _deep_time_samples.Count;
@@ -80,14 +84,11 @@ namespace JALDATIX.Algorithms.MPA580 {
         }
 
         private void Customize_samples(IList<CutometerSample> samples) {
-            // These lists are static, so a new instance replaces the samples seen by every
-            // Cutometer and by the static helpers.
             _deep_time_samples = new List<Depth_Time_Sample>();
             _pressure_deep_samples = new List<Pressure_Depth_Sample>();
             _cutoSamples = new List<CutometerSample>();
             foreach (var sample in samples) {
-                // ElapsedTime is not copied here, so in this path it keeps its default, which
-                // changes the time row and the trapezoid widths.
+                // ElapsedTime is computed from Count, so copying Count keeps the sample times.
                 _deep_time_samples.Add(new Depth_Time_Sample { Count = sample.Count, Depth = sample.Depth });
                 _pressure_deep_samples.Add(new Pressure_Depth_Sample { Depth = sample.Depth, Pressure = sample.Pressure });
                 _cutoSamples.Add(new CutometerSample { Depth = sample.Depth, Pressure = sample.Pressure, Count = sample.Count });
@@ -103,8 +104,8 @@ namespace JALDATIX.Algorithms.MPA580 {
             if (depth_Time_Samples == null || depth_Time_Samples.Count == 0) {
                 throw new ArgumentException(StringResources.GetString0());
             }
-            // The lists are stored by reference into static fields shared by all instances. A null
-            // pressure list is accepted here, and only mode 2 checks it.
+            // The lists are stored by reference, not copied. A null pressure list is accepted here,
+            // and only mode 2 checks it.
             _deep_time_samples = depth_Time_Samples;
             _pressure_deep_samples = pressure_Depth_Samples;
             _cutoSamples = depth_Time_Samples.Zip(pressure_Depth_Samples ?? new List<Pressure_Depth_Sample>(), (d, p) => new CutometerSample { Depth = d.Depth, Pressure = p.Pressure, Count = d.Count }).ToList();
@@ -198,9 +199,9 @@ namespace JALDATIX.Algorithms.MPA580 {
             // nearest integer; e.g. 1.234 s gives index 123. The same index is used both as a list
             // position and as a Count value.
             var index = Convert.ToInt32(time * 100);
-            var timeIndex = _deep_time_samples.Where(c => c.Count >= index);
-            var peak = _deep_time_samples[index].Depth;
-            var pred = new Point(_deep_time_samples[index].Count, _deep_time_samples[index].Depth);
+            var timeIndex = _active._deep_time_samples.Where(c => c.Count >= index);
+            var peak = _active._deep_time_samples[index].Depth;
+            var pred = new Point(_active._deep_time_samples[index].Count, _active._deep_time_samples[index].Depth);
             foreach (var item in timeIndex) {
                 if (item.Depth > peak) {
                     pred = new Point(item.Count, item.Depth);
@@ -218,28 +219,28 @@ namespace JALDATIX.Algorithms.MPA580 {
         /// <returns>The pressure.</returns>
         internal static double GetPressureAt(double time) {
             var index = Convert.ToInt32(time * 100);
-            var depthLastSample = _cutoSamples.Find(c => c.Count == index).Depth;
+            var depthLastSample = _active._cutoSamples.Find(c => c.Count == index).Depth;
 
 
             // Takes the pressure of the last sample whose depth reaches the depth at the given
             // time. FindAll returns an empty list, not null, when nothing matches.
-            var predicDeep = _cutoSamples.FindAll(c => c.Depth >= depthLastSample);
+            var predicDeep = _active._cutoSamples.FindAll(c => c.Depth >= depthLastSample);
             return predicDeep == null
-                ? _cutoSamples.Find(c => c.Count == index).Pressure //Case of item not found
+                ? _active._cutoSamples.Find(c => c.Count == index).Pressure //Case of item not found
                 : predicDeep.Last().Pressure;
 
         }
 
         internal static double GetDepthAt(double time) {
             var index = Convert.ToInt32(time * 100);
-            return Math.Round(_deep_time_samples.First(c => c.Count == index).Depth, 4);
+            return Math.Round(_active._deep_time_samples.First(c => c.Count == index).Depth, 4);
 
         }
 
         internal static double GetPressureAtCount(double time) {
             var index = Convert.ToInt32(time * 100);
-            var depth = _deep_time_samples.First(c => c.Count == index).Depth;
-            return _pressure_deep_samples.First(c => c.Depth == depth).Pressure;
+            var depth = _active._deep_time_samples.First(c => c.Count == index).Depth;
+            return _active._pressure_deep_samples.First(c => c.Depth == depth).Pressure;
         }
 
         internal static double IntegrateDepthOverTime(double time0, double time) {
@@ -251,7 +252,7 @@ namespace JALDATIX.Algorithms.MPA580 {
             // samples.
             var indexT = Convert.ToInt32(t - indexT0);
             var qValue = 0.0;
-            var deeps = _deep_time_samples.Skip(indexT0).Take(indexT + 1).Select(c => c).ToList();
+            var deeps = _active._deep_time_samples.Skip(indexT0).Take(indexT + 1).Select(c => c).ToList();
             // Trapezoid rule: each step adds the mean depth of two neighbouring samples times
             // their time gap. Fewer than two samples give 0.
             for (var i = 1; i < deeps.Count; i++) {
@@ -281,7 +282,7 @@ namespace JALDATIX.Algorithms.MPA580 {
             // Take gets the window length, end index minus start index. The rounded
             // depth sum times 0.01 treats each sample as 0.01 s wide; e.g. a sum of 12.3456 gives
             // 0.123456.
-            return Math.Round((_deep_time_samples.Skip(indexT0).Take(indexT - indexT0).Select(c => c).Sum(x => (double)x.Depth)), 4) * .01;
+            return Math.Round((_active._deep_time_samples.Skip(indexT0).Take(indexT - indexT0).Select(c => c).Sum(x => (double)x.Depth)), 4) * .01;
         }
 
         internal static InflectionPointProcessing AnalyzeExtension(double[][] datas, int time) {

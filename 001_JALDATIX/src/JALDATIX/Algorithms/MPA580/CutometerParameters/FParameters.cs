@@ -90,14 +90,14 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         const int ConstValue2 = 5;
 
         /// <summary>
-        ///     static int value contains count of descend Point array.
+        ///     int value contains count of descend Point array.
         /// </summary>
-        static int sDescendCount;
+        int sDescendCount;
 
         /// <summary>
-        ///     static int value contains count of time Point array.
+        ///     int value contains count of time Point array.
         /// </summary>
-        static int sTimeCount;
+        int sTimeCount;
 
         /// <summary>
         ///     Point array contains the minimum depth at the end of each rest (Off) phase.
@@ -130,9 +130,9 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         double mLineCoefficient_B_Suction;
 
         /// <summary>
-        ///     static bool value check fit.
+        ///     bool value check fit.
         /// </summary>
-        static bool sFitInvalid;
+        bool sFitInvalid;
 
         int mReserved = -1;
 
@@ -174,7 +174,7 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         private void GetPointsFirstONDescend()
         {
             // Counts start at 1 because slot 0 is seeded with the first curve sample for both
-            // arrays. Both counts are static, so they are shared by every FParameters instance.
+            // arrays.
             sDescendCount = 1;
             sTimeCount = 1;
             mPoints_Time[0].X = 0;
@@ -534,16 +534,14 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         /// </summary>
         public FParameters(double[][] curve, int repetition, int ontime, int offtime)
         {
-            // curve[0] and curve[1] are read before the length check. A curve with fewer than 2
-            // rows throws IndexOutOfRangeException instead of ArgumentException.
-            if (curve[0].Length != curve[1].Length)
-            {
-                throw new ArgumentException(StringResources.GetString8());
-            }
-
             if (curve.Length != 2)
             {
                 throw new ArgumentException(StringResources.GetString9());
+            }
+
+            if (curve[0].Length != curve[1].Length)
+            {
+                throw new ArgumentException(StringResources.GetString8());
             }
 
             if (repetition < 1)

@@ -352,9 +352,9 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             var num22 = -1;
             var list = new List<Point>();
             num22 = mSuctionSampleCount;
-            // The recovery scan runs from the On end to the last sample, covering every later
-            // cycle as well as the first rest phase.
-            while (num22 < mMeasurementTimeSpanOfTimesSeconds)
+            // The recovery scan runs from the On end to the end of the first rest phase, so later
+            // cycles cannot match the recovery line.
+            while (num22 < mMeasurementTimeSpanOfTimesSeconds && num22 <= mSuctionSampleCount + mClearSampleCount)
             {
                 var depth = mCurveDepthTimeArray[1][num22];
                 var timeSec = mCurveDepthTimeArray[0][num22];
@@ -377,8 +377,8 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             // X is the latest matching time and Y the lowest matching depth, each taken
             // independently.
             IP_Recovery = new Point(list.Max((Point x) => x.X), list.Min((Point y) => y.Y));
-            // AreaB0 is built from the same On-end depth and On sample count as AreaA0.
-            AreaB0 = mCurveDepthTimeArray[1][mSuctionSampleCount] * mSuctionSampleCount /
+            // AreaB0 is the On-end depth times the Off duration, the recovery rectangle.
+            AreaB0 = mCurveDepthTimeArray[1][mSuctionSampleCount] * mClearSampleCount /
                 100.0;
             if (Cutometer.IsDebugEnabled())
             {
@@ -545,16 +545,14 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         /// </summary>
         public QParameters(double[][] curve, int repetition, int onTime, int offTime)
         {
-            // The row lengths are compared before the row count is checked, so a single-row curve
-            // throws IndexOutOfRangeException.
-            if (curve[0].Length != curve[1].Length)
-            {
-                throw new ArgumentException(StringResources.GetString8());
-            }
-
             if (curve.Length != 2)
             {
                 throw new ArgumentException(StringResources.GetString9());
+            }
+
+            if (curve[0].Length != curve[1].Length)
+            {
+                throw new ArgumentException(StringResources.GetString8());
             }
 
             mCurveDepthTimeArray = curve;

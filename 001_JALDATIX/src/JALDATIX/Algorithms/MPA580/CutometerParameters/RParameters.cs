@@ -183,6 +183,7 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             ParamR7 = null;
             ParamR8 = null;
             ParamR9 = null;
+            ParamR10 = null;
         }
 
         /// <summary>
@@ -299,11 +300,11 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         internal void ComputeWithRecovery()
         {
             this.SetParameterAsNull();
-            // This overwrites the stored offTime with onTime. Every later Compute call on this
-            // instance then uses the changed off time.
-            offTime = onTime;
+            // Mode 2's rest lasts as long as its On phase (as in FParameters.Mode2CTPlus), so this
+            // call uses onTime as its off time. The stored offTime stays as given.
+            var offTime = onTime;
             var Coline_Inflection = Cutometer.GetDepthAt((double)this.onTime);
-            var Recovery_Inflection = Cutometer.GetDepthAt(this.onTime + this.offTime);
+            var Recovery_Inflection = Cutometer.GetDepthAt(this.onTime + offTime);
             this.ParamR0 = Math.Round(Coline_Inflection, roundDigit);
             this.ParamR1 = Math.Round(Recovery_Inflection, roundDigit);
             if (Coline_Inflection > 0)
