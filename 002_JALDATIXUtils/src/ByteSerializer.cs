@@ -14,7 +14,7 @@ namespace JALDATIX.Utils
             using (MemoryStream ms = new MemoryStream())
             {
                 bf.Serialize(ms, data);
-                return ms.GetBuffer();
+                return ms.ToArray();
             }
         }
 

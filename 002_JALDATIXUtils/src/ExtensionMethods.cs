@@ -58,6 +58,7 @@ namespace JALDATIX.Utils
             catch (Exception Exc)
             {
                 Console.WriteLine(Exc.Message);
+                throw;
             }
             return table;
         }

@@ -23,7 +23,7 @@ namespace JALDATIX.Utils
 
             System.Runtime.Serialization.IFormatter serializer = new BinaryFormatter();
 
-            using (Stream stream = new FileStream(FilePath, FileMode.Open))
+            using (Stream stream = new FileStream(FilePath, FileMode.Open, FileAccess.Read))
             {
                 data = (T)serializer.Deserialize(stream);
             }

@@ -16,7 +16,7 @@ namespace JALDATIX.Utils
         /// <param name="x">Vector of numbers</param>
         static public void QuickSort(ref double[] x)
         {
-            QuickSortRange(x, 0, x.Length - 1);
+            if (x.Length > 0) QuickSortRange(x, 0, x.Length - 1);
         }
         /// <summary>
         /// Вспомогательная рекурсивная функция для сортировки вектора по алгоритму быстрой сортировки

@@ -212,6 +212,7 @@ namespace JALDATIX.Utils
                 Marshal.Copy(srcData, 0, dstBmpData.Scan0, srcData.Length);
                 /*Отпускаем информацию*/
                 dst.UnlockBits(dstBmpData);
+                if ((src.PixelFormat & PixelFormat.Indexed) != 0) { dst.Palette = src.Palette; }
                 if (src != null) { src.Dispose(); src = null; }
                 /*Возвращаем результат*/
                 return dst;

@@ -33,7 +33,7 @@ namespace JALDATIX.Utils
         {
             T Data = default(T);
             XmlSerializer x = new XmlSerializer(typeof(T));
-            using (Stream FileStream = new FileStream(FilePath, FileMode.Open))
+            using (Stream FileStream = new FileStream(FilePath, FileMode.Open, FileAccess.Read))
             {
                 Data = (T)x.Deserialize(FileStream);
             }

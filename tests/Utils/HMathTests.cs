@@ -14,6 +14,9 @@ namespace Tests.Utils
             HMath.QuickSort(ref x);
             Assert.Equal(new double[] { 1, 2, 3, 6 }, x);
             Assert.True(HMath.IsSorted(x));
+            double[] none = { };
+            HMath.QuickSort(ref none);
+            Assert.Empty(none);
             Assert.Equal(3, HMath.Mean(x));
             // values 1 and 3 with probability 0.5 each: E[x^2] = 5, E[x] = 2, sd = 1
             Assert.Equal(1, HMath.StdDev(new List<double> { 1, 3 }, 0.5), 12);

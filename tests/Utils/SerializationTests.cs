@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using JALDATIX.Utils;
 using Xunit;
 
@@ -36,6 +37,29 @@ namespace Tests.Utils
                 File.Delete(path);
             }
             Assert.Equal(new[] { 1.5, -2 }, ByteSerializer.Deserialize<double[]>(ByteSerializer.Serialize(new[] { 1.5, -2 })));
+            // the bytes hold the serialized object and nothing after it
+            var bytes = new MemoryStream(ByteSerializer.Serialize("probe"));
+            new BinaryFormatter().Deserialize(bytes);
+            Assert.Equal(bytes.Length, bytes.Position);
+        }
+
+        [Fact]
+        public void DeserializesAFileOthersHoldOpenForReading()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                new XmlSerialization().Serialize(new Item { Name = "x" }, path);
+                using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    Assert.Equal("x", new XmlSerialization().Deserialize<Item>(path).Name);
+                FileSerialization.Serialize(new Item { Name = "y" }, path);
+                using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    Assert.Equal("y", FileSerialization.Deserialize<Item>(path).Name);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using JALDATIX.Utils;
@@ -48,6 +49,28 @@ namespace Tests.Utils
                     Color c = back.GetPixel(2, 1);
                     Assert.Equal(new[] { 10, 20, 30 }, new int[] { c.R, c.G, c.B });
                 }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void IndexedBitmapLoadedKeepsItsPalette()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                using (var bmp = new Bitmap(2, 1, PixelFormat.Format8bppIndexed))
+                {
+                    ColorPalette pal = bmp.Palette;
+                    pal.Entries[0] = Color.FromArgb(255, 200, 10, 20);
+                    bmp.Palette = pal;
+                    bmp.Save(path, ImageFormat.Bmp);
+                }
+                using (Bitmap back = Helper.GetBmpFromFile(path))
+                    Assert.Equal(Color.FromArgb(255, 200, 10, 20).ToArgb(), back.GetPixel(0, 0).ToArgb());
             }
             finally
             {
