@@ -1,3 +1,4 @@
+using System.Linq;
 using AldeNo;
 using MathNet.Numerics.LinearAlgebra;
 using Xunit;
@@ -40,11 +41,22 @@ namespace Tests.AldeNo
         }
 
         [Fact]
+        public void RobustPolyFitMapsBackOtherDegrees()
+        {
+            // y = 1 + x^3 +- 0.1 as a cubic, all points kept; y = 1, 2, 3 as a constant (their mean)
+            double[] x = { 0, 1, 2, 3, 4, 5, 6, 7 }, y = x.Select(v => 1 + v * v * v + (v % 2 == 0 ? 0.1 : -0.1)).ToArray();
+            HuberKEstimator.RobustPolyFit(x, y, 3, out _, out double[] p, out _, out _);
+            Assert.Equal(MathNet.Numerics.Fit.Polynomial(x, y, 3).Select(c => System.Math.Round(c, 9)), p.Select(c => System.Math.Round(c, 9)));
+            HuberKEstimator.RobustPolyFit(new double[] { 0, 1, 2 }, new double[] { 1, 2, 3 }, 0, out _, out p, out _, out _);
+            Assert.Equal(2, p.Single(), 9);
+        }
+
+        [Fact]
         public void RobustPolyFitWithNoPointsGivesNaN()
         {
             HuberKEstimator.RobustPolyFit(new double[0], new double[0], 2, out bool[] valid, out double[] p, out double sigma, out double[] residuals);
             Assert.True(double.IsNaN(sigma));
-            Assert.Equal(2, p.Length);
+            Assert.Equal(3, p.Length);
             Assert.True(double.IsNaN(p[0]));
         }
     }

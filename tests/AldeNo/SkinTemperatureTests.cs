@@ -21,6 +21,15 @@ namespace Tests.AldeNo
         }
 
         [Fact]
+        public void UpsideErrorIsAboveAndDownsideBelowTheTarget()
+        {
+            double[] t = Enumerable.Range(1, 20).Select(i => 3.0 * i).ToArray();
+            var p = new PredictSkinTemperature(t, t.Select(Reading).ToArray());
+            Assert.All(new[] { p.T1Err1, p.T1Err1_1, p.T1Err1_2, p.T1Err1_3 }, e => Assert.True(e.Single() > 0));
+            Assert.All(new[] { p.T1Err2, p.T1Err2_1, p.T1Err2_2, p.T1Err2_3 }, e => Assert.True(e.Single() < 0));
+        }
+
+        [Fact]
         public void StreamingKeepsOnlyTheWindow()
         {
             var p = new PredictSkinTemperature(tau: 0.02, tMax: 30);

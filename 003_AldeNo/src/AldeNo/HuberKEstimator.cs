@@ -304,9 +304,8 @@ namespace AldeNo
                         validFinal[i] = false;
                     }
                     SigmaRes = Double.NaN;
-                    // This NaN array has degree entries, one fewer than a fitted p, which has
-                    // degree + 1.
-                    p = new double[degree];
+                    // This NaN array has degree + 1 entries, as a fitted p has.
+                    p = new double[degree + 1];
                     for (int i = 0; i < p.Length; i++)
                     {
                         p[i] = Double.NaN;
@@ -352,7 +351,8 @@ namespace AldeNo
 
                 // Undo above and compute 'p' for polyfit
                 p = new double[degree + 1];
-                // Only degrees 1 and 2 are mapped back; any other degree leaves p as all zeros.
+                // Degrees 1 and 2 are mapped back in closed form; any other degree by Horner's
+                // scheme in u = (x - scale)/width.
                 if (degree == 2)
                 {
                     // Converts coefficients of the normalised variable u = (x - scale)/width back
@@ -365,6 +365,19 @@ namespace AldeNo
                 {
                     p[1] = (coeffsTemp[1]) * nScale / width;
                     p[0] = ((coeffsTemp[0]*width - coeffsTemp[1]*scale)*nScale + width * offset)/width;
+                }
+                else
+                {
+                    p[0] = coeffsTemp[degree] * nScale;
+                    for (int k = degree - 1; k >= 0; k--)
+                    {
+                        for (int i = degree; i > 0; i--)
+                        {
+                            p[i] = (p[i - 1] - scale * p[i]) / width;
+                        }
+                        p[0] = coeffsTemp[k] * nScale - scale * p[0] / width;
+                    }
+                    p[0] += offset;
                 }
 
 

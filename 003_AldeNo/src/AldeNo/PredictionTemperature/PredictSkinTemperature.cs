@@ -451,14 +451,13 @@ namespace AldeNo.PredictionTemperature
                 Ti(Params.Item1, Params.Item2, index[1])
             };
 
-            // Lower bound: the first valid point moves down by 3*RMS and the last moves up by
-            // 3*RMS. The refit curve is then flatter, with a lower target. The upper bound mirrors
-            // this.
-            var tempLb = new[] { temp[0] - tempResidue * 3, temp[1] + tempResidue * 3 };
+            // Lower bound: the first valid point moves up by 3*RMS and the last moves down by
+            // 3*RMS. The refit curve then has a lower target. The upper bound mirrors this.
+            var tempLb = new[] { temp[0] + tempResidue * 3, temp[1] - tempResidue * 3 };
 
             var dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], 0.02);
 
-            var tempUb = new[] { temp[0] + tempResidue * 3, temp[1] - tempResidue * 3 };
+            var tempUb = new[] { temp[0] - tempResidue * 3, temp[1] + tempResidue * 3 };
 
             var dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], 0.02);
 
@@ -504,11 +503,11 @@ namespace AldeNo.PredictionTemperature
             };
 
 
-            tempLb = new[] { temp[0] - tempResidue * 3, temp[1] + tempResidue * 3 };
+            tempLb = new[] { temp[0] + tempResidue * 3, temp[1] - tempResidue * 3 };
 
             dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], 0.0165371258475277);
 
-            tempUb = new[] { temp[0] + tempResidue * 3, temp[1] - tempResidue * 3 };
+            tempUb = new[] { temp[0] - tempResidue * 3, temp[1] + tempResidue * 3 };
 
             dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], 0.0165371258475277);
 
@@ -546,11 +545,11 @@ namespace AldeNo.PredictionTemperature
             };
 
 
-            tempLb = new[] { temp[0] - tempResidue * 3, temp[1] + tempResidue * 3 };
+            tempLb = new[] { temp[0] + tempResidue * 3, temp[1] - tempResidue * 3 };
 
             dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], 0.015384615384615385);
 
-            tempUb = new[] { temp[0] + tempResidue * 3, temp[1] - tempResidue * 3 };
+            tempUb = new[] { temp[0] - tempResidue * 3, temp[1] + tempResidue * 3 };
 
             dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], 0.015384615384615385);
 
@@ -588,11 +587,11 @@ namespace AldeNo.PredictionTemperature
             };
 
 
-            tempLb = new[] { temp[0] - tempResidue * 3, temp[1] + tempResidue * 3 };
+            tempLb = new[] { temp[0] + tempResidue * 3, temp[1] - tempResidue * 3 };
 
             dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], 0.014285714285714285);
 
-            tempUb = new[] { temp[0] + tempResidue * 3, temp[1] - tempResidue * 3 };
+            tempUb = new[] { temp[0] - tempResidue * 3, temp[1] + tempResidue * 3 };
 
             dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], 0.014285714285714285);
 

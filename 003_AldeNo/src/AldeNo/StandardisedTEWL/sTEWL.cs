@@ -99,9 +99,8 @@ namespace AldeNo.StandardisedTEWL
         {
             var a = 7.5;
             var b = Math.Log10(VaporPressureH2O(T,rH) / 6.1078);
-            // Inverts the Magnus formula from the vapor pressure, but uses 237.5 where
-            // VaporPressureH2O uses 237.3.
-            return 237.5 * b / (a - b);
+            // Inverts the Magnus formula from the vapor pressure, with VaporPressureH2O's 237.3.
+            return 237.3 * b / (a - b);
         }
 
         /// <summary>
