@@ -18,20 +18,24 @@ namespace Tests.Device
 
         // J5: Cutometer (type 4) and AirControl (type 12) polled with StartPolling. The baseline
         // readings are skipped (state 00), 1000, then 2125 repeating: (1000 + 8 * 2125) / 9 / 1000
-        // = 2. Frames: B3, ms lo/hi, pressure/2, state, stretch lo/hi; B4 ends the run.
+        // = 2. Frames: B3, ms lo/hi, pressure/2, state, stretch lo/hi; B4 ends the run; a stray
+        // byte between frames is passed over. No baseline reading OK (state 00) fails the run.
         [Theory]
-        [InlineData("02 00 00", "B3 64 00 64 04 DC 05 B3 C8 00 96 04 C4 09 B4 00", "Cuto Start 2|Cuto 100 200 1.5|Cuto 200 300 2.5|Cuto End")]
-        [InlineData("02 00 00", "B3 64 00 64 04 FF FF B3 C8 00 96 04 C4 09 B4 00", "Cuto Start 2|Cuto Failure")]
-        [InlineData("02 40 00", "B4 00", "Error 10")]
-        public void StartPolling_ReedSwitchChange_RunsSuctionMeasurement(string cutoSelect, string frames, string expected)
+        [InlineData("02 00 00", "04", "B3 64 00 64 04 DC 05 B3 C8 00 96 04 C4 09 B4 00", "Cuto Start 2|Cuto 100 200 1.5|Cuto 200 300 2.5|Cuto End")]
+        [InlineData("02 00 00", "04", "B3 64 00 64 04 DC 05 00 B3 C8 00 96 04 C4 09 B4 00", "Cuto Start 2|Cuto 100 200 1.5|Cuto 200 300 2.5|Cuto End")]
+        [InlineData("02 00 00", "04", "B3 64 00 64 04 FF FF B3 C8 00 96 04 C4 09 B4 00", "Cuto Start 2|Cuto Failure")]
+        [InlineData("02 00 00", "00", "B4 00", "Cuto Failure")]
+        [InlineData("02 40 00", "04", "B4 00", "Error 10")]
+        public void StartPolling_ReedSwitchChange_RunsSuctionMeasurement(string cutoSelect, string state, string frames, string expected)
         {
             Run($@"
 probe 4 04000001 10
 select {cutoSelect}
 B2 = 00
 B3 = 00 00 00
-B3 = 04 E8 03
-B3 = 04 4D 08
+B3 = {state} E8 03
+B3 = {state} 4D 08
+B4 =
 B6 = 0A
 B6 = 0B
 probe 12 0C000001 10
@@ -71,11 +75,14 @@ B1 = 04 C8 00", m =>
         // 200 below the 300 asked, opens a valve until it reads 300. The CutoDual run: baseline
         // (1000 + 9 * 2000) / 10 / 1000 = 1.9; frames B3, test mode lo/hi, repeats (sent doubled),
         // state, pressure lo/hi (/1000; test mode 0 gives the baseline), 0xFFFF marks failure.
-        // Close vents the box from 300 to 0.
+        // Close vents the box from 300 to 0. A stray byte between frames is passed over; no
+        // baseline reading OK (state 00) fails the run.
         [Theory]
-        [InlineData("B3 01 00 02 04 DC 05 B3 00 00 03 04 00 00 B4 00", "Cuto Start 1.9|Cuto 1 4 1.5|Cuto 0 6 1.9|Cuto End")]
-        [InlineData("B3 01 00 02 04 FF FF B3 00 00 03 04 00 00 B4 00", "Cuto Start 1.9|Cuto Failure")]
-        public void StartMPACTPolling_CutoDualThroughAirBox(string frames, string expected)
+        [InlineData("04", "B3 01 00 02 04 DC 05 B3 00 00 03 04 00 00 B4 00", "Cuto Start 1.9|Cuto 1 4 1.5|Cuto 0 6 1.9|Cuto End")]
+        [InlineData("04", "B3 01 00 02 04 DC 05 00 B3 00 00 03 04 00 00 B4 00", "Cuto Start 1.9|Cuto 1 4 1.5|Cuto 0 6 1.9|Cuto End")]
+        [InlineData("04", "B3 01 00 02 04 FF FF B3 00 00 03 04 00 00 B4 00", "Cuto Start 1.9|Cuto Failure")]
+        [InlineData("00", "B4 00", "Cuto Failure")]
+        public void StartMPACTPolling_CutoDualThroughAirBox(string state, string frames, string expected)
         {
             var mpa = Run($@"
 probe 4 04000001 22
@@ -84,8 +91,9 @@ B8 = 00 00 00 55 E8 07 03 0F 0A 14 1E
 B1 = 04 E8 03
 B0 = 00
 B2 = 00
-B3 = 04 E8 03
-B3 = 04 D0 07
+B3 = {state} E8 03
+B3 = {state} D0 07
+B4 =
 probe 17 11000001 10
 select 04
 B1 = 00 64

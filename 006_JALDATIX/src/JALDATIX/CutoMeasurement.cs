@@ -76,8 +76,17 @@ namespace JALDATIX
                     return;
                 }
             }
+            // If no reading qualified, auto mode is reset, a Failure event is raised and the method
+            // returns.
+            if (list.Count == 0)
+            {
+                cutometer.ResetAutoMode();
+                if (broadcast != null)
+                    broadcast.RaiseCutoMeasurement(new CutometerMeasurementEventArgs() {step = CutometerMeasurementEventArgs.StepType.Failure});
+                return;
+            }
             // Readings arrive scaled by 1000; for example, 1500 and 2500 average to 2000 and give
-            // 2.0. If no reading qualified, Average throws on the empty list.
+            // 2.0.
             double offset = list.Average()/1000.0;
             if (broadcast != null)
                 broadcast.RaiseCutoMeasurement(new CutometerMeasurementEventArgs(offset));
@@ -134,6 +143,8 @@ namespace JALDATIX
                         if (this.broadcast != null & proceed)
                             this.broadcast.RaiseCutoMeasurement(new CutometerMeasurementEventArgs() { step = CutometerMeasurementEventArgs.StepType.End, buffer = source });
                     }
+                    else if (num1 != 179 && num1 != 180) // neither header: skipped
+                        queue.Dequeue();
                 }
             }
         }

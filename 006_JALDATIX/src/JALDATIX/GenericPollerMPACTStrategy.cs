@@ -142,7 +142,7 @@ namespace JALDATIX
                         timerCutDual.Stop();
                     }
 
-                    if (this.isActive)
+                    if (this.IsActive)
                     {
                         this.IsActive = false;
                         this.isActive = false;
@@ -150,14 +150,14 @@ namespace JALDATIX
                 }
                 else
                 {
-                    // A null selection only raises an error and does not stop execution. Selecting
-                    // the probe further down would then throw.
+                    // A null selection raises an error and returns.
                     if (selectedCutometer == null)
                     {
                         if(broadcast != null)
                         {
                             broadcast.RaiseCutoDualError(null, new CutoDualError(CutoDualErrorCode.NoCutoSelected, ResourceStrings.Text118()));
                         }
+                        return;
                     }
                     if (!IsActive)
                     {
@@ -427,7 +427,7 @@ namespace JALDATIX
             activeCutometerForAutoMode.SetAutoMode();
 
             // Ten reads give the baseline. Reads that are neither OK nor in error are dropped, so
-            // fewer than ten may be averaged, and Average throws if none were kept.
+            // fewer than ten may be averaged; if none were kept, the run fails.
             int averageCount = 10;
             List<double> measurements = new List<double>();
             for (int i = 0; i < averageCount; i++)
@@ -449,6 +449,13 @@ namespace JALDATIX
                     return;
                 }
             }
+            if (measurements.Count == 0)
+            {
+                activeCutometerForAutoMode.ResetAutoMode();
+                if(broadcast != null) broadcast.RaiseCutoMeasurement(new CutometerMeasurementEventArgs() { step = CutometerMeasurementEventArgs.StepType.Failure, Probe = activeCutometerForAutoMode });
+                IsCutoDualAutoModusActiv = false;
+                return;
+            }
             // Raw values are divided by 1000. For example, an average of 1250 becomes 1.25.
             double averageDisplacmentValue = measurements.Average() / 1000.0;
 
@@ -465,6 +472,9 @@ namespace JALDATIX
                 if(broadcast != null)
                     broadcast.RaiseProbeError(airbox, probeError);
 
+                activeCutometerForAutoMode.SelectProbe();
+                activeCutometerForAutoMode.ResetAutoMode();
+                IsCutoDualAutoModusActiv = false;
                 return;
             }
 
@@ -478,7 +488,7 @@ namespace JALDATIX
             var REC_BUFFER = new Queue<byte>();
 
             // Reassembles frames from a byte queue. There is no timeout, so the loop only exits
-            // when a valve-state frame arrives.
+            // when a valve-state frame arrives. A byte that matches neither header is skipped.
             while (run)
             {
                 byte[] buffer = ckPort.ReadExisting();
@@ -488,8 +498,6 @@ namespace JALDATIX
                     Util.EnqueueRange(REC_BUFFER, buffer);
                 }
                 
-                // A header byte that matches neither frame type is never dequeued. It then blocks
-                // the queue for good, and the loop spins.
                 if (REC_BUFFER.Count > 0)
                 {
                     byte headerByte = REC_BUFFER.First();
@@ -555,6 +563,10 @@ namespace JALDATIX
                                 Probe = activeCutometerForAutoMode
                             });
                         }
+                    }
+                    else if (headerByte != AirBoxCmd.SetPressureCommand && headerByte != AirBoxCmd.ValveStateCommand)
+                    {
+                        REC_BUFFER.Dequeue();
                     }
                 }
             }
@@ -1037,9 +1049,9 @@ namespace JALDATIX
                         broadcast.RaiseContinuousMeasurementEnded(MD.Probe);
                     }
 
-                    // Once this flag is true, only the value read during a measurement sets it
-                    // back to false. It stays true through polls without a reading.
-                    MD.LastReedswitchStateActive = MD.LastReedswitchStateActive || PS.isReedswitchActiv;
+                    // A measuring poll keeps the switch state the last reading gave, or this
+                    // select's if pressed; a poll without a measurement takes the select's state.
+                    MD.LastReedswitchStateActive = isLastMeasurementStarted && MD.LastReedswitchStateActive || PS.isReedswitchActiv;
                     MD.LastMeasurementStarted = isLastMeasurementStarted;
                 }
             }
