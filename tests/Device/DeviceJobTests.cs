@@ -33,6 +33,19 @@ namespace Tests.Device
         }
 
         [Fact]
+        public void ProbeCommand_AfterClose_FailsInsteadOfHanging()
+        {
+            using var sim = new SimulatedMpa(new[] { "probe 1 00000001 10", "select 00" });
+            var probe = sim.Mpa.ProbeList[0];
+            sim.Mpa.Close();
+
+            var select = System.Threading.Tasks.Task.Run(() => probe.SelectProbe());
+
+            var ex = Assert.Throws<AggregateException>(() => select.Wait(10000));
+            Assert.StartsWith(ResourceStrings.Text031(), ex.InnerException.Message);
+        }
+
+        [Fact]
         public void DetectProbes_AdapterWithoutProbes_GivesEmptyList()
         {
             using var sim = new SimulatedMpa(new[] { "# no probes" });

@@ -71,20 +71,17 @@ namespace JALDATIX
         internal void SubScribeNotificationEvent(EventHandler<CriticalDeviceMessageEventArgs> handler) => this.CriticalDeviceMessage += handler;
 
         /// <summary>
-        /// Every Raise method checks the handler for null, so raising with no subscribers does
-        /// nothing. The handler is read twice, so an unsubscribe between the check and the call can
-        /// leave it null.
+        /// Every Raise method reads the handler once and calls it only when it is set, so raising
+        /// with no subscribers does nothing, and an unsubscribe meanwhile cannot make it null.
         /// </summary>
         internal void RaiseSimpleMessage(string b)
         {
-            if (this.SimpleMessage != null)
-                this.SimpleMessage(this, new SimpleMessageEventArgs() {Message = b});
+            this.SimpleMessage?.Invoke(this, new SimpleMessageEventArgs() {Message = b});
         }
 
         internal void RaiseSimpleMessageEx(Probe a, string b)
         {
-            if (this.SimpleMessageEx != null)
-                this.SimpleMessageEx(this, new SimpleMessageExEventArgs(a, b));
+            this.SimpleMessageEx?.Invoke(this, new SimpleMessageExEventArgs(a, b));
         }
 
         /// <summary>
@@ -92,8 +89,7 @@ namespace JALDATIX
         /// </summary>
         internal void RaiseCriticalMessage(Exception ex)
         {
-            if (this.CriticalMessage != null)
-                this.CriticalMessage(this, new CriticalMessageEventArgs() {Ex = ex});
+            this.CriticalMessage?.Invoke(this, new CriticalMessageEventArgs() {Ex = ex});
         }
 
         /// <summary>
@@ -101,14 +97,12 @@ namespace JALDATIX
         /// </summary>
         internal void RaiseCriticalDeviceMessage(DevicePollingStoppedException ex)
         {
-            if (this.CriticalDeviceMessage != null)
-                this.CriticalDeviceMessage(this, new CriticalDeviceMessageEventArgs() {Ex = ex, IsDeviceAvailable = ex.IsDeviceAvailable});
+            this.CriticalDeviceMessage?.Invoke(this, new CriticalDeviceMessageEventArgs() {Ex = ex, IsDeviceAvailable = ex.IsDeviceAvailable});
         }
 
         internal void RaiseProbeMeasurement(Probe probe, ProbeMeasureValue measureValue)
         {
-            if (this.ProbeMeasurement != null)
-                this.ProbeMeasurement(this, new SimpleProbeMeasureValueEventArgs(probe, measureValue));
+            this.ProbeMeasurement?.Invoke(this, new SimpleProbeMeasureValueEventArgs(probe, measureValue));
         }
 
         /// <summary>
@@ -116,20 +110,17 @@ namespace JALDATIX
         /// </summary>
         internal void RaiseContinuousMeasurementEnded(Probe probe)
         {
-            if (this.ContinuousMeasurementEnded != null)
-                this.ContinuousMeasurementEnded(this, new SimpleProbeMeasureValueEventArgs(probe, null));
+            this.ContinuousMeasurementEnded?.Invoke(this, new SimpleProbeMeasureValueEventArgs(probe, null));
         }
 
         internal void RaiseProbeError(Probe probe, ProbeError error)
         {
-            if (this.ProbeError != null)
-                this.ProbeError(this, new ProbeErrorEventArgs(probe, error));
+            this.ProbeError?.Invoke(this, new ProbeErrorEventArgs(probe, error));
         }
 
         internal void RaiseCutoDualError(Probe probe, CutoDualError dualError)
         {
-            if (this.CutoDualError != null)
-                this.CutoDualError(this, new CutoDualErrorEventArgs(probe, dualError));
+            this.CutoDualError?.Invoke(this, new CutoDualErrorEventArgs(probe, dualError));
         }
 
         /// <summary>
@@ -138,38 +129,32 @@ namespace JALDATIX
         /// </summary>
         internal void RaiseCutoMeasurement(CutometerMeasurementEventArgs eventArgs)
         {
-            if (this.CutoMeasurement != null)
-                this.CutoMeasurement(this, eventArgs);
+            this.CutoMeasurement?.Invoke(this, eventArgs);
         }
 
         internal void RaiseAirBoxMeasurement(AirBoxMeasurementEventArgs eventArgs)
         {
-            if (this.AirBoxMeasurement != null)
-                this.AirBoxMeasurement(this, eventArgs);
+            this.AirBoxMeasurement?.Invoke(this, eventArgs);
         }
 
         internal void RaiseSebumMeasurement(SebumMeasurementEventArgs eventArgs)
         {
-            if (this.SebumMeasurement != null)
-                this.SebumMeasurement(this, eventArgs);
+            this.SebumMeasurement?.Invoke(this, eventArgs);
         }
 
         internal void RaiseMeibometerMeasurement(MeibometerMeasurementEventArgs eventArgs)
         {
-            if (this.MeibometerMeasurement != null)
-                this.MeibometerMeasurement(this, eventArgs);
+            this.MeibometerMeasurement?.Invoke(this, eventArgs);
         }
 
         internal void RaiseDeviceConnected(DeviceNotificationEventArgs eventArgs)
         {
-            if (this.DeviceConnected != null)
-                this.DeviceConnected(this, eventArgs);
+            this.DeviceConnected?.Invoke(this, eventArgs);
         }
 
         internal void RaiseDeviceDisconnected(DeviceNotificationEventArgs obj)
         {
-            if (this.DeviceDisconnected != null)
-                this.DeviceDisconnected(this, obj);
+            this.DeviceDisconnected?.Invoke(this, obj);
         }
     }
 }

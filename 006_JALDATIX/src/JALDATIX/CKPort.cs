@@ -238,6 +238,7 @@ namespace JALDATIX
                 }
                 catch (Exception ex)
                 {
+                    _port.Close();
                     throw new Exception(ex.Message);
                 }
             }
@@ -343,13 +344,15 @@ namespace JALDATIX
         {
             if (UseFtdi)
             {
-                // Each of these loops retries until the driver reports OK, with no limit; a driver
-                // that keeps failing blocks this thread.
+                // Each of these loops retries until the driver reports OK, for at most the command
+                // timeout together; a converter still failing then (closed or unplugged) is left
+                // for the command's write to report.
+                var retryUntil = DateTime.UtcNow.AddSeconds(TIMEOUT_S);
                 do
                 {   // Stop the receive task
                     _ftStatus = _portFTDI.StopInTask();
                 }
-                while (_ftStatus != FTD2XX_NET.FTDI.FT_STATUS.FT_OK);
+                while (_ftStatus != FTD2XX_NET.FTDI.FT_STATUS.FT_OK && DateTime.UtcNow < retryUntil);
 
                 // A mask of 3 purges both the receive and transmit buffers.
                 _ftStatus = _portFTDI.Purge((uint)3);
@@ -358,7 +361,7 @@ namespace JALDATIX
                 {
                     _ftStatus = _portFTDI.RestartInTask();
                 }
-                while (_ftStatus != FTD2XX_NET.FTDI.FT_STATUS.FT_OK);
+                while (_ftStatus != FTD2XX_NET.FTDI.FT_STATUS.FT_OK && DateTime.UtcNow < retryUntil);
 
                 // Every clear also resets the latency timer to 2 ms.
                 _portFTDI.SetLatency((byte)2);
@@ -476,7 +479,7 @@ namespace JALDATIX
                     // Reads only what arrived by now. Without the 500 ms DTR wait, which happens
                     // only the first time, this is often empty.
                     var data = new byte[_port.BytesToRead];
-                    _port.Read(data, 0, _port.BytesToRead);
+                    _port.Read(data, 0, data.Length);
                     fistResponse = Encoding.ASCII.GetString(data);
                     if (fistResponse.Contains(ResourceStrings.Text037()))
                     {

@@ -157,18 +157,19 @@ namespace JALDATIX
         public MPA CreateAndInitMPA(string port)
         {
             // Any exception is swallowed so one failing port does not stop the scan; the method
-            // then returns null.
+            // then closes the port and returns null.
+            MPA mpa = null;
             try
             {
                 Console.WriteLine(ResourceStrings.Text068(), port);
-                var mpa = new MPA(port, broadcast);                mpa.Open(false);
+                mpa = new MPA(port, broadcast);                mpa.Open(false);
                 mpa.DetectProbes();
 
                 // A port that opened but has no probes is closed before moving on.
                 if (mpa.ProbeList.Any()) return mpa;
                 mpa.Close();
             }
-            catch { }
+            catch { try { mpa?.Close(); } catch { } }
             return null;
         }
 
@@ -304,9 +305,7 @@ namespace JALDATIX
             if (typeId == 54) return new InvitroTewameter(port, typeId, ResourceStrings.Text087(), serialNumber, version, address);
             if (typeId == 60) return new TewameterProviskin(port, typeId, ResourceStrings.Text088(), serialNumber, version, address);
             if (typeId == 46 || typeId == 8) return new Colormeter(port, typeId, ResourceStrings.Text079(), serialNumber, version, address);
-            // In this mode id 71 builds a Colormeter, not a ColorimeterFlex, so the error-code
-            // version check in Probe never passes for it.
-            if (typeId == 71) return new Colormeter(port, typeId, ResourceStrings.Text090(), serialNumber, version, address);
+            if (typeId == 71) return new ColorimeterFlex(port, typeId, ResourceStrings.Text090(), serialNumber, version, address);
             if (typeId == 52) return new Indentometer(port, typeId, ResourceStrings.Text091(), serialNumber, version, address);
             if (typeId == 65) return new Indentometer(port, typeId, ResourceStrings.Text091(), serialNumber, version, address);
             if (typeId == 66) return new Indentometer(port, typeId, ResourceStrings.Text091(), serialNumber, version, address);

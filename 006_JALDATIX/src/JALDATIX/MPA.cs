@@ -178,7 +178,7 @@ namespace JALDATIX
             try
             {
                 // Polling stops before the baseline pressure is sought, while the port is still
-                // open (a closed port's ClearBuffers never returns). Errors from both steps are
+                // open (on a closed port each command fails). Errors from both steps are
                 // swallowed, and the port is still closed in finally.
                 this.StopPolling();
                if(this.poll4MPACT != null && this.ckPort != null)

@@ -57,6 +57,11 @@ namespace JALDATIX
 
         Factory mpaFactory;
         Dictionary<string, string> ComPortDictionary;
+        /// <summary>
+        /// Taken by the WMI and alarm handlers, so that they run one at a time on the lists and the
+        /// FTDI handle.
+        /// </summary>
+        private readonly object handlerLock = new object();
 
         FTDI fTDI;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -226,12 +231,12 @@ namespace JALDATIX
                             if (ftStatus == FTDI.FT_STATUS.FT_OK)
                             {
                                 fTDI.GetCOMPort(out string comPort);
+                                // The D2XX handle must be released before the factory opens
+                                // the same device as a COM port, or that open would find it
+                                // busy.
+                                fTDI.Close();
                                 if (!string.IsNullOrEmpty(comPort))
                                 {
-                                    // The D2XX handle must be released before the factory opens
-                                    // the same device as a COM port, or that open would find it
-                                    // busy.
-                                    fTDI.Close();
                                     //  Create a new MPA otherwise.
                                     MPA internalMPA = mpaFactory.CreateAndInitMPA(comPort);
                                     if (internalMPA != null)
@@ -345,11 +350,13 @@ namespace JALDATIX
             if (insertWatcher != null)
             {
                 insertWatcher.Stop();
+                insertWatcher.Dispose();
                 insertWatcher = null;
             }
             if (removeWatcher != null)
             {
                 removeWatcher.Stop();
+                removeWatcher.Dispose();
                 removeWatcher = null;
             }
 
@@ -477,7 +484,9 @@ namespace JALDATIX
         public List<MPA> GetMPAList(bool open = true, bool detect = true)
         {
 
-            // Replaces the list without closing the MPAs that were in it.
+            // Closes the MPAs that were in the list, so that their ports can be found again, and
+            // replaces the list.
+            foreach (var item in MPAs.ToList()) CloseMPA(item);
             MPAs = new List<MPA>();
 
             var mpaList = DiscoverMpas(open, detect);
@@ -547,6 +556,7 @@ namespace JALDATIX
                 var splitter = new string[] { ResourceStrings.Text016() };
                 var devIDArray = devID.Split(splitter, StringSplitOptions.RemoveEmptyEntries);
 
+                lock (handlerLock)
                 if (devIDArray[0] == ResourceStrings.Text017())
                 {
                     var deviceSn = devIDArray[2];
@@ -658,6 +668,7 @@ namespace JALDATIX
         private void OnCriticalDevice_RaisingAlarm(object sender, CriticalDeviceMessageEventArgs e)
         {
             var devicePort = e.Ex.Message;
+            lock (handlerLock)
             if (!string.IsNullOrEmpty(devicePort))
             {
                 var mpa = MPAs.FirstOrDefault(m => m.COMPort == devicePort);
