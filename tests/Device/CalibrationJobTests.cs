@@ -69,6 +69,20 @@ namespace Tests.Device
         }
 
         [Fact]
+        public void TewameterHex_CorruptTEWLTable_LeavesTheStoredZeroOffsets()
+        {
+            // a distance of 2 lies outside -1..1; the probe would take a write of fresh offsets
+            var cal = TMHexBlockTests.Cal();
+            cal.dist[0, 0] = 2;
+            using var sim = new SimulatedMpa(TMHex("B5 0F FF FF = 00 0B 01", "B5 10 11 11 = 00 " + Hex(TMHexBlockTests.Zero().Serialize()),
+                "B5 11 12 13 = 00 9B 00", "B5 11 12 14 = 00 " + Hex(cal.Serialize()), Write(new ProbeZeroTMHex(5, 6)) + " = 00", Grid((r, c) => 0, (r, c) => 0)));
+            var hex = (TewameterHex)Detect(sim);
+
+            Assert.Equal(0.75, hex.ZeroOffsets.Toffs[1, 2]);
+            Assert.True(double.IsNaN(hex.CalData.dist[2, 3]));
+        }
+
+        [Fact]
         public void TewameterHex_ReadMeasureValue_KeepsTheProbesTEWL()
         {
             // T0..T3 filtered temperature and humidity, main temperature, then TEWL 12.5

@@ -154,7 +154,7 @@ B3 = 00", m =>
             Assert.False(cfp.WriteCalibrationDataPending || cfp.IsReadCalibrationDataPending || cfp.IsReadHeadTypePending || friction.SetSpeedPending);
             Assert.True(cfp.IsConeHeadMounted);
             var date = new DateTime(2024, 3, 15, 10, 20, 30);
-            Assert.Equal(date, cfp.LastDateZeroOffsetCheckCalCylinder);
+            Assert.Equal(new DateTime?[] { date, null }, new[] { cfp.LastDateZeroOffsetCheckCalCone, cfp.LastDateZeroOffsetCheckCalCylinder }); // cone date first
             var cal = cfp.CalibrationData;
             Assert.Equal((44u, 16u, 500.0, -1.0, date), (cal.DEC_44, cal.LED_Brightness, cal.Offset_X, cal.ZZ_Factor, cal.LastCalibrationDate.Value));
             var z = cfp.ZeroOffsets;

@@ -54,7 +54,7 @@ namespace Tests.Device
         [InlineData(27, "11", "B1 = 00 D2 04 37 02 59 00", new[] { 12.34, 56.7, 0.89 })] // Glossymeter 1.1, three scaled
         [InlineData(65, "10", "B1 = 00 C4 09", new[] { 0.25 })] // Indentometer: 1/10000
         [InlineData(5, "10", "B1 = 00 80 0C 70 17 C6 11 DC 05 C4 09", new[] { 32, 50, 45.5, 15, 25 })] // Tewameter, rH back capped
-        [InlineData(68, "10", "B1 = 00 E2 04|B1 03 = 00 A8 11 1C 0C 70 17 B8 0B", new[] { 12.5, 45.2, 31, 50, 30 })] // TewameterNano
+        [InlineData(68, "10", "B1 = 00 E2 04|B1 03 = 00 A8 11 1C 0C 70 17 B8 0B", new[] { 12.5, 45.2, 31, 60, 30 })] // TewameterNano, humidity not capped at 50
         [InlineData(41, "10", "B1 = 00 64 00 C8 00 2C 01|B2 = 00 01 00 02 00 03 00 04 00 05 00 06 00 07 00 08 00 09 00 0A 00 0B 00 0C 00",
             new[] { 1, .01, .02, .03, .04, 2, .05, .06, .07, .08, 3, .09, .10, .11, .12 })] // TewameterTriple
         [InlineData(54, "10", "B1 = 00 D2 04|B2 = 00 E8 03 B8 0B 70 17 28 23", new[] { 12.34, 10, 30, 50, 90 })] // InvitroTewameter, temp capped
@@ -82,7 +82,8 @@ namespace Tests.Device
             Assert.Equal(120, value.Length);
             // Sensor i goes to 4 * (i % 6) + i / 6: the 2nd to B1 (4), the 7th to B1... A2 (1), the 24th to D6 (23).
             Assert.Equal(new[] { 0.01, 0.02, 0.07, 0.08, 0.24 }, new[] { 0, 4, 1, 5, 23 }.Select(i => Math.Round(value[i], 6)));
-            Assert.Equal(new[] { 10.00, 10.01, 10.10, 10.48, 10.49 }, new[] { 24, 48, 29, 72, 96 }.Select(i => Math.Round(value[i], 6)));
+            // 24 (T1, rH1) pairs, then 24 (T2, rH2) pairs into the blocks T1, T2, rH1, rH2
+            Assert.Equal(new[] { 10.00, 10.48, 10.10, 10.01, 10.49 }, new[] { 24, 48, 29, 72, 96 }.Select(i => Math.Round(value[i], 6)));
         }
 
         [Theory]

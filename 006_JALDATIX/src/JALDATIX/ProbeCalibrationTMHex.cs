@@ -144,7 +144,7 @@ namespace JALDATIX
                     Array.Copy(data, co, flt, 0, 4);
                     if (!(BitConverter.IsLittleEndian))
                     {
-                        flt.Reverse();
+                        Array.Reverse(flt);
                     }
                     distArr[i, j] = BitConverter.ToSingle(flt, 0);
                     co += 4;

@@ -61,9 +61,8 @@ namespace JALDATIX
 
         private static void DoubleArrayFromBinary(byte[] adata, uint nRows, uint nCols, out double[,] toffs, out double[,] rhoffs, int offs = 0)
         {
-            // The length check does not include the 25 header bytes, so a short buffer can still
-            // fail later in Array.Copy.
-            if (adata.Length < (2 * 4 * nRows * nCols)) throw new TewameterHex.TewameterHexCalibrationCorruptException(ResourceStrings.Text001());
+            // The length check counts the header bytes before offs as well as both arrays.
+            if (adata.Length < offs + (2 * 4 * nRows * nCols)) throw new TewameterHex.TewameterHexCalibrationCorruptException(ResourceStrings.Text001());
             rhoffs = new double[nRows, nCols];
             toffs = new double[nRows, nCols];
 
@@ -83,8 +82,8 @@ namespace JALDATIX
                     Array.Copy(adata, srhoffs, rh, 0, 4);
                     if (!BitConverter.IsLittleEndian)
                     {
-                        b0.Reverse();
-                        rh.Reverse();
+                        Array.Reverse(b0);
+                        Array.Reverse(rh);
                     }
 
                     toffs[i, j] = BitConverter.ToSingle(b0, 0);

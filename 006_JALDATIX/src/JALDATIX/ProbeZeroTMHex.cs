@@ -95,8 +95,8 @@ namespace JALDATIX
                     Array.Copy(data, ro, fy, 0, 4);
                     if (!(BitConverter.IsLittleEndian))
                     {
-                        fx.Reverse();
-                        fy.Reverse();
+                        Array.Reverse(fx);
+                        Array.Reverse(fy);
                     }
                     oX[i, j] = BitConverter.ToSingle(fx, 0);
                     oY[i, j] = BitConverter.ToSingle(fy, 0);

@@ -61,9 +61,8 @@ namespace JALDATIX
 
         private static void BytesToOffsets(byte[] data, uint rows, uint cols, out double[,] Ot, out double[,] OrH, int startIndex = 0)
         {
-            // The check counts only the two matrices of 4 bytes per cell, not the 25-byte header
-            // before them.
-            if(data.Length < 8 * rows * cols)
+            // The check counts the two matrices of 4 bytes per cell and the header before them.
+            if(data.Length < startIndex + 8 * rows * cols)
                 throw new TewameterHexCalibrationCorruptException(ResourceStrings.Text001());
                 
             OrH = new double[rows, cols];
@@ -83,8 +82,8 @@ namespace JALDATIX
                     System.Array.Copy(data, rhIndex, rHBytes, 0, 4);
                     if (!BitConverter.IsLittleEndian)
                     {
-                        tBytes.Reverse();
-                        rHBytes.Reverse();
+                        Array.Reverse(tBytes);
+                        Array.Reverse(rHBytes);
                     }
 
                     Ot[r, c] = BitConverter.ToSingle(tBytes, 0);

@@ -281,10 +281,10 @@ namespace JALDATIX
             {
                 tr[startDestIndex + i + 0 * this.MaxAvailableSensors] = Util.IntFromTwoByte(ret[3 + i * 4], ret[4 + i * 4]) * 0.01;
 
-                tr[startDestIndex + i + 1 * this.MaxAvailableSensors] = Util.IntFromTwoByte(ret[5 + i * 4], ret[6 + i * 4]) * 0.01;
+                tr[startDestIndex + i + 2 * this.MaxAvailableSensors] = Util.IntFromTwoByte(ret[5 + i * 4], ret[6 + i * 4]) * 0.01;
 
                 // The second group of 24 pairs starts 4*24 bytes later and supplies T2 and rH2.
-                tr[startDestIndex + i + 2 * this.MaxAvailableSensors] = Util.IntFromTwoByte(ret[3 + 4 * (i + this.MaxAvailableSensors)],
+                tr[startDestIndex + i + 1 * this.MaxAvailableSensors] = Util.IntFromTwoByte(ret[3 + 4 * (i + this.MaxAvailableSensors)],
                                                                          ret[4 + 4 * (i + this.MaxAvailableSensors)]) * 0.01;
 
 

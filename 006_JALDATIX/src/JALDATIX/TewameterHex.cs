@@ -107,8 +107,8 @@ namespace JALDATIX
 
         /// <summary>
         /// Construction talks to the probe: it reads the version, then tries to load calibration.
-        /// It falls back to writing fresh zero offsets, and finally to an all-NaN calibration table
-        /// sized from a live grid read.
+        /// It falls back to writing fresh zero offsets when the probe holds none, and finally to an
+        /// all-NaN calibration table sized from a live grid read.
         /// </summary>
         internal TewameterHex(CKPort c, Int32 p, String SN, String HW, String FW, byte pos) : base(c, p, SN, HW, FW, pos)
         {
@@ -123,13 +123,14 @@ namespace JALDATIX
             {
                 GetCalibrationData();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 // A read error occurred during calibration!
                 ResetOffsets();
-                // Writes all-zero offsets so the probe holds a readable block before the second
-                // read attempt.
-                WriteCalibrationOffset();
+                // A probe that has never held offsets gets all-zero ones, so it holds a readable
+                // block before the second read attempt; a read error or a corrupt table leaves the
+                // stored offsets as they are.
+                if (ex is TewameterHexNotCalibratedException) WriteCalibrationOffset();
                 // try again
                 try
                 {

@@ -33,8 +33,8 @@ public class TewameterProviskin : GenericSimpleProbe, ISimpleProbe
         var getData = GetPort().DoCommand(0x4, new byte[] { 0xB1 });
         var state = new ProbeState(getData[1]);
         var Wert = Util.IntFromTwoByte(getData[2], getData[3]) / 100.0;
-        // The returned task is not awaited, so this line does not delay the next command.
-        Task.Delay(2);
+        // Waits 2 ms before the next command.
+        Task.Delay(2).Wait();
         // This is a second request, 0xB2, with an expected length of 10. It returns four values of
         // two bytes each, and each is scaled by 1/100.
         var getParamData = GetPort().DoCommand(0x0A, new byte[] { 0xB2 });

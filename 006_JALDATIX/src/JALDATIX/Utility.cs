@@ -311,9 +311,9 @@ namespace JALDATIX
             if (!ProbeState.isError)
             {
                 byte[] dateCone = receivedData.Skip(3).Take(7).ToArray();
-                LastDateZeroOffsetCheckCalCylinder = Util.BytesToDateTime(dateCone, 0);
+                LastDateZeroOffsetCheckCalCone = Util.BytesToDateTime(dateCone, 0);
                 byte[] dateCylinder = receivedData.Skip(10).ToArray();
-                LastDateZeroOffsetCheckCalCone = Util.BytesToDateTime(dateCylinder, 0);
+                LastDateZeroOffsetCheckCalCylinder = Util.BytesToDateTime(dateCylinder, 0);
             }
             return ProbeState;
         }
