@@ -54,7 +54,7 @@ namespace Tests.Device
         [InlineData(27, "11", "B1 = 00 D2 04 37 02 59 00", new[] { 12.34, 56.7, 0.89 })] // Glossymeter 1.1, three scaled
         [InlineData(65, "10", "B1 = 00 C4 09", new[] { 0.25 })] // Indentometer: 1/10000
         [InlineData(5, "10", "B1 = 00 80 0C 70 17 C6 11 DC 05 C4 09", new[] { 32, 50, 45.5, 15, 25 })] // Tewameter, rH back capped
-        [InlineData(68, "10", "B1 = 00 E2 04|B1 03 = 00 A8 11 1C 0C 70 17 B8 0B", new[] { 12.5, 45.2, 31, 60, 30 })] // TewameterNano, humidity not capped at 50
+        [InlineData(68, "10", "B1 = 00 E2 04|B1 03 = 00 A8 11 1C 0C 70 17 B8 0B", new[] { 12.5, 45.2, 31, 50, 30 })] // TewameterNano
         [InlineData(41, "10", "B1 = 00 64 00 C8 00 2C 01|B2 = 00 01 00 02 00 03 00 04 00 05 00 06 00 07 00 08 00 09 00 0A 00 0B 00 0C 00",
             new[] { 1, .01, .02, .03, .04, 2, .05, .06, .07, .08, 3, .09, .10, .11, .12 })] // TewameterTriple
         [InlineData(54, "10", "B1 = 00 D2 04|B2 = 00 E8 03 B8 0B 70 17 28 23", new[] { 12.34, 10, 30, 50, 90 })] // InvitroTewameter, temp capped

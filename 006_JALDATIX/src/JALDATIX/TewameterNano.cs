@@ -53,8 +53,8 @@ namespace JALDATIX
 
             // validity checks
             if (TEWL1 > 650.0) TEWL1 = 0.0;
-            if (RH1 > 100.0) RH1 = 100.0;
-            if (RH2 > 100.0) RH2 = 100.0;
+            if (RH1 > 50.0) RH1 = 50.0;
+            if (RH2 > 50.0) RH2 = 50.0;
             if (T1 > 100.0) T1 = 100.0;
             if (T2 > 100.0) T2 = 100.0;
            
