@@ -95,7 +95,8 @@ namespace Tests.Device
             Assert.Equal(120, value.Length);
             // Sensor i goes to 4 * (i % 6) + i / 6: the 2nd to B1 (4), the 7th to B1... A2 (1), the 24th to D6 (23).
             Assert.Equal(new[] { 0.01, 0.02, 0.07, 0.08, 0.24 }, new[] { 0, 4, 1, 5, 23 }.Select(i => Math.Round(value[i], 6)));
-            Assert.Equal(new[] { 10.00, 10.01, 10.10, 10.48, 10.49 }, new[] { 24, 48, 29, 72, 96 }.Select(i => Math.Round(value[i], 6)));
+            // 24 (T1, rH1) pairs, then 24 (T2, rH2) pairs into the blocks T1, T2, rH1, rH2
+            Assert.Equal(new[] { 10.00, 10.48, 10.10, 10.01, 10.49 }, new[] { 24, 48, 29, 72, 96 }.Select(i => Math.Round(value[i], 6)));
         }
 
         [Theory]
