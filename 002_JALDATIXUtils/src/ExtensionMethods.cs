@@ -10,24 +10,24 @@ namespace JALDATIX.Utils
     {
         public static HashSet<T> FindDuplicates<T>(IEnumerable<T> list, IEqualityComparer<T> comparer)
         {
-            HashSet<T> result = new HashSet<T>(comparer);
-            HashSet<T> itemsFound = new HashSet<T>(comparer);
+            HashSet<T> seen = new HashSet<T>(comparer);
+            HashSet<T> duplicates = new HashSet<T>(comparer);
             foreach (T item in list)
             {
-                // found item in result. It means has duplicates.
-                if (result.Contains(item))
+                // found item in seen. It means has duplicates.
+                if (seen.Contains(item))
                 {
-                    if (!itemsFound.Contains(item))
+                    if (!duplicates.Contains(item))
                     {
-                        itemsFound.Add(item);
+                        duplicates.Add(item);
                     }
                 }
                 else
                 {
-                    result.Add(item);
+                    seen.Add(item);
                 }
             }
-            return itemsFound;
+            return duplicates;
         }
 
         /// <summary>
