@@ -469,26 +469,26 @@ namespace JALDATIX.Utils
             int channels = histogram.GetLength(1);
             expectation = new double[channels];
             stdDeviation = new double[channels];
-            double[] A = new double[channels];
+            double[] totals = new double[channels];
             for (int i = 0; i < channels; i++)
             {
                 for (int j = 0; j < bins; j++)
                 {
-                    A[i] += histogram[j, i];
+                    totals[i] += histogram[j, i];
                 }
             }
             for (int i = 0; i < channels; i++)
             {
                 for (int j = 0; j < bins; j++)
                 {
-                    expectation[i] += 1.0 * j * histogram[j, i] / A[i];
+                    expectation[i] += 1.0 * j * histogram[j, i] / totals[i];
                 }
             }
             for (int i = 0; i < channels; i++)
             {
                 for (int j = 0; j < bins; j++)
                 {
-                    stdDeviation[i] += 1.0 * (j - expectation[i]) * (j - expectation[i]) * 1.0 * histogram[j, i] / A[i];
+                    stdDeviation[i] += 1.0 * (j - expectation[i]) * (j - expectation[i]) * 1.0 * histogram[j, i] / totals[i];
                 }
                 stdDeviation[i] = Math.Sqrt(stdDeviation[i]);
             }
