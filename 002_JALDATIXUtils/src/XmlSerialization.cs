@@ -16,10 +16,10 @@ namespace JALDATIX.Utils
         /// <param name="FilePath">Path of the save file name.</param>
         public void Serialize<T>(T Data, string FilePath) where T : class
         {
-            XmlSerializer x = new XmlSerializer(typeof(T));
-            using (Stream FileStream = new FileStream(FilePath, FileMode.Create, FileAccess.Write, FileShare.None))
+            XmlSerializer serializer = new XmlSerializer(typeof(T));
+            using (Stream stream = new FileStream(FilePath, FileMode.Create, FileAccess.Write, FileShare.None))
             {
-                x.Serialize(FileStream, Data);
+                serializer.Serialize(stream, Data);
             }
         }
 
@@ -32,10 +32,10 @@ namespace JALDATIX.Utils
         public T Deserialize<T>(string FilePath) where T : class
         {
             T Data = default(T);
-            XmlSerializer x = new XmlSerializer(typeof(T));
-            using (Stream FileStream = new FileStream(FilePath, FileMode.Open, FileAccess.Read))
+            XmlSerializer serializer = new XmlSerializer(typeof(T));
+            using (Stream stream = new FileStream(FilePath, FileMode.Open, FileAccess.Read))
             {
-                Data = (T)x.Deserialize(FileStream);
+                Data = (T)serializer.Deserialize(stream);
             }
             return Data;
         }
