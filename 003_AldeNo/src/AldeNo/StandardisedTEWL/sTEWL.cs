@@ -27,8 +27,7 @@ namespace AldeNo.StandardisedTEWL
             var cH2OAirSurface = Rh2Concentration(T_amb, rH_amb);
             // Item1 is the total diffusion resistance in s/m; 3600 scales the flux from per second
             // to per hour.
-            var sTEWL = 3600 / diffresConcentration.Item1 * (cH20Skin - cH2OAirSurface);
-            return sTEWL;
+            return 3600 / diffresConcentration.Item1 * (cH20Skin - cH2OAirSurface);
         }
 
         //func rel_hum2conc
@@ -68,7 +67,6 @@ namespace AldeNo.StandardisedTEWL
 
         public static Tuple<double, double> DiffusionResistanceH2O(double length, double diameter, double T_0, double p = 1013.25)
         {
-            Tuple<double, double>  result = new  Tuple<double, double>(-1.0,-1.0);
             var D_WaterAir = DiffusionCoefficientH2OAir(T_0, p);
             var rDaNormal = length / D_WaterAir; // Normal Diffusion
             // The edge term adds pi*d/8 to the effective diffusion length.
@@ -76,8 +74,7 @@ namespace AldeNo.StandardisedTEWL
             var rDa = rDaNormal + rDaEdge;
             var activeDiameter = length + Math.PI * diameter / 8;
 
-            result = new Tuple<double,double>(rDa, activeDiameter);
-            return result;
+            return new Tuple<double,double>(rDa, activeDiameter);
 
         }
 
