@@ -34,7 +34,7 @@ namespace AldeNo.StandardisedTEWL
         public static double Rh2Concentration(double T, double rH)
         {
             double cH2O;
-            double b = 8.31446261815324, c = 18.016;
+            double gasConstant = 8.31446261815324, molarMassH2O = 18.016;
 
             // Humidity at or below machine epsilon is treated as dry air.
             if (rH < MatlabEps())
@@ -45,7 +45,7 @@ namespace AldeNo.StandardisedTEWL
             {
                 // Ideal gas law: 100 converts mbar to Pa, and 18.016/8.314 is the molar mass of
                 // water over R, with T turned into kelvin.
-                cH2O = ((100 * c) / b) * VaporPressureH2O(T, rH) / (273.15 + T);
+                cH2O = ((100 * molarMassH2O) / gasConstant) * VaporPressureH2O(T, rH) / (273.15 + T);
             }
 
             return cH2O;
