@@ -455,11 +455,11 @@ namespace AldeNo.PredictionTemperature
             // 3*RMS. The refit curve then has a lower target. The upper bound mirrors this.
             var tempLb = new[] { temp[0] + tempResidue * 3, temp[1] - tempResidue * 3 };
 
-            var dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], 0.02);
+            var dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], RateOriginal);
 
             var tempUb = new[] { temp[0] - tempResidue * 3, temp[1] + tempResidue * 3 };
 
-            var dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], 0.02);
+            var dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], RateOriginal);
 
             // At t = 1000 the exponential term is negligible; for example, e^(-0.02*1000) is about
             // 2e-9. The differences below are therefore effectively differences between target
@@ -505,11 +505,11 @@ namespace AldeNo.PredictionTemperature
 
             tempLb = new[] { temp[0] + tempResidue * 3, temp[1] - tempResidue * 3 };
 
-            dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], 0.0165371258475277);
+            dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], RateOpt1);
 
             tempUb = new[] { temp[0] - tempResidue * 3, temp[1] + tempResidue * 3 };
 
-            dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], 0.0165371258475277);
+            dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], RateOpt1);
 
             t1 = 1000;
 
@@ -547,11 +547,11 @@ namespace AldeNo.PredictionTemperature
 
             tempLb = new[] { temp[0] + tempResidue * 3, temp[1] - tempResidue * 3 };
 
-            dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], 0.015384615384615385);
+            dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], RateOpt2);
 
             tempUb = new[] { temp[0] - tempResidue * 3, temp[1] + tempResidue * 3 };
 
-            dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], 0.015384615384615385);
+            dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], RateOpt2);
 
             t1 = 1000;
 
@@ -589,11 +589,11 @@ namespace AldeNo.PredictionTemperature
 
             tempLb = new[] { temp[0] + tempResidue * 3, temp[1] - tempResidue * 3 };
 
-            dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], 0.014285714285714285);
+            dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], RateOpt3);
 
             tempUb = new[] { temp[0] - tempResidue * 3, temp[1] + tempResidue * 3 };
 
-            dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], 0.014285714285714285);
+            dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], RateOpt3);
 
             t1 = 1000;
 
