@@ -420,13 +420,13 @@ namespace AldeNo.PredictionTemperature
             var tempTemps = DataSamples.Select(k => k.Temperature).ToArray();
 
             // 오리지널
-            var tempMad = DataSamples.Select(k => k.IsValid).ToArray();
-            var tNorowan = DataSamples.Select(k => k.IsValid_1).ToArray();
-            var tKeyum = DataSamples.Select(k => k.IsValid_2).ToArray();
-            var tKyeun = DataSamples.Select(k => k.IsValid_3).ToArray();
+            var validOriginal = DataSamples.Select(k => k.IsValid).ToArray();
+            var validOpt1 = DataSamples.Select(k => k.IsValid_1).ToArray();
+            var validOpt2 = DataSamples.Select(k => k.IsValid_2).ToArray();
+            var validOpt3 = DataSamples.Select(k => k.IsValid_3).ToArray();
             // Passing this.Params warm-starts the fit from the previous call's result. It is null
             // on the first call, which makes EstimatePredictModel guess from the data.
-            EstimatePredictModel(out Params, out tempEstRemoveOut, out tempResidue, out tempIsValid, tempTime, tempTemps, this.Params, tempMad);
+            EstimatePredictModel(out Params, out tempEstRemoveOut, out tempResidue, out tempIsValid, tempTime, tempTemps, this.Params, validOriginal);
             this.Params = new Tuple<double, double>(Params.Item1, Params.Item2);
 
             for (var i = 0; i < dataCount; i++)
@@ -481,7 +481,7 @@ namespace AldeNo.PredictionTemperature
 
 
             EstimatePredictModel(out Params, out tempEstRemoveOut, out tempResidue, out tempIsValid, tempTime,
-                tempTemps, this.Params1, tNorowan, Model.Opt1);
+                tempTemps, this.Params1, validOpt1, Model.Opt1);
             this.Params1 = new Tuple<double, double>(Params.Item1, Params.Item2);
 
             for (var i = 0; i < dataCount; i++)
@@ -523,7 +523,7 @@ namespace AldeNo.PredictionTemperature
 
 
             EstimatePredictModel(out Params, out tempEstRemoveOut, out tempResidue, out tempIsValid, tempTime,
-                tempTemps, this.Params2, tKeyum, Model.Opt2);
+                tempTemps, this.Params2, validOpt2, Model.Opt2);
             this.Params2 = new Tuple<double, double>(Params.Item1, Params.Item2);
 
             for (var i = 0; i < dataCount; i++)
@@ -565,7 +565,7 @@ namespace AldeNo.PredictionTemperature
 
 
             EstimatePredictModel(out Params, out tempEstRemoveOut, out tempResidue, out tempIsValid, tempTime,
-                tempTemps, this.Params3, tKyeun, Model.Opt3);
+                tempTemps, this.Params3, validOpt3, Model.Opt3);
             this.Params3 = new Tuple<double, double>(Params.Item1, Params.Item2);
 
             for (var i = 0; i < dataCount; i++)
