@@ -617,15 +617,15 @@ namespace AldeNo.PredictionTemperature
         /// </summary>
         private void EstimatePredictModel(out Tuple<double, double> Params, out double[] tempEst, out double tempResidue,
             out bool[] tempIsValid,
-            double[] observed, double[] predict, Tuple<double, double> Param = null, bool[] tempIsValidInput = null,
+            double[] times, double[] temperatures, Tuple<double, double> Param = null, bool[] tempIsValidInput = null,
             Model _Model = Model.Original)
         {
-            if (observed == null || predict == null)
+            if (times == null || temperatures == null)
                 throw new ArgumentException("값은 null 이 될 수 없습니다.");
 
 
             var MaxIter = 10; // iteration
-            var data_dim = observed.Length;
+            var data_dim = times.Length;
             Params = new Tuple<double, double>(double.NaN, double.NaN);
             tempEst = new double[data_dim];
             tempResidue = double.NaN;
@@ -647,8 +647,8 @@ namespace AldeNo.PredictionTemperature
             {
                 if (tempIsValidInput[i])
                 {
-                    tempOp_Param[j] = observed[i];
-                    tempOp_Value[j] = predict[i];
+                    tempOp_Param[j] = times[i];
+                    tempOp_Value[j] = temperatures[i];
                     j++;
                 }
             }
@@ -668,8 +668,8 @@ namespace AldeNo.PredictionTemperature
                 {
                     if (tempIsValid[i])
                     {
-                        tempOp_Param[j] = observed[i];
-                        tempOp_Value[j] = predict[i];
+                        tempOp_Param[j] = times[i];
+                        tempOp_Value[j] = temperatures[i];
                         j++;
                     }
                 }
@@ -719,7 +719,7 @@ namespace AldeNo.PredictionTemperature
 
                 // Residuals are taken over all readings, not just valid ones, so a reading dropped
                 // earlier can come back once the curve moves; readings before the window cannot.
-                var tempAbsErr = Res(observed, predict, Params, _Model).Select(Math.Abs).ToArray();
+                var tempAbsErr = Res(times, temperatures, Params, _Model).Select(Math.Abs).ToArray();
                 var huber = new HuberKEstimator(tempAbsErr, 0.0001, 1.34);
                 var mu = huber.mu; // tempMedian
                 for (var i = 0; i < data_dim; i++)
