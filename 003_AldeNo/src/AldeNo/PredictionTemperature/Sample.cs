@@ -15,10 +15,10 @@ namespace AldeNo.PredictionTemperature
         {
             this.time = time;
             this.temperature = temperature;
-            isValid_0 = isValid != null ? (bool) isValid : false;
-            isValid_1 = isValid != null ? (bool) isValid : false;
-            isValid_2 = isValid != null ? (bool) isValid : false;
-            isValid_3 = isValid != null ? (bool) isValid : false;
+            isValid_0 = isValid ?? false;
+            isValid_1 = isValid ?? false;
+            isValid_2 = isValid ?? false;
+            isValid_3 = isValid ?? false;
         }
 
         #region Properties
