@@ -81,7 +81,6 @@ namespace AldeNo
             var sigmanew = sigma_s;
             var munew = wideS;
 
-            uint sentinel;
             do
             {
                 wideS = munew;
@@ -107,7 +106,7 @@ namespace AldeNo
                 {
                     wideW = vectorZ.Subtract(munew).Divide(sigmanew).Map(Weight, Zeros.AllowSkip);
                 }
-            } while ((sentinel = --s) >= 1);
+            } while (--s >= 1);
 
             mu = munew;
             sigma = sigmanew;
