@@ -26,12 +26,12 @@ namespace AldeNo
         /// <summary>
         /// Huber tuning constant in the interval (0, inf]. Default 1.34.
         /// </summary>
-        private double r = 1.34;
+        private double tuningConstant = 1.34;
         /// <summary>
         /// Counts down once per reweighting pass; because it is an instance field it starts at 20
         /// for each new estimator.
         /// </summary>
-        private uint s = 20;
+        private uint remainingPasses = 20;
 
         /// <summary>
         /// Huber's t function estimates the location and scale of a sample z using Huber's method.
@@ -41,7 +41,7 @@ namespace AldeNo
         /// <param name="ConstantK"></param>
         public HuberKEstimator(Double[] z, Double AccuracyOfMean = 0.0001, double ConstantK = 1.34)
         {
-            r = ConstantK;
+            tuningConstant = ConstantK;
 
             // Remove NaN-values from input-vector
             Vector<double> vectorZ;
@@ -106,24 +106,24 @@ namespace AldeNo
                 {
                     wideW = vectorZ.Subtract(munew).Divide(sigmanew).Map(Weight, Zeros.AllowSkip);
                 }
-            } while (--s >= 1);
+            } while (--remainingPasses >= 1);
 
             mu = munew;
             sigma = sigmanew;
         }
 
         /// <summary>
-        /// Huber weight: 1 inside [-r, r], and r/|c| outside it, so with r = 1.34 a residual of
-        /// 2.68 gets weight 0.5.
+        /// Huber weight: 1 inside [-tuningConstant, tuningConstant], and tuningConstant/|c| outside
+        /// it, so with tuningConstant = 1.34 a residual of 2.68 gets weight 0.5.
         /// </summary>
         private double Weight(double c)
         {
-            if (Math.Abs(c) > r)
+            if (Math.Abs(c) > tuningConstant)
             {
-                return Math.Abs(r / c);
+                return Math.Abs(tuningConstant / c);
             }
 
-            if (Math.Abs(c) <= r)
+            if (Math.Abs(c) <= tuningConstant)
             {
                 return 1;
             }
