@@ -62,8 +62,8 @@ namespace AldeNo
 
             // The starting location is the median and the starting spread is the median absolute
             // deviation around it, both robust against outliers.
-            var wideS = Statistics.Median(vectorZ);
-            var sigma_s = Statistics.Median(vectorZ.Subtract(wideS).PointwiseAbs());
+            var muOld = Statistics.Median(vectorZ);
+            var sigma_s = Statistics.Median(vectorZ.Subtract(muOld).PointwiseAbs());
             var sigma_r = sigma_s;
 
             // 100 times eps as minimum sigma
@@ -72,25 +72,25 @@ namespace AldeNo
                 sigma_r = 1;
             }
 
-            var wideW = vectorZ.Subtract(wideS).Divide(sigma_r);
+            var weights = vectorZ.Subtract(muOld).Divide(sigma_r);
 
             // Weight maps 0 to 1, so skipping zero entries would leave them at 0 weight; AllowSkip
             // only permits skipping, it does not require it.
-            wideW.MapInplace(Weight, Zeros.AllowSkip); // Zeros.AllowSkip: zero entries may be skipped
+            weights.MapInplace(Weight, Zeros.AllowSkip); // Zeros.AllowSkip: zero entries may be skipped
 
             var sigmanew = sigma_s;
-            var munew = wideS;
+            var munew = muOld;
 
             do
             {
-                wideS = munew;
+                muOld = munew;
                 // The new location is the weighted mean sum(w*z)/sum(w), with NaN products and
                 // weights counted as 0.
-                munew = wideW.PointwiseMultiply(vectorZ).Map(v => Double.IsNaN(v) ? 0 : v, Zeros.AllowSkip)
-                    .Sum() / wideW.Map(v => Double.IsNaN(v) ? 0 : v, Zeros.AllowSkip).Sum();
+                munew = weights.PointwiseMultiply(vectorZ).Map(v => Double.IsNaN(v) ? 0 : v, Zeros.AllowSkip)
+                    .Sum() / weights.Map(v => Double.IsNaN(v) ? 0 : v, Zeros.AllowSkip).Sum();
                 // The loop stops once the location moves by no more than AccuracyOfMean; sigma then keeps
                 // the value from the previous pass.
-                if (Math.Abs(munew - wideS) <= AccuracyOfMean)
+                if (Math.Abs(munew - muOld) <= AccuracyOfMean)
                 {
                     break;
                 }
@@ -100,11 +100,11 @@ namespace AldeNo
                 // divided by that tiny value.
                 if (Math.Abs(sigmanew) < 10000 * NumericTools.MatlabEps(sigmanew))
                 {
-                    wideW = vectorZ.Subtract(munew).Map(Weight, Zeros.AllowSkip);
+                    weights = vectorZ.Subtract(munew).Map(Weight, Zeros.AllowSkip);
                 }
                 else
                 {
-                    wideW = vectorZ.Subtract(munew).Divide(sigmanew).Map(Weight, Zeros.AllowSkip);
+                    weights = vectorZ.Subtract(munew).Divide(sigmanew).Map(Weight, Zeros.AllowSkip);
                 }
             } while (--remainingPasses >= 1);
 
