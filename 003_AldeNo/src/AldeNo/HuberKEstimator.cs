@@ -210,13 +210,12 @@ namespace AldeNo
             residuals = null;
             int num_values = x.RowCount;  
             int num_struct = x.ColumnCount;
-            double[] residualsArray = new double[num_values * num_struct];
 
             double[] XArray = x.ToColumnMajorArray();
-            residualsArray = y.ToColumnMajorArray();
+            double[] YArray = y.ToColumnMajorArray();
 
             
-            RobustPolyFit(XArray, residualsArray, degree, out bool[] boolArrayValid, out polynomial, out SigmaRes, out double[] doubleArrayResiduals);
+            RobustPolyFit(XArray, YArray, degree, out bool[] boolArrayValid, out polynomial, out SigmaRes, out double[] doubleArrayResiduals);
 
             for (int i = 0; i < num_values; i++)
             {
