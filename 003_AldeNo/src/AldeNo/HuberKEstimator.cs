@@ -26,12 +26,12 @@ namespace AldeNo
         /// <summary>
         /// Huber tuning constant in the interval (0, inf]. Default 1.34.
         /// </summary>
-        private double r = 1.34;
+        private double tuningConstant = 1.34;
         /// <summary>
         /// Counts down once per reweighting pass; because it is an instance field it starts at 20
         /// for each new estimator.
         /// </summary>
-        private uint s = 20;
+        private uint remainingPasses = 20;
 
         /// <summary>
         /// Huber's t function estimates the location and scale of a sample z using Huber's method.
@@ -41,7 +41,7 @@ namespace AldeNo
         /// <param name="ConstantK"></param>
         public HuberKEstimator(Double[] z, Double AccuracyOfMean = 0.0001, double ConstantK = 1.34)
         {
-            r = ConstantK;
+            tuningConstant = ConstantK;
 
             // Remove NaN-values from input-vector
             Vector<double> vectorZ;
@@ -62,8 +62,8 @@ namespace AldeNo
 
             // The starting location is the median and the starting spread is the median absolute
             // deviation around it, both robust against outliers.
-            var wideS = Statistics.Median(vectorZ);
-            var sigma_s = Statistics.Median(vectorZ.Subtract(wideS).PointwiseAbs());
+            var muOld = Statistics.Median(vectorZ);
+            var sigma_s = Statistics.Median(vectorZ.Subtract(muOld).PointwiseAbs());
             var sigma_r = sigma_s;
 
             // 100 times eps as minimum sigma
@@ -72,26 +72,25 @@ namespace AldeNo
                 sigma_r = 1;
             }
 
-            var wideW = vectorZ.Subtract(wideS).Divide(sigma_r);
+            var weights = vectorZ.Subtract(muOld).Divide(sigma_r);
 
             // Weight maps 0 to 1, so skipping zero entries would leave them at 0 weight; AllowSkip
             // only permits skipping, it does not require it.
-            wideW.MapInplace(Weight, Zeros.AllowSkip); // Zeros.AllowSkip: zero entries may be skipped
+            weights.MapInplace(Weight, Zeros.AllowSkip); // Zeros.AllowSkip: zero entries may be skipped
 
             var sigmanew = sigma_s;
-            var munew = wideS;
+            var munew = muOld;
 
-            uint sentinel;
             do
             {
-                wideS = munew;
+                muOld = munew;
                 // The new location is the weighted mean sum(w*z)/sum(w), with NaN products and
                 // weights counted as 0.
-                munew = wideW.PointwiseMultiply(vectorZ).Map(v => Double.IsNaN(v) ? 0 : v, Zeros.AllowSkip)
-                    .Sum() / wideW.Map(v => Double.IsNaN(v) ? 0 : v, Zeros.AllowSkip).Sum();
+                munew = weights.PointwiseMultiply(vectorZ).Map(v => Double.IsNaN(v) ? 0 : v, Zeros.AllowSkip)
+                    .Sum() / weights.Map(v => Double.IsNaN(v) ? 0 : v, Zeros.AllowSkip).Sum();
                 // The loop stops once the location moves by no more than AccuracyOfMean; sigma then keeps
                 // the value from the previous pass.
-                if (Math.Abs(munew - wideS) <= AccuracyOfMean)
+                if (Math.Abs(munew - muOld) <= AccuracyOfMean)
                 {
                     break;
                 }
@@ -101,30 +100,30 @@ namespace AldeNo
                 // divided by that tiny value.
                 if (Math.Abs(sigmanew) < 10000 * NumericTools.MatlabEps(sigmanew))
                 {
-                    wideW = vectorZ.Subtract(munew).Map(Weight, Zeros.AllowSkip);
+                    weights = vectorZ.Subtract(munew).Map(Weight, Zeros.AllowSkip);
                 }
                 else
                 {
-                    wideW = vectorZ.Subtract(munew).Divide(sigmanew).Map(Weight, Zeros.AllowSkip);
+                    weights = vectorZ.Subtract(munew).Divide(sigmanew).Map(Weight, Zeros.AllowSkip);
                 }
-            } while ((sentinel = --s) >= 1);
+            } while (--remainingPasses >= 1);
 
             mu = munew;
             sigma = sigmanew;
         }
 
         /// <summary>
-        /// Huber weight: 1 inside [-r, r], and r/|c| outside it, so with r = 1.34 a residual of
-        /// 2.68 gets weight 0.5.
+        /// Huber weight: 1 inside [-tuningConstant, tuningConstant], and tuningConstant/|c| outside
+        /// it, so with tuningConstant = 1.34 a residual of 2.68 gets weight 0.5.
         /// </summary>
         private double Weight(double c)
         {
-            if (Math.Abs(c) > r)
+            if (Math.Abs(c) > tuningConstant)
             {
-                return Math.Abs(r / c);
+                return Math.Abs(tuningConstant / c);
             }
 
-            if (Math.Abs(c) <= r)
+            if (Math.Abs(c) <= tuningConstant)
             {
                 return 1;
             }
@@ -211,13 +210,12 @@ namespace AldeNo
             residuals = null;
             int num_values = x.RowCount;  
             int num_struct = x.ColumnCount;
-            double[] residualsArray = new double[num_values * num_struct];
 
             double[] XArray = x.ToColumnMajorArray();
-            residualsArray = y.ToColumnMajorArray();
+            double[] YArray = y.ToColumnMajorArray();
 
             
-            RobustPolyFit(XArray, residualsArray, degree, out bool[] boolArrayValid, out polynomial, out SigmaRes, out double[] doubleArrayResiduals);
+            RobustPolyFit(XArray, YArray, degree, out bool[] boolArrayValid, out polynomial, out SigmaRes, out double[] doubleArrayResiduals);
 
             for (int i = 0; i < num_values; i++)
             {

@@ -420,13 +420,13 @@ namespace AldeNo.PredictionTemperature
             var tempTemps = DataSamples.Select(k => k.Temperature).ToArray();
 
             // 오리지널
-            var tempMad = DataSamples.Select(k => k.IsValid).ToArray();
-            var tNorowan = DataSamples.Select(k => k.IsValid_1).ToArray();
-            var tKeyum = DataSamples.Select(k => k.IsValid_2).ToArray();
-            var tKyeun = DataSamples.Select(k => k.IsValid_3).ToArray();
+            var validOriginal = DataSamples.Select(k => k.IsValid).ToArray();
+            var validOpt1 = DataSamples.Select(k => k.IsValid_1).ToArray();
+            var validOpt2 = DataSamples.Select(k => k.IsValid_2).ToArray();
+            var validOpt3 = DataSamples.Select(k => k.IsValid_3).ToArray();
             // Passing this.Params warm-starts the fit from the previous call's result. It is null
             // on the first call, which makes EstimatePredictModel guess from the data.
-            EstimatePredictModel(out Params, out tempEstRemoveOut, out tempResidue, out tempIsValid, tempTime, tempTemps, this.Params, tempMad);
+            EstimatePredictModel(out Params, out tempEstRemoveOut, out tempResidue, out tempIsValid, tempTime, tempTemps, this.Params, validOriginal);
             this.Params = new Tuple<double, double>(Params.Item1, Params.Item2);
 
             for (var i = 0; i < dataCount; i++)
@@ -455,11 +455,11 @@ namespace AldeNo.PredictionTemperature
             // 3*RMS. The refit curve then has a lower target. The upper bound mirrors this.
             var tempLb = new[] { temp[0] + tempResidue * 3, temp[1] - tempResidue * 3 };
 
-            var dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], 0.02);
+            var dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], RateOriginal);
 
             var tempUb = new[] { temp[0] - tempResidue * 3, temp[1] + tempResidue * 3 };
 
-            var dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], 0.02);
+            var dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], RateOriginal);
 
             // At t = 1000 the exponential term is negligible; for example, e^(-0.02*1000) is about
             // 2e-9. The differences below are therefore effectively differences between target
@@ -481,7 +481,7 @@ namespace AldeNo.PredictionTemperature
 
 
             EstimatePredictModel(out Params, out tempEstRemoveOut, out tempResidue, out tempIsValid, tempTime,
-                tempTemps, this.Params1, tNorowan, Model.Opt1);
+                tempTemps, this.Params1, validOpt1, Model.Opt1);
             this.Params1 = new Tuple<double, double>(Params.Item1, Params.Item2);
 
             for (var i = 0; i < dataCount; i++)
@@ -505,11 +505,11 @@ namespace AldeNo.PredictionTemperature
 
             tempLb = new[] { temp[0] + tempResidue * 3, temp[1] - tempResidue * 3 };
 
-            dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], 0.0165371258475277);
+            dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], RateOpt1);
 
             tempUb = new[] { temp[0] - tempResidue * 3, temp[1] + tempResidue * 3 };
 
-            dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], 0.0165371258475277);
+            dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], RateOpt1);
 
             t1 = 1000;
 
@@ -523,7 +523,7 @@ namespace AldeNo.PredictionTemperature
 
 
             EstimatePredictModel(out Params, out tempEstRemoveOut, out tempResidue, out tempIsValid, tempTime,
-                tempTemps, this.Params2, tKeyum, Model.Opt2);
+                tempTemps, this.Params2, validOpt2, Model.Opt2);
             this.Params2 = new Tuple<double, double>(Params.Item1, Params.Item2);
 
             for (var i = 0; i < dataCount; i++)
@@ -547,11 +547,11 @@ namespace AldeNo.PredictionTemperature
 
             tempLb = new[] { temp[0] + tempResidue * 3, temp[1] - tempResidue * 3 };
 
-            dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], 0.015384615384615385);
+            dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], RateOpt2);
 
             tempUb = new[] { temp[0] - tempResidue * 3, temp[1] + tempResidue * 3 };
 
-            dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], 0.015384615384615385);
+            dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], RateOpt2);
 
             t1 = 1000;
 
@@ -565,7 +565,7 @@ namespace AldeNo.PredictionTemperature
 
 
             EstimatePredictModel(out Params, out tempEstRemoveOut, out tempResidue, out tempIsValid, tempTime,
-                tempTemps, this.Params3, tKyeun, Model.Opt3);
+                tempTemps, this.Params3, validOpt3, Model.Opt3);
             this.Params3 = new Tuple<double, double>(Params.Item1, Params.Item2);
 
             for (var i = 0; i < dataCount; i++)
@@ -589,11 +589,11 @@ namespace AldeNo.PredictionTemperature
 
             tempLb = new[] { temp[0] + tempResidue * 3, temp[1] - tempResidue * 3 };
 
-            dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], 0.014285714285714285);
+            dLb = MyModelfunc(index[0], index[1], tempLb[0], tempLb[1], RateOpt3);
 
             tempUb = new[] { temp[0] - tempResidue * 3, temp[1] + tempResidue * 3 };
 
-            dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], 0.014285714285714285);
+            dUb = MyModelfunc(index[0], index[1], tempUb[0], tempUb[1], RateOpt3);
 
             t1 = 1000;
 
@@ -617,15 +617,15 @@ namespace AldeNo.PredictionTemperature
         /// </summary>
         private void EstimatePredictModel(out Tuple<double, double> Params, out double[] tempEst, out double tempResidue,
             out bool[] tempIsValid,
-            double[] observed, double[] predict, Tuple<double, double> Param = null, bool[] tempIsValidInput = null,
+            double[] times, double[] temperatures, Tuple<double, double> Param = null, bool[] tempIsValidInput = null,
             Model _Model = Model.Original)
         {
-            if (observed == null || predict == null)
+            if (times == null || temperatures == null)
                 throw new ArgumentException("값은 null 이 될 수 없습니다.");
 
 
             var MaxIter = 10; // iteration
-            var data_dim = observed.Length;
+            var data_dim = times.Length;
             Params = new Tuple<double, double>(double.NaN, double.NaN);
             tempEst = new double[data_dim];
             tempResidue = double.NaN;
@@ -647,8 +647,8 @@ namespace AldeNo.PredictionTemperature
             {
                 if (tempIsValidInput[i])
                 {
-                    tempOp_Param[j] = observed[i];
-                    tempOp_Value[j] = predict[i];
+                    tempOp_Param[j] = times[i];
+                    tempOp_Value[j] = temperatures[i];
                     j++;
                 }
             }
@@ -668,8 +668,8 @@ namespace AldeNo.PredictionTemperature
                 {
                     if (tempIsValid[i])
                     {
-                        tempOp_Param[j] = observed[i];
-                        tempOp_Value[j] = predict[i];
+                        tempOp_Param[j] = times[i];
+                        tempOp_Value[j] = temperatures[i];
                         j++;
                     }
                 }
@@ -719,7 +719,7 @@ namespace AldeNo.PredictionTemperature
 
                 // Residuals are taken over all readings, not just valid ones, so a reading dropped
                 // earlier can come back once the curve moves; readings before the window cannot.
-                var tempAbsErr = Res(observed, predict, Params, _Model).Select(Math.Abs).ToArray();
+                var tempAbsErr = Res(times, temperatures, Params, _Model).Select(Math.Abs).ToArray();
                 var huber = new HuberKEstimator(tempAbsErr, 0.0001, 1.34);
                 var mu = huber.mu; // tempMedian
                 for (var i = 0; i < data_dim; i++)
