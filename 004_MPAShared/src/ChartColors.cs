@@ -28,8 +28,8 @@ namespace MPA.Shared
 			get 
             {
 				List<System.Windows.Media.Color> _tmpList = new List<System.Windows.Media.Color>();
-				foreach (System.Drawing.Color _e in _ColorList)
-					_tmpList.Add (System.Windows.Media.Color.FromArgb (_e.A, _e.R, _e.G, _e.B));
+				foreach (System.Drawing.Color _color in _ColorList)
+					_tmpList.Add (System.Windows.Media.Color.FromArgb (_color.A, _color.R, _color.G, _color.B));
 				// Each read returns a fresh list, so editing it leaves the stored colours
 				// unchanged; assign the list back to keep changes.
 				return new List<System.Windows.Media.Color>(_tmpList);
@@ -37,8 +37,8 @@ namespace MPA.Shared
 			set 
             {
 				List<System.Drawing.Color> _tmpList = new List<System.Drawing.Color>();
-				foreach (System.Windows.Media.Color _e in value)
-					_tmpList.Add (System.Drawing.Color.FromArgb (_e.A, _e.R, _e.G, _e.B));
+				foreach (System.Windows.Media.Color _color in value)
+					_tmpList.Add (System.Drawing.Color.FromArgb (_color.A, _color.R, _color.G, _color.B));
 				// The incoming list is copied, so later changes to the caller's list are not
 				// stored.
 				this._ColorList = new List<System.Drawing.Color>(_tmpList);
