@@ -184,17 +184,17 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             mPoints_Descend[0].X = 0;
             mPoints_Descend[0].Y = (int)(1000 * mCurve[1][0]);
 
-            int num;
-            int num2 = 0;
-            // The loop starts at 1, so it runs mRepetition - 1 times. Each pass moves num2 forward
+            int cycle;
+            int phaseEnd = 0;
+            // The loop starts at 1, so it runs mRepetition - 1 times. Each pass moves phaseEnd forward
             // by one On phase and then by one Off phase. With ontime = offtime = 2, the end points
             // fall on sample indices 199, 399, 599, and so on.
-            for (num = 1; num < mRepetition; num++)
+            for (cycle = 1; cycle < mRepetition; cycle++)
             {
-                num2 += mOnSamples;
+                phaseEnd += mOnSamples;
                 // X holds the sample index of the last On sample, not a time in seconds.
-                mPoints_Time[sTimeCount].X = num2 - 1;
-                mPoints_Time[sTimeCount].Y = (int)(1000 * mCurve[1][num2 - 1]);
+                mPoints_Time[sTimeCount].X = phaseEnd - 1;
+                mPoints_Time[sTimeCount].Y = (int)(1000 * mCurve[1][phaseEnd - 1]);
                 // The arrays hold 100 entries. Once the count reaches 99, further points overwrite
                 // slot 99 instead of running past the end of the array.
                 if (sTimeCount < 99)
@@ -204,21 +204,21 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
 
                 // The curve must hold at least (mRepetition - 1) * (mOnSamples + mOffSamples)
                 // samples. If it is shorter, indexing throws here.
-                num2 += mOffSamples;
-                mPoints_Descend[sDescendCount].X = num2 - 1;
-                mPoints_Descend[sDescendCount].Y = (int)(1000 * mCurve[1][num2 - 1]);
-                int num3;
-                int num4 = mPoints_Descend[sDescendCount].Y;
+                phaseEnd += mOffSamples;
+                mPoints_Descend[sDescendCount].X = phaseEnd - 1;
+                mPoints_Descend[sDescendCount].Y = (int)(1000 * mCurve[1][phaseEnd - 1]);
+                int lookBack;
+                int lowestDepth = mPoints_Descend[sDescendCount].Y;
                 // The Off-end point is replaced by the lowest of the last five samples of the rest
                 // phase. The comparison uses the scaled int depth, and on a tie the later sample
                 // is kept.
-                for (num3 = 2; num3 <= 5; num3++)
+                for (lookBack = 2; lookBack <= 5; lookBack++)
                 {
-                    if ((int)(1000 * mCurve[1][num2 - num3]) < num4)
+                    if ((int)(1000 * mCurve[1][phaseEnd - lookBack]) < lowestDepth)
                     {
-                        mPoints_Descend[sDescendCount].X = num2 - num3;
-                        mPoints_Descend[sDescendCount].Y = (int)(1000 * mCurve[1][num2 - num3]);
-                        num4 = mPoints_Descend[sDescendCount].Y;
+                        mPoints_Descend[sDescendCount].X = phaseEnd - lookBack;
+                        mPoints_Descend[sDescendCount].Y = (int)(1000 * mCurve[1][phaseEnd - lookBack]);
+                        lowestDepth = mPoints_Descend[sDescendCount].Y;
                     }
                 }
 
@@ -238,185 +238,185 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             // further down.
             mLineCoefficient_A_Time = 0.0;
             mLineCoefficient_B_Time = 0.0;
-            int num;
-            int num2;
-            int num3;
-            double num4;
-            double num5;
-            double num6;
+            int lowerCurveShift;
+            int totalSamples;
+            int index;
+            double fitDepth;
+            double lowerCurveSum;
+            double upperCurveSum;
             // The RK4 outputs start as NaN. If RK4 bails out early, or is never called, the
             // coefficients become NaN, but the curve then falls back to the averaged constant.
-            double num7 = double.NaN;
-            double num8 = double.NaN;
-            Point point;
+            double coefficientA = double.NaN;
+            double coefficientB = double.NaN;
+            Point firstMidpoint;
             // This needs sTimeCount >= 5, because both mPoints_Time[3] and mPoints_Time[4] are
             // read below. Mode1 guarantees this only through mRepetition >= 10.
-            Point point2 = GetMiddlePoint(mPoints_Time[sTimeCount - 2], mPoints_Time[sTimeCount - 1]);
+            Point lastMidpoint = GetMiddlePoint(mPoints_Time[sTimeCount - 2], mPoints_Time[sTimeCount - 1]);
             // A first rest point below 5 (0.005 after scaling) makes the code skip the early
             // cycles and take the midpoint of cycles 3 and 4 instead of cycles 1 and 2.
             if (mPoints_Descend[1].Y < 5)
             {
-                point = GetMiddlePoint(mPoints_Time[3], mPoints_Time[4]);
+                firstMidpoint = GetMiddlePoint(mPoints_Time[3], mPoints_Time[4]);
             }
             else
             {
-                point = GetMiddlePoint(mPoints_Time[1], mPoints_Time[2]);
+                firstMidpoint = GetMiddlePoint(mPoints_Time[1], mPoints_Time[2]);
             }
 
-            if (point2.Y == 0)
+            if (lastMidpoint.Y == 0)
             {
                 sFitInvalid = true;
             }
-            else if (point.Y / (double)point2.Y > 0.94)
+            else if (firstMidpoint.Y / (double)lastMidpoint.Y > 0.94)
             {
                 sFitInvalid = true;
             }
             else
             {
-                RK4(point, point2, ref num7, ref num8);
+                RK4(firstMidpoint, lastMidpoint, ref coefficientA, ref coefficientB);
             }
 
-            mLineCoefficient_A_Time += num7;
-            mLineCoefficient_B_Time += num8;
+            mLineCoefficient_A_Time += coefficientA;
+            mLineCoefficient_B_Time += coefficientB;
             ClearUpperPointsList();
-            num6 = 0.0;
-            num4 = 0.0;
+            upperCurveSum = 0.0;
+            fitDepth = 0.0;
             // Fallback: the fit curve becomes a flat line at the mean of the On-end depths from
             // index 3 on, converted back from the x1000 scale. This divides by zero when
             // sTimeCount is 3.
             if (sFitInvalid)
             {
-                for (num3 = 3; num3 < sTimeCount; num3++)
+                for (index = 3; index < sTimeCount; index++)
                 {
-                    num4 += 0.001 * mPoints_Time[num3].Y;
+                    fitDepth += 0.001 * mPoints_Time[index].Y;
                 }
 
-                num4 /= sTimeCount - 3;
+                fitDepth /= sTimeCount - 3;
             }
 
-            num2 = mRepetition * (mOnSamples + mOffSamples);
-            for (num3 = 1; num3 <= num2; num3++)
+            totalSamples = mRepetition * (mOnSamples + mOffSamples);
+            for (index = 1; index <= totalSamples; index++)
             {
                 if (!sFitInvalid)
                 {
                     // The upper curve follows the model depth = 0.1 / (A * (ln n + B)), where n is
                     // the 1-based sample index.
-                    num4 = 0.1 / mLineCoefficient_A_Time / (Math.Log(1 * num3) + mLineCoefficient_B_Time);
+                    fitDepth = 0.1 / mLineCoefficient_A_Time / (Math.Log(1 * index) + mLineCoefficient_B_Time);
                 }
 
                 mFitUpperCurve.Add(new Depth_Time_Sample
                 {
-                    Count = num3,
-                    Depth = num4
+                    Count = index,
+                    Depth = fitDepth
                 });
-                num6 += num4;
+                upperCurveSum += fitDepth;
             }
 
             // F2 is 0.01 times the gap between a rectangle of the final fitted depth over all
             // samples and the sum of the fitted curve. For example, with final depth 0.5 over 2000
             // samples and a sum of 900, F2 = 0.01 * (1000 - 900) = 1.
-            mParamF2 = 0.01 * (num4 * num2 - num6);
+            mParamF2 = 0.01 * (fitDepth * totalSamples - upperCurveSum);
 
             mLineCoefficient_A_Suction = 0.0;
             mLineCoefficient_B_Suction = 0.0;
-            num = 0;
+            lowerCurveShift = 0;
             // When the first rest point is near zero, the lower fit is shifted in time by that
             // point's sample index. The first cycle is then padded with zeros below.
             if (mPoints_Descend[1].Y < 5)
             {
-                num = mPoints_Descend[1].X;
+                lowerCurveShift = mPoints_Descend[1].X;
             }
 
-            point2 = GetMiddlePoint(mPoints_Descend[sDescendCount - 2], mPoints_Descend[sDescendCount - 1]);
-            point = GetMiddlePoint(mPoints_Descend[3], mPoints_Descend[4]);
+            lastMidpoint = GetMiddlePoint(mPoints_Descend[sDescendCount - 2], mPoints_Descend[sDescendCount - 1]);
+            firstMidpoint = GetMiddlePoint(mPoints_Descend[3], mPoints_Descend[4]);
             // Both midpoints are shifted by the same offset so that the log fit is measured from
             // the start of the shifted recovery.
-            point2.X -= num;
-            point.X -= num;
-            if (point2.Y == 0)
+            lastMidpoint.X -= lowerCurveShift;
+            firstMidpoint.X -= lowerCurveShift;
+            if (lastMidpoint.Y == 0)
             {
                 sFitInvalid = true;
             }
-            else if (point.Y / (double)point2.Y > 0.94)
+            else if (firstMidpoint.Y / (double)lastMidpoint.Y > 0.94)
             {
                 sFitInvalid = true;
             }
             else
             {
-                RK4(point, point2, ref num7, ref num8);
+                RK4(firstMidpoint, lastMidpoint, ref coefficientA, ref coefficientB);
             }
 
-            mLineCoefficient_A_Suction += num7;
-            mLineCoefficient_B_Suction += num8;
+            mLineCoefficient_A_Suction += coefficientA;
+            mLineCoefficient_B_Suction += coefficientB;
             ClearLowerPointsList();
-            num5 = 0.0;
+            lowerCurveSum = 0.0;
             if (sFitInvalid)
             {
-                num4 = 0.0;
-                for (num3 = 3; num3 < sDescendCount; num3++)
+                fitDepth = 0.0;
+                for (index = 3; index < sDescendCount; index++)
                 {
-                    num4 += 0.001 * mPoints_Descend[num3].Y;
+                    fitDepth += 0.001 * mPoints_Descend[index].Y;
                 }
 
-                num4 /= sDescendCount - 3;
+                fitDepth /= sDescendCount - 3;
             }
 
-            if (num == 0)
+            if (lowerCurveShift == 0)
             {
-                for (num3 = 1; num3 <= num2; num3++)
+                for (index = 1; index <= totalSamples; index++)
                 {
                     if (!sFitInvalid)
                     {
-                        num4 = 0.1 / mLineCoefficient_A_Suction /
-                               (Math.Log(1 * num3) + mLineCoefficient_B_Suction);
+                        fitDepth = 0.1 / mLineCoefficient_A_Suction /
+                               (Math.Log(1 * index) + mLineCoefficient_B_Suction);
                     }
 
                     mFitLowerCurve.Add(new Depth_Time_Sample
                     {
-                        Count = num3,
-                        Depth = num4
+                        Count = index,
+                        Depth = fitDepth
                     });
-                    num5 += num4;
+                    lowerCurveSum += fitDepth;
                 }
             }
             else
             {
-                num2 = mRepetition * (mOnSamples + mOffSamples);
+                totalSamples = mRepetition * (mOnSamples + mOffSamples);
                 // The padding entries are added only when the fit is valid. In the fallback case
                 // the lower curve therefore holds fewer entries than the upper one.
-                for (num3 = 0; num3 <= mOnSamples + mOffSamples; num3++)
+                for (index = 0; index <= mOnSamples + mOffSamples; index++)
                 {
                     if (!sFitInvalid)
                     {
                         mFitLowerCurve.Add(new Depth_Time_Sample
                         {
-                            Count = num3,
+                            Count = index,
                             Depth = 0.0
                         });
                     }
                 }
 
-                for (num3 = mOnSamples + mOffSamples + 1; num3 <= num2; num3++)
+                for (index = mOnSamples + mOffSamples + 1; index <= totalSamples; index++)
                 {
                     if (!sFitInvalid)
                     {
-                        num4 = 0.1 / mLineCoefficient_A_Suction /
-                               (Math.Log(1 * (num3 - mOnSamples - mOffSamples)) + mLineCoefficient_B_Suction);
+                        fitDepth = 0.1 / mLineCoefficient_A_Suction /
+                               (Math.Log(1 * (index - mOnSamples - mOffSamples)) + mLineCoefficient_B_Suction);
                     }
 
                     mFitLowerCurve.Add(new Depth_Time_Sample
                     {
-                        Count = num3,
-                        Depth = num4
+                        Count = index,
+                        Depth = fitDepth
                     });
-                    num5 += num4;
+                    lowerCurveSum += fitDepth;
                 }
             }
 
             // F3 is the area between the upper and lower fitted curves. F4 is the area under the
             // lower curve. Both are scaled by 0.01, matching 100 samples per second.
-            mParamF3 = 0.01 * (num6 - num5);
-            mParamF4 = 0.01 * num5;
+            mParamF3 = 0.01 * (upperCurveSum - lowerCurveSum);
+            mParamF4 = 0.01 * lowerCurveSum;
         }
 
         /// <summary>
@@ -432,7 +432,7 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         ///     Calculate coefficients of the logarithmic fitting curve through two points.
         ///     If the fit is not possible the fit check flag is set to true.
         /// </summary>
-        private void RK4(Point pPoint1, Point pPoint2, ref double rRL02, ref double rRL03)
+        private void RK4(Point pPoint1, Point pPoint2, ref double rCoefficientA, ref double rCoefficientB)
         {
             // The flag is reset at every call, so the result of the second fit replaces that of
             // the first fit.
@@ -446,13 +446,13 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             // This solves the model through both points. It uses the ratio r = y2 / y1, then B =
             // (r ln x2 - ln x1) / (1 - r) and A = 1 / (0.01 * y2 * (ln x2 + B)). A ratio of 1
             // cannot be solved and marks the fit invalid.
-            var num = (double)pPoint2.Y / pPoint1.Y;
-            rRL03 = 1.0;
-            if (Math.Abs(1.0 - num) > 1E-08)
+            var depthRatio = (double)pPoint2.Y / pPoint1.Y;
+            rCoefficientB = 1.0;
+            if (Math.Abs(1.0 - depthRatio) > 1E-08)
             {
                 // ln of an X that is 0 or negative gives -Infinity or NaN and is not checked here.
                 // Only pPoint2.X == 0 is caught below, and only after B has already been computed.
-                rRL03 = (num * Math.Log(pPoint2.X) - Math.Log(pPoint1.X)) / (1.0 - num);
+                rCoefficientB = (depthRatio * Math.Log(pPoint2.X) - Math.Log(pPoint1.X)) / (1.0 - depthRatio);
             }
             else
             {
@@ -465,7 +465,7 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
                 return;
             }
 
-            rRL02 = 1.0 / (0.01 * pPoint2.Y * (Math.Log(pPoint2.X) + rRL03));
+            rCoefficientA = 1.0 / (0.01 * pPoint2.Y * (Math.Log(pPoint2.X) + rCoefficientB));
         }
 
         #endregion
@@ -572,17 +572,17 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             try
             {
                 ClearMethodParameter();
-                var num = Cutometer.GetDepthAt(mOnTime);
-                var num2 = Cutometer.GetDepthAt(mOnTime + mOffTime);
+                var onEndDepth = Cutometer.GetDepthAt(mOnTime);
+                var offEndDepth = Cutometer.GetDepthAt(mOnTime + mOffTime);
                 // F0 is the rectangle formed by the On time and the depth at the end of the On
                 // phase, minus the summed depth over the On phase. F1 is the summed depth over the
                 // Off phase minus the rectangle formed by the Off time and the final depth.
-                var num3 = mOnTime * num;
-                var num4 = mOffTime * num2;
-                double num5 = Cutometer.SumDepthBetween(0.0, mOnTime);
-                var num6 = Cutometer.SumDepthBetween(mOnTime, mOnTime + mOffTime);
-                ParamF0 = Math.Round(num3 - num5, 4);
-                ParamF1 = Math.Round(num6 - num4, 4);
+                var onRectangle = mOnTime * onEndDepth;
+                var offRectangle = mOffTime * offEndDepth;
+                double onDepthSum = Cutometer.SumDepthBetween(0.0, mOnTime);
+                var offDepthSum = Cutometer.SumDepthBetween(mOnTime, mOnTime + mOffTime);
+                ParamF0 = Math.Round(onRectangle - onDepthSum, 4);
+                ParamF1 = Math.Round(offDepthSum - offRectangle, 4);
                 // The fitting parameters F2 to F4 need at least 10 repetitions. With fewer, they
                 // stay null after ClearMethodParameter.
                 if (mRepetition < 10)
@@ -618,14 +618,14 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             try
             {
                 ClearMethodParameter();
-                var num = mOnTime * Cutometer.GetDepthAt(mOnTime);
+                var onRectangle = mOnTime * Cutometer.GetDepthAt(mOnTime);
                 // CT Plus mode 2 uses a second On-length window in place of the Off time, so the
                 // rest interval equals mOnTime.
-                var num2 = mOnTime * Cutometer.GetDepthAt(2 * mOnTime);
-                double num3 = Cutometer.SumDepthBetween(0.0, mOnTime);
-                var num4 = Cutometer.SumDepthBetween(mOnTime, 2 * mOnTime);
-                ParamF0 = Math.Round(num - num3, 4);
-                ParamF1 = Math.Round(num4 - num2, 4);
+                var restRectangle = mOnTime * Cutometer.GetDepthAt(2 * mOnTime);
+                double onDepthSum = Cutometer.SumDepthBetween(0.0, mOnTime);
+                var restDepthSum = Cutometer.SumDepthBetween(mOnTime, 2 * mOnTime);
+                ParamF0 = Math.Round(onRectangle - onDepthSum, 4);
+                ParamF1 = Math.Round(restDepthSum - restRectangle, 4);
             }
             catch (Exception ex)
             {
@@ -641,14 +641,14 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             try
             {
                 ClearMethodParameter();
-                var num = mOnTime * Cutometer.GetDepthAt(mOnTime);
-                var num2 = mOffTime * Cutometer.GetDepthAt(mOnTime + mOffTime);
-                double num3 = Cutometer.SumDepthBetween(0.0, mOnTime);
+                var onRectangle = mOnTime * Cutometer.GetDepthAt(mOnTime);
+                var offRectangle = mOffTime * Cutometer.GetDepthAt(mOnTime + mOffTime);
+                double onDepthSum = Cutometer.SumDepthBetween(0.0, mOnTime);
                 // The recovery sum starts one sample (0.01 s) after the On end, so the On-end
                 // sample is not counted twice.
-                var num4 = Cutometer.SumDepthBetween(mOnTime + 0.01, mOnTime + mOffTime);
-                ParamF0 = Math.Round(num - num3, 4);
-                ParamF1 = Math.Round(num4 - num2, 4);
+                var offDepthSum = Cutometer.SumDepthBetween(mOnTime + 0.01, mOnTime + mOffTime);
+                ParamF0 = Math.Round(onRectangle - onDepthSum, 4);
+                ParamF1 = Math.Round(offDepthSum - offRectangle, 4);
             }
             catch (Exception ex)
             {
@@ -664,12 +664,12 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             try
             {
                 ClearMethodParameter();
-                var num = mOnTime * Cutometer.GetDepthAt(mOnTime);
-                var num2 = mOffTime * Cutometer.GetDepthAt(mOnTime + mOffTime);
-                double num3 = Cutometer.SumDepthBetween(0.0, mOnTime);
-                var num4 = Cutometer.SumDepthBetween(mOnTime + 0.01, mOnTime + mOffTime);
-                ParamF0 = Math.Round(num - num3, 4);
-                ParamF1 = Math.Round(num4 - num2, 4);
+                var onRectangle = mOnTime * Cutometer.GetDepthAt(mOnTime);
+                var offRectangle = mOffTime * Cutometer.GetDepthAt(mOnTime + mOffTime);
+                double onDepthSum = Cutometer.SumDepthBetween(0.0, mOnTime);
+                var offDepthSum = Cutometer.SumDepthBetween(mOnTime + 0.01, mOnTime + mOffTime);
+                ParamF0 = Math.Round(onRectangle - onDepthSum, 4);
+                ParamF1 = Math.Round(offDepthSum - offRectangle, 4);
             }
             catch (Exception ex)
             {
