@@ -234,8 +234,8 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         /// </summary>
         private void CalculateFittingCurveLines()
         {
-            // The A/B coefficients are reset to zero here because RK4 results are added onto them
-            // further down.
+            // The A/B coefficients are reset to zero here because CalculateLogCurveCoefficients
+            // results are added onto them further down.
             mLineCoefficient_A_Time = 0.0;
             mLineCoefficient_B_Time = 0.0;
             int lowerCurveShift;
@@ -244,8 +244,9 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             double fitDepth;
             double lowerCurveSum;
             double upperCurveSum;
-            // The RK4 outputs start as NaN. If RK4 bails out early, or is never called, the
-            // coefficients become NaN, but the curve then falls back to the averaged constant.
+            // The CalculateLogCurveCoefficients outputs start as NaN. If it bails out early, or is
+            // never called, the coefficients become NaN, but the curve then falls back to the
+            // averaged constant.
             double coefficientA = double.NaN;
             double coefficientB = double.NaN;
             Point firstMidpoint;
@@ -273,7 +274,7 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             }
             else
             {
-                RK4(firstMidpoint, lastMidpoint, ref coefficientA, ref coefficientB);
+                CalculateLogCurveCoefficients(firstMidpoint, lastMidpoint, ref coefficientA, ref coefficientB);
             }
 
             mLineCoefficient_A_Time += coefficientA;
@@ -343,7 +344,7 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             }
             else
             {
-                RK4(firstMidpoint, lastMidpoint, ref coefficientA, ref coefficientB);
+                CalculateLogCurveCoefficients(firstMidpoint, lastMidpoint, ref coefficientA, ref coefficientB);
             }
 
             mLineCoefficient_A_Suction += coefficientA;
@@ -432,7 +433,7 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         ///     Calculate coefficients of the logarithmic fitting curve through two points.
         ///     If the fit is not possible the fit check flag is set to true.
         /// </summary>
-        private void RK4(Point pPoint1, Point pPoint2, ref double rCoefficientA, ref double rCoefficientB)
+        private void CalculateLogCurveCoefficients(Point pPoint1, Point pPoint2, ref double rCoefficientA, ref double rCoefficientB)
         {
             // The flag is reset at every call, so the result of the second fit replaces that of
             // the first fit.
