@@ -119,10 +119,10 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         /// </summary>
         private void Get_IP_Extension()
         {
-            var num = 0.0;
-            var num2 = 0.0;
-            var num3 = 0.0;
-            var list = new List<LineRegressionModel>();
+            var intercept = 0.0;
+            var rSquared = 0.0;
+            var slope = 0.0;
+            var candidateLines = new List<LineRegressionModel>();
             // The candidate windows grow from 4 samples up to 3 + onTime * 100 / 3 samples. Each
             // one starts at index onTime + 1, which is seconds used as a sample index. The window
             // with the greatest model according to LineRegressionModel's comparison is kept.
@@ -138,49 +138,49 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
 
                 // The out arguments come in the order R², intercept, slope, as mapped in the model
                 // initializer below.
-                JALDATIX.HMath.LinearRegression.SimpleRegression.Fit(mTimeSecondsSample, mDepth_T_Sample, out num2,
-                    out num, out num3);
-                list.Add(new LineRegressionModel
+                JALDATIX.HMath.LinearRegression.SimpleRegression.Fit(mTimeSecondsSample, mDepth_T_Sample, out rSquared,
+                    out intercept, out slope);
+                candidateLines.Add(new LineRegressionModel
                 {
-                    Intercept = num,
-                    Slope = num3,
-                    RsQuare = num2
+                    Intercept = intercept,
+                    Slope = slope,
+                    RsQuare = rSquared
                 });
             }
 
             // Max() requires LineRegressionModel to be comparable. The list is never empty for
             // onTime >= 1, because the bound is then at least 33.
-            var lineRegressionModel = list.Max();
+            var lineRegressionModel = candidateLines.Max();
             CorelineExtC0 = lineRegressionModel.Intercept;
             CorelineExtC1 = lineRegressionModel.Slope;
             // Judgment position.
-            var num4 = -1;
-            var list2 = new List<Point>();
-            for (num4 = 0; num4 < mSuctionSampleCount; num4++)
+            var sampleIndex = -1;
+            var pointsNearLine = new List<Point>();
+            for (sampleIndex = 0; sampleIndex < mSuctionSampleCount; sampleIndex++)
             {
-                var depth = mCurveDepthTimeArray[1][num4];
-                var timeSec = mCurveDepthTimeArray[0][num4];
+                var depth = mCurveDepthTimeArray[1][sampleIndex];
+                var timeSec = mCurveDepthTimeArray[0][sampleIndex];
                 var depth_T_CurveLineRegression = CorelineExtC1 * timeSec + CorelineExtC0;
                 // The value cos(atan(slope)) turns a vertical residual into a perpendicular
                 // distance from the line. A point counts as on the line when that distance is
                 // below 0.007.
-                var num5 = Math.Cos(Math.Atan(CorelineExtC1));
-                if (Math.Abs(Math.Abs(depth - depth_T_CurveLineRegression) * num5) < mRootMeanSquareError)
+                var orthogonalCos = Math.Cos(Math.Atan(CorelineExtC1));
+                if (Math.Abs(Math.Abs(depth - depth_T_CurveLineRegression) * orthogonalCos) < mRootMeanSquareError)
                 {
-                    list2.Add(new Point(timeSec, depth));
+                    pointsNearLine.Add(new Point(timeSec, depth));
                 }
             }
 
             // When no sample lies within the tolerance, IP_Extension, AreaA0 and AreaA keep their
             // earlier values.
-            if (list2.Count <= 0)
+            if (pointsNearLine.Count <= 0)
             {
                 return;
             }
 
             // X and Y are maximised separately, so the resulting point need not be an actual
             // sample.
-            IP_Extension = new Point(list2.Max((Point x) => x.X), list2.Max((Point y) => y.Y));
+            IP_Extension = new Point(pointsNearLine.Max((Point x) => x.X), pointsNearLine.Max((Point y) => y.Y));
             // AreaA0 is the On-end depth times the On duration in seconds. For example, 0.4 * 300
             // / 100 = 1.2.
             AreaA0 = mCurveDepthTimeArray[1][mSuctionSampleCount] * mSuctionSampleCount / 100.0;
@@ -212,13 +212,13 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
                 mDepth_T_Sample[i] = mCurveDepthTimeArray[1][i + mSuctionSampleCount];
             }
 
-            JALDATIX.HMath.LinearRegression.SimpleRegression.Fit(mTimeSecondsSample, mDepth_T_Sample, out var num,
-                out var num2, out var num3);
-            var item = new LineRegressionModel
+            JALDATIX.HMath.LinearRegression.SimpleRegression.Fit(mTimeSecondsSample, mDepth_T_Sample, out var rSquared6At0,
+                out var intercept6At0, out var slope6At0);
+            var fit6At0 = new LineRegressionModel
             {
-                Intercept = num2,
-                Slope = num3,
-                RsQuare = num
+                Intercept = intercept6At0,
+                Slope = slope6At0,
+                RsQuare = rSquared6At0
             };
             for (var i = 0; i < 6; i++)
             {
@@ -227,16 +227,16 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
                 mDepth_T_Sample[i] = mCurveDepthTimeArray[1][i + 1 + mSuctionSampleCount];
             }
 
-            double num4;
-            double num5;
-            double num6;
-            JALDATIX.HMath.LinearRegression.SimpleRegression.Fit(mTimeSecondsSample, mDepth_T_Sample, out num4, out num5,
-                out num6);
-            var item2 = new LineRegressionModel
+            double rSquared6At1;
+            double intercept6At1;
+            double slope6At1;
+            JALDATIX.HMath.LinearRegression.SimpleRegression.Fit(mTimeSecondsSample, mDepth_T_Sample, out rSquared6At1, out intercept6At1,
+                out slope6At1);
+            var fit6At1 = new LineRegressionModel
             {
-                Intercept = num5,
-                Slope = num6,
-                RsQuare = num4
+                Intercept = intercept6At1,
+                Slope = slope6At1,
+                RsQuare = rSquared6At1
             };
             for (var i = 0; i < 6; i++)
             {
@@ -245,16 +245,16 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
                 mDepth_T_Sample[i] = mCurveDepthTimeArray[1][i + 2 + mSuctionSampleCount];
             }
 
-            double num7;
-            double num8;
-            double num9;
-            JALDATIX.HMath.LinearRegression.SimpleRegression.Fit(mTimeSecondsSample, mDepth_T_Sample, out num7, out num8,
-                out num9);
-            var item3 = new LineRegressionModel
+            double rSquared6At2;
+            double intercept6At2;
+            double slope6At2;
+            JALDATIX.HMath.LinearRegression.SimpleRegression.Fit(mTimeSecondsSample, mDepth_T_Sample, out rSquared6At2, out intercept6At2,
+                out slope6At2);
+            var fit6At2 = new LineRegressionModel
             {
-                Intercept = num8,
-                Slope = num9,
-                RsQuare = num7
+                Intercept = intercept6At2,
+                Slope = slope6At2,
+                RsQuare = rSquared6At2
             };
             // The arrays are reallocated each time the window length changes, because Fit takes
             // the array length as the sample count.
@@ -267,16 +267,16 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
                 mDepth_T_Sample[i] = mCurveDepthTimeArray[1][i + 3 + mSuctionSampleCount];
             }
 
-            double num10;
-            double num11;
-            double num12;
-            JALDATIX.HMath.LinearRegression.SimpleRegression.Fit(mTimeSecondsSample, mDepth_T_Sample, out num10, out num11,
-                out num12);
-            var item4 = new LineRegressionModel
+            double rSquared4At3;
+            double intercept4At3;
+            double slope4At3;
+            JALDATIX.HMath.LinearRegression.SimpleRegression.Fit(mTimeSecondsSample, mDepth_T_Sample, out rSquared4At3, out intercept4At3,
+                out slope4At3);
+            var fit4At3 = new LineRegressionModel
             {
-                Intercept = num11,
-                Slope = num12,
-                RsQuare = num10
+                Intercept = intercept4At3,
+                Slope = slope4At3,
+                RsQuare = rSquared4At3
             };
             mTimeSecondsSample = new double[5];
             mDepth_T_Sample = new double[5];
@@ -287,16 +287,16 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
                 mDepth_T_Sample[i] = mCurveDepthTimeArray[1][i + 3 + mSuctionSampleCount];
             }
 
-            double num13;
-            double num14;
-            double num15;
-            JALDATIX.HMath.LinearRegression.SimpleRegression.Fit(mTimeSecondsSample, mDepth_T_Sample, out num13, out num14,
-                out num15);
-            var item5 = new LineRegressionModel
+            double rSquared5At3;
+            double intercept5At3;
+            double slope5At3;
+            JALDATIX.HMath.LinearRegression.SimpleRegression.Fit(mTimeSecondsSample, mDepth_T_Sample, out rSquared5At3, out intercept5At3,
+                out slope5At3);
+            var fit5At3 = new LineRegressionModel
             {
-                Intercept = num14,
-                Slope = num15,
-                RsQuare = num13
+                Intercept = intercept5At3,
+                Slope = slope5At3,
+                RsQuare = rSquared5At3
             };
             mTimeSecondsSample = new double[9];
             mDepth_T_Sample = new double[9];
@@ -307,16 +307,16 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
                 mDepth_T_Sample[i] = mCurveDepthTimeArray[1][i + mSuctionSampleCount];
             }
 
-            double num16;
-            double num17;
-            double num18;
-            JALDATIX.HMath.LinearRegression.SimpleRegression.Fit(mTimeSecondsSample, mDepth_T_Sample, out num16, out num17,
-                out num18);
-            var item6 = new LineRegressionModel
+            double rSquared9At0;
+            double intercept9At0;
+            double slope9At0;
+            JALDATIX.HMath.LinearRegression.SimpleRegression.Fit(mTimeSecondsSample, mDepth_T_Sample, out rSquared9At0, out intercept9At0,
+                out slope9At0);
+            var fit9At0 = new LineRegressionModel
             {
-                Intercept = num17,
-                Slope = num18,
-                RsQuare = num16
+                Intercept = intercept9At0,
+                Slope = slope9At0,
+                RsQuare = rSquared9At0
             };
             for (var i = 0; i < 9; i++)
             {
@@ -325,58 +325,58 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
                 mDepth_T_Sample[i] = mCurveDepthTimeArray[1][i + 1 + mSuctionSampleCount];
             }
 
-            double num19;
-            double num20;
-            double num21;
-            JALDATIX.HMath.LinearRegression.SimpleRegression.Fit(mTimeSecondsSample, mDepth_T_Sample, out num19, out num20,
-                out num21);
-            var item7 = new LineRegressionModel
+            double rSquared9At1;
+            double intercept9At1;
+            double slope9At1;
+            JALDATIX.HMath.LinearRegression.SimpleRegression.Fit(mTimeSecondsSample, mDepth_T_Sample, out rSquared9At1, out intercept9At1,
+                out slope9At1);
+            var fit9At1 = new LineRegressionModel
             {
-                Intercept = num20,
-                Slope = num21,
-                RsQuare = num19
+                Intercept = intercept9At1,
+                Slope = slope9At1,
+                RsQuare = rSquared9At1
             };
             var lineRegressionModel = new List<LineRegressionModel>
             {
-                item,
-                item2,
-                item3,
-                item4,
-                item5,
-                item6,
-                item7
+                fit6At0,
+                fit6At1,
+                fit6At2,
+                fit4At3,
+                fit5At3,
+                fit9At0,
+                fit9At1
             }.Max();
             CorelineRecC0 = lineRegressionModel.Intercept;
             CorelineRecC1 = lineRegressionModel.Slope;
             // Judgment position.
-            var num22 = -1;
-            var list = new List<Point>();
-            num22 = mSuctionSampleCount;
+            var sampleIndex = -1;
+            var pointsNearLine = new List<Point>();
+            sampleIndex = mSuctionSampleCount;
             // The recovery scan runs from the On end to the end of the first rest phase, so later
             // cycles cannot match the recovery line.
-            while (num22 < mMeasurementTimeSpanOfTimesSeconds && num22 <= mSuctionSampleCount + mClearSampleCount)
+            while (sampleIndex < mMeasurementTimeSpanOfTimesSeconds && sampleIndex <= mSuctionSampleCount + mClearSampleCount)
             {
-                var depth = mCurveDepthTimeArray[1][num22];
-                var timeSec = mCurveDepthTimeArray[0][num22];
+                var depth = mCurveDepthTimeArray[1][sampleIndex];
+                var timeSec = mCurveDepthTimeArray[0][sampleIndex];
                 var depth_T_CurveLineRegression = lineRegressionModel.Slope * timeSec + lineRegressionModel.Intercept;
-                var num23 = Math.Cos(Math.Atan(lineRegressionModel.Slope));
-                if (Math.Abs(Math.Abs(depth - depth_T_CurveLineRegression) * num23) < mRootMeanSquareError)
+                var orthogonalCos = Math.Cos(Math.Atan(lineRegressionModel.Slope));
+                if (Math.Abs(Math.Abs(depth - depth_T_CurveLineRegression) * orthogonalCos) < mRootMeanSquareError)
                 {
-                    list.Add(new Point(timeSec, depth));
+                    pointsNearLine.Add(new Point(timeSec, depth));
                 }
 
-                num22++;
+                sampleIndex++;
             }
 
             // When nothing matches, IP_Recovery and AreaB0 keep their earlier values.
-            if (list.Count <= 0)
+            if (pointsNearLine.Count <= 0)
             {
                 return;
             }
 
             // X is the latest matching time and Y the lowest matching depth, each taken
             // independently.
-            IP_Recovery = new Point(list.Max((Point x) => x.X), list.Min((Point y) => y.Y));
+            IP_Recovery = new Point(pointsNearLine.Max((Point x) => x.X), pointsNearLine.Min((Point y) => y.Y));
             // AreaB0 is the On-end depth times the Off duration, the recovery rectangle.
             AreaB0 = mCurveDepthTimeArray[1][mSuctionSampleCount] * mClearSampleCount /
                 100.0;
