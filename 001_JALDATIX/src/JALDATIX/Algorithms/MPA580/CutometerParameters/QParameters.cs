@@ -58,16 +58,16 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         /// <summary>
         /// Number of measured samples.
         /// </summary>
-        int mMeasurementTimeSpanOfTimesSeconds;
+        int mMeasuredSampleCount;
 
         /// <summary>
-        /// Mean square error.
+        /// Largest perpendicular distance from the fitted line at which a sample counts as on it.
         /// </summary>
-        const double mRootMeanSquareError = 0.007;
+        const double mLineDistanceTolerance = 0.007;
 
-        Point mPoint0;
+        Point mIP_Recovery;
 
-        Point mPoint1;
+        Point mIP_Extension;
 
         double mSuctionArea;
 
@@ -77,17 +77,17 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
 
         double mClearArea_mocurve;
 
-        double mCalculateClearArea;
+        double mClearViscousArea;
 
-        double mCalculateClearPrevArea;
+        double mClearElasticArea;
 
         double mCorelineExtC0;
 
         double mCorelineExtC1;
 
-        double mCorelinRecC0;
+        double mCorelineRecC0;
 
-        double mCorelinRecC1;
+        double mCorelineRecC1;
 
         double? mResults_Q0;
 
@@ -165,7 +165,7 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
                 // distance from the line. A point counts as on the line when that distance is
                 // below 0.007.
                 var orthogonalCos = Math.Cos(Math.Atan(CorelineExtC1));
-                if (Math.Abs(Math.Abs(depth - depth_T_CurveLineRegression) * orthogonalCos) < mRootMeanSquareError)
+                if (Math.Abs(Math.Abs(depth - depth_T_CurveLineRegression) * orthogonalCos) < mLineDistanceTolerance)
                 {
                     pointsNearLine.Add(new Point(timeSec, depth));
                 }
@@ -354,13 +354,13 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             sampleIndex = mSuctionSampleCount;
             // The recovery scan runs from the On end to the end of the first rest phase, so later
             // cycles cannot match the recovery line.
-            while (sampleIndex < mMeasurementTimeSpanOfTimesSeconds && sampleIndex <= mSuctionSampleCount + mClearSampleCount)
+            while (sampleIndex < mMeasuredSampleCount && sampleIndex <= mSuctionSampleCount + mClearSampleCount)
             {
                 var depth = mCurveDepthTimeArray[1][sampleIndex];
                 var timeSec = mCurveDepthTimeArray[0][sampleIndex];
                 var depth_T_CurveLineRegression = lineRegressionModel.Slope * timeSec + lineRegressionModel.Intercept;
                 var orthogonalCos = Math.Cos(Math.Atan(lineRegressionModel.Slope));
-                if (Math.Abs(Math.Abs(depth - depth_T_CurveLineRegression) * orthogonalCos) < mRootMeanSquareError)
+                if (Math.Abs(Math.Abs(depth - depth_T_CurveLineRegression) * orthogonalCos) < mLineDistanceTolerance)
                 {
                     pointsNearLine.Add(new Point(timeSec, depth));
                 }
@@ -397,8 +397,8 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         /// </summary>
         public Point IP_Recovery
         {
-            get => mPoint0;
-            internal set => mPoint0 = value;
+            get => mIP_Recovery;
+            internal set => mIP_Recovery = value;
         }
 
         /// <summary>
@@ -406,8 +406,8 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         /// </summary>
         public Point IP_Extension
         {
-            get => mPoint1;
-            internal set => mPoint1 = value;
+            get => mIP_Extension;
+            internal set => mIP_Extension = value;
         }
 
         /// <summary>
@@ -451,8 +451,8 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         /// </summary>
         public double AreaBv
         {
-            get => mCalculateClearArea;
-            internal set => mCalculateClearArea = value;
+            get => mClearViscousArea;
+            internal set => mClearViscousArea = value;
         }
 
         /// <summary>
@@ -460,8 +460,8 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         /// </summary>
         public double AreaBe
         {
-            get => mCalculateClearPrevArea;
-            internal set => mCalculateClearPrevArea = value;
+            get => mClearElasticArea;
+            internal set => mClearElasticArea = value;
         }
 
         /// <summary>
@@ -487,8 +487,8 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         /// </summary>
         public double CorelineRecC0
         {
-            get => mCorelinRecC0;
-            internal set => mCorelinRecC0 = value;
+            get => mCorelineRecC0;
+            internal set => mCorelineRecC0 = value;
         }
 
         /// <summary>
@@ -496,8 +496,8 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         /// </summary>
         public double CorelineRecC1
         {
-            get => mCorelinRecC1;
-            internal set => mCorelinRecC1 = value;
+            get => mCorelineRecC1;
+            internal set => mCorelineRecC1 = value;
         }
 
         /// <summary>
@@ -556,7 +556,7 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             }
 
             mCurveDepthTimeArray = curve;
-            mMeasurementTimeSpanOfTimesSeconds = curve[1].Length;
+            mMeasuredSampleCount = curve[1].Length;
             mOverallCycles = repetition;
             mSuctionSampleCount = onTime * 100;
             mClearSampleCount = offTime * 100;
