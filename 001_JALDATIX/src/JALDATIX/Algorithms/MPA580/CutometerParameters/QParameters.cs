@@ -606,12 +606,9 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
 
             // Q1 to Q3 are the ratios of AreaB, AreaBe and AreaBv to Q0. A Q0 of zero, which
             // happens when the On-end depth is 0, gives infinity or NaN.
-            var value = AreaB / ParamQ0.Value;
-            ParamQ1 = Math.Round(value, 4);
-            var value2 = AreaBe / ParamQ0.Value;
-            ParamQ2 = Math.Round(value2, 4);
-            var value3 = AreaBv / ParamQ0.Value;
-            ParamQ3 = Math.Round(value3, 4);
+            ParamQ1 = Math.Round(AreaB / ParamQ0.Value, 4);
+            ParamQ2 = Math.Round(AreaBe / ParamQ0.Value, 4);
+            ParamQ3 = Math.Round(AreaBv / ParamQ0.Value, 4);
         }
 
         #endregion
