@@ -49,7 +49,7 @@ namespace JALDATIX.Algorithms.MPA580 {
 
         private FParameters _fparams;
 
-        private RParameters _rparms;
+        private RParameters _rparams;
 
         internal static bool IsDebugEnabled() {
             return _verbose;
@@ -96,7 +96,7 @@ namespace JALDATIX.Algorithms.MPA580 {
 
         }
 
-        public RParameters Rparams => _rparms;
+        public RParameters Rparams => _rparams;
         public FParameters Fparams => _fparams;
         public QParameters Qparams => _qparams;
 
@@ -131,12 +131,12 @@ namespace JALDATIX.Algorithms.MPA580 {
 
             _qparams = new QParameters(_timeDeepData, _repetition, _aTime, _bTime);
             _fparams = new FParameters(_timeDeepData, _repetition, _aTime, _bTime);
-            _rparms = new RParameters(_timeDeepData, _deepPressureData, _repetition, _aTime, _bTime);
+            _rparams = new RParameters(_timeDeepData, _deepPressureData, _repetition, _aTime, _bTime);
 
             // The Q parameters must run first, because the R parameters are built from their
             // inflection points.
             _qparams.Mode1();
-            _rparms.ComputeFromPoints(_qparams.IP_Extension, _qparams.IP_Recovery);
+            _rparams.ComputeFromPoints(_qparams.IP_Extension, _qparams.IP_Recovery);
             _fparams.Mode1();
 
             // The static analysis reads _timeDeepData, and mode 1 discards both results.
@@ -156,9 +156,9 @@ namespace JALDATIX.Algorithms.MPA580 {
             if (_deep_time_samples.Count != _pressure_deep_samples.Count)
                 throw new ArgumentException(StringResources.GetString3());
             Pre_processing();
-            _rparms = new RParameters(_timeDeepData, _deepPressureData, _repetition, _aTime, _bTime);
+            _rparams = new RParameters(_timeDeepData, _deepPressureData, _repetition, _aTime, _bTime);
 
-            _rparms.ComputeWithRecovery();
+            _rparams.ComputeWithRecovery();
 
             _fparams = new FParameters(_timeDeepData, _repetition, _aTime, _bTime);
             _fparams.Mode2CTPlus();
@@ -170,8 +170,8 @@ namespace JALDATIX.Algorithms.MPA580 {
             _fparams = null;
             _pressureDeepComputationCorrectness = false;
             Pre_processing();
-            _rparms = new RParameters(_timeDeepData, _deepPressureData, _repetition, _aTime, _bTime);
-            _rparms.ComputeWithExtension();
+            _rparams = new RParameters(_timeDeepData, _deepPressureData, _repetition, _aTime, _bTime);
+            _rparams.ComputeWithExtension();
 
             _fparams = new FParameters(_timeDeepData, _repetition, _aTime, _bTime);
             _fparams.Mode3CTPlus();
@@ -182,8 +182,8 @@ namespace JALDATIX.Algorithms.MPA580 {
             _fparams = null;
             _pressureDeepComputationCorrectness = false;
             Pre_processing();
-            _rparms = new RParameters(_timeDeepData, _deepPressureData, _repetition, _aTime, _bTime);
-            _rparms.ComputeWithInflection();
+            _rparams = new RParameters(_timeDeepData, _deepPressureData, _repetition, _aTime, _bTime);
+            _rparams.ComputeWithInflection();
             _fparams = new FParameters(_timeDeepData, _repetition, _aTime, _bTime);
             _fparams.Mode4CTPlus();
 
@@ -199,17 +199,17 @@ namespace JALDATIX.Algorithms.MPA580 {
             // nearest integer; e.g. 1.234 s gives index 123. The same index is used both as a list
             // position and as a Count value.
             var index = Convert.ToInt32(time * 100);
-            var timeIndex = _active._deep_time_samples.Where(c => c.Count >= index);
+            var samplesFromIndex = _active._deep_time_samples.Where(c => c.Count >= index);
             var peak = _active._deep_time_samples[index].Depth;
-            var pred = new Point(_active._deep_time_samples[index].Count, _active._deep_time_samples[index].Depth);
-            foreach (var item in timeIndex) {
+            var peakPoint = new Point(_active._deep_time_samples[index].Count, _active._deep_time_samples[index].Depth);
+            foreach (var item in samplesFromIndex) {
                 if (item.Depth > peak) {
-                    pred = new Point(item.Count, item.Depth);
+                    peakPoint = new Point(item.Count, item.Depth);
                     peak = item.Depth;
                 }
 
             }
-            return pred;
+            return peakPoint;
         }
 
         /// <summary>
@@ -224,10 +224,10 @@ namespace JALDATIX.Algorithms.MPA580 {
 
             // Takes the pressure of the last sample whose depth reaches the depth at the given
             // time. FindAll returns an empty list, not null, when nothing matches.
-            var predicDeep = _active._cutoSamples.FindAll(c => c.Depth >= depthLastSample);
-            return predicDeep == null
+            var deeperSamples = _active._cutoSamples.FindAll(c => c.Depth >= depthLastSample);
+            return deeperSamples == null
                 ? _active._cutoSamples.Find(c => c.Count == index).Pressure //Case of item not found
-                : predicDeep.Last().Pressure;
+                : deeperSamples.Last().Pressure;
 
         }
 
@@ -348,9 +348,9 @@ namespace JALDATIX.Algorithms.MPA580 {
         }
 
         internal static InflectionPointProcessing AnalyzeRecovery(double[][] datas, int time) {
-            // SimpleRegression.Fit returns R², intercept and slope, in that order. a, b and c hold
-            // those three values for each later fit.
-            double rSquare, c0, c1, a, b, c;
+            // SimpleRegression.Fit returns R², intercept and slope, in that order. windowRSquare,
+            // windowC0 and windowC1 hold those three values for each later fit.
+            double rSquare, c0, c1, windowRSquare, windowC0, windowC1;
 
             var j = -1;
             const double toleranceIp = 0.007;
@@ -370,53 +370,53 @@ namespace JALDATIX.Algorithms.MPA580 {
             }
             //find the Least-Squares Linear Fit two-variable linear regression line
             SimpleRegression.Fit(xDat, yDat, out rSquare, out c0, out c1);
-            var tmp00 = new LineRegressionModel { C0 = c0, C1 = c1, RsQuare = rSquare };
+            var fit6At0 = new LineRegressionModel { C0 = c0, C1 = c1, RsQuare = rSquare };
             for (var i = 0; i < 6; i++) {
                 xDat[i] = datas[0][i + 1 + time];//Compute the linear regression between the current points and the followings.
                 yDat[i] = datas[1][i + 1 + time];
             }
-            SimpleRegression.Fit(xDat, yDat, out a, out b, out c);
-            var tmp12 = new LineRegressionModel { C0 = b, C1 = c, RsQuare = a };
+            SimpleRegression.Fit(xDat, yDat, out windowRSquare, out windowC0, out windowC1);
+            var fit6At1 = new LineRegressionModel { C0 = windowC0, C1 = windowC1, RsQuare = windowRSquare };
             for (var i = 0; i < 6; i++) {
                 xDat[i] = datas[0][i + 2 + time];//Compute the linear regression between the current points and the followings.
                 yDat[i] = datas[1][i + 2 + time];
             }
-            SimpleRegression.Fit(xDat, yDat, out a, out b, out c);
-            var tmp22 = new LineRegressionModel { C0 = b, C1 = c, RsQuare = a };
+            SimpleRegression.Fit(xDat, yDat, out windowRSquare, out windowC0, out windowC1);
+            var fit6At2 = new LineRegressionModel { C0 = windowC0, C1 = windowC1, RsQuare = windowRSquare };
             xDat = new double[4];
             yDat = new double[4];
             for (var i = 0; i < 4; i++) {
                 xDat[i] = datas[0][i + 3 + time];
                 yDat[i] = datas[1][i + 3 + time];
             }
-            SimpleRegression.Fit(xDat, yDat, out a, out b, out c);
-            var tmp32 = new LineRegressionModel { C0 = b, C1 = c, RsQuare = a };
+            SimpleRegression.Fit(xDat, yDat, out windowRSquare, out windowC0, out windowC1);
+            var fit4At3 = new LineRegressionModel { C0 = windowC0, C1 = windowC1, RsQuare = windowRSquare };
             xDat = new double[5];
             yDat = new double[5];
             for (var i = 0; i < 5; i++) {
                 xDat[i] = datas[0][i + 3 + time];
                 yDat[i] = datas[1][i + time + 3];
             }
-            SimpleRegression.Fit(xDat, yDat, out a, out b, out c);
-            var tmp42 = new LineRegressionModel { C0 = b, C1 = c, RsQuare = a };
+            SimpleRegression.Fit(xDat, yDat, out windowRSquare, out windowC0, out windowC1);
+            var fit5At3 = new LineRegressionModel { C0 = windowC0, C1 = windowC1, RsQuare = windowRSquare };
             xDat = new double[9];
             yDat = new double[9];
             for (var i = 0; i < 9; i++) {
                 xDat[i] = datas[0][i + time];
                 yDat[i] = datas[1][i + time];
             }
-            SimpleRegression.Fit(xDat, yDat, out a, out b, out c);
-            var tmp52 = new LineRegressionModel { C0 = b, C1 = c, RsQuare = a };
+            SimpleRegression.Fit(xDat, yDat, out windowRSquare, out windowC0, out windowC1);
+            var fit9At0 = new LineRegressionModel { C0 = windowC0, C1 = windowC1, RsQuare = windowRSquare };
             for (var i = 0; i < 9; i++) {
                 xDat[i] = datas[0][i + 1 + time];
                 yDat[i] = datas[1][i + time + 1];
             }
-            SimpleRegression.Fit(xDat, yDat, out a, out b, out c); //find the Least-Squares Linear Fit
-            var tmp62 = new LineRegressionModel { C0 = b, C1 = c, RsQuare = a };
+            SimpleRegression.Fit(xDat, yDat, out windowRSquare, out windowC0, out windowC1); //find the Least-Squares Linear Fit
+            var fit9At1 = new LineRegressionModel { C0 = windowC0, C1 = windowC1, RsQuare = windowRSquare };
 
             // Seven fits over windows of 4 to 9 samples, with offsets 0 to 3 from the start index.
             // As in AnalyzeExtension, the chosen line depends on how the models are ordered.
-            var tempC = new List<LineRegressionModel> { tmp00, tmp12, tmp22, tmp32, tmp42, tmp52, tmp62 }.Max();
+            var tempC = new List<LineRegressionModel> { fit6At0, fit6At1, fit6At2, fit4At3, fit5At3, fit9At0, fit9At1 }.Max();
             corelation.CorelineRecC0 = tempC.C0;
             corelation.CorelineRecC1 = tempC.C1;
 
