@@ -252,7 +252,7 @@ namespace JALDATIX.Algorithms.MPA580 {
             // samples.
             var indexT = Convert.ToInt32(t - indexT0);
             var qValue = 0.0;
-            var deeps = _active._deep_time_samples.Skip(indexT0).Take(indexT + 1).Select(c => c).ToList();
+            var deeps = _active._deep_time_samples.Skip(indexT0).Take(indexT + 1).ToList();
             // Trapezoid rule: each step adds the mean depth of two neighbouring samples times
             // their time gap. Fewer than two samples give 0.
             for (var i = 1; i < deeps.Count; i++) {
@@ -260,8 +260,7 @@ namespace JALDATIX.Algorithms.MPA580 {
                 var avgD = (deeps[i].Depth + deeps[i - 1].Depth) / 2;
                 var deltaT = deeps[i].ElapsedTime - deeps[i - 1].ElapsedTime;
 
-                var aire = avgD * deltaT;
-                qValue += aire;
+                qValue += avgD * deltaT;
 
             }
 
@@ -282,7 +281,7 @@ namespace JALDATIX.Algorithms.MPA580 {
             // Take gets the window length, end index minus start index. The rounded
             // depth sum times 0.01 treats each sample as 0.01 s wide; e.g. a sum of 12.3456 gives
             // 0.123456.
-            return Math.Round((_active._deep_time_samples.Skip(indexT0).Take(indexT - indexT0).Select(c => c).Sum(x => (double)x.Depth)), 4) * .01;
+            return Math.Round((_active._deep_time_samples.Skip(indexT0).Take(indexT - indexT0).Sum(x => x.Depth)), 4) * .01;
         }
 
         internal static InflectionPointProcessing AnalyzeExtension(double[][] datas, int time) {

@@ -303,7 +303,7 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             // Mode 2's rest lasts as long as its On phase (as in FParameters.Mode2CTPlus), so this
             // call uses onTime as its off time. The stored offTime stays as given.
             var offTime = onTime;
-            var Coline_Inflection = Cutometer.GetDepthAt((double)this.onTime);
+            var Coline_Inflection = Cutometer.GetDepthAt(this.onTime);
             var Recovery_Inflection = Cutometer.GetDepthAt(this.onTime + offTime);
             this.ParamR0 = Math.Round(Coline_Inflection, roundDigit);
             this.ParamR1 = Math.Round(Recovery_Inflection, roundDigit);
@@ -311,12 +311,12 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             {
                 this.ParamR2 = Math.Round(((Coline_Inflection - Recovery_Inflection) / Coline_Inflection), roundDigit);
             }
-            this.ParamR3 = Math.Round(Cutometer.FindPeakPoint((double)this.onTime).Y, roundDigit);
+            this.ParamR3 = Math.Round(Cutometer.FindPeakPoint(this.onTime).Y, roundDigit);
             // The pressure ratio is taken only when its divisor is positive. Otherwise R4 stays
             // null.
             if (Cutometer.GetPressureAtCount(this.onTime) > 0)
             {
-                this.ParamR4 = Math.Round(Cutometer.GetPressureAt((double)this.onTime) / Cutometer.GetPressureAtCount(this.onTime), roundDigit);
+                this.ParamR4 = Math.Round(Cutometer.GetPressureAt(this.onTime) / Cutometer.GetPressureAtCount(this.onTime), roundDigit);
             }
             this.ParamR8 = Math.Round(Coline_Inflection - Recovery_Inflection, roundDigit);
         }
@@ -338,7 +338,7 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
         internal void ComputeWithExtension()
         {
             this.SetParameterAsNull();
-            var Coline_Inflection = Cutometer.GetDepthAt((double)this.onTime);
+            var Coline_Inflection = Cutometer.GetDepthAt(this.onTime);
             var Recovery_Inflection = Cutometer.GetDepthAt(this.onTime + this.offTime);
             this.ParamR0 = Math.Round(Coline_Inflection, roundDigit);
             this.ParamR1 = Math.Round(Recovery_Inflection, roundDigit);
@@ -348,10 +348,10 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             }
             // Here R3 is rounded to 4 digits, while ComputeWithInflection uses roundDigit for the
             // same value.
-            this.ParamR3 = Math.Round(Cutometer.FindPeakPoint((double)this.onTime).Y, 4);
+            this.ParamR3 = Math.Round(Cutometer.FindPeakPoint(this.onTime).Y, 4);
             if (Cutometer.GetPressureAtCount(this.onTime) > 0)
             {
-                this.ParamR4 = Math.Round(Cutometer.GetPressureAt((double)this.onTime) / Cutometer.GetPressureAtCount(this.onTime), roundDigit);
+                this.ParamR4 = Math.Round(Cutometer.GetPressureAt(this.onTime) / Cutometer.GetPressureAtCount(this.onTime), roundDigit);
             }
             InflectionPointProcessing ipp = Cutometer.AnalyzeExtension(this.depthAndTimeArray, this.onTime);
 
@@ -397,10 +397,10 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             {
                 this.ParamR2 = Math.Round((Coline_Inflection - Recovery_Inflection) / Coline_Inflection, roundDigit);
             }
-            this.ParamR3 = Math.Round(Cutometer.FindPeakPoint((double)this.onTime).Y, roundDigit);
+            this.ParamR3 = Math.Round(Cutometer.FindPeakPoint(this.onTime).Y, roundDigit);
             if (Cutometer.GetPressureAtCount(this.onTime) > 0)
             {
-                this.ParamR4 = Math.Round(Cutometer.GetPressureAt((double)this.onTime) / Cutometer.GetPressureAtCount(this.onTime), roundDigit);
+                this.ParamR4 = Math.Round(Cutometer.GetPressureAt(this.onTime) / Cutometer.GetPressureAtCount(this.onTime), roundDigit);
             }
             // Only the Y (depth) of the recovery inflection is used here.
             InflectionPointProcessing ip = Cutometer.AnalyzeRecovery(this.depthAndTimeArray, this.onTime);
