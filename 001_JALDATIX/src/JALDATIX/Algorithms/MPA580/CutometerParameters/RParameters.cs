@@ -286,10 +286,10 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
                 this.ParamR5 = Math.Round(Cutometer.GetDepthAt(((2 * this.repetition - 1) * this.onTime) + ((this.repetition - 1) * this.offTime)), roundDigit);
                 this.ParamR6 = Math.Round(Cutometer.GetDepthAt((2 * this.repetition * this.onTime) + ((this.repetition - 1) * this.offTime)), roundDigit);
                 this.ParamR7 = Math.Round(Cutometer.GetDepthAt((2 * this.repetition * this.onTime) + (this.repetition * this.offTime)), roundDigit);
-                var gs = Cutometer.SumDepthBetween(0, this.onTime);
+                var onDepthSum = Cutometer.SumDepthBetween(0, this.onTime);
                 // The summed depth over the first on phase is scaled against the depth at onTime.
                 // The result is then shifted by -1, so a sum equal to the divisor reports 0.
-                this.ParamR8 = Math.Round((gs / (Cutometer.GetDepthAt(this.onTime) * this.onTime * 50d)) - 1, roundDigit);
+                this.ParamR8 = Math.Round((onDepthSum / (Cutometer.GetDepthAt(this.onTime) * this.onTime * 50d)) - 1, roundDigit);
             }
         }
 
@@ -359,12 +359,12 @@ namespace JALDATIX.Algorithms.MPA580.CutometerParameters
             // the curve at that time.
             double IP_Max_Extension = Cutometer.GetDepthAt(ipp.IP_Extension.X);
             // This reads R0 after rounding, so the difference carries roundDigit precision.
-            double d = ParamR0.Value - IP_Max_Extension;
+            double extensionDelta = ParamR0.Value - IP_Max_Extension;
 
             // R6 stays null when the depth at the extension inflection is not positive.
             if (IP_Max_Extension > 0)
             {
-                this.ParamR6 = Math.Round(d / IP_Max_Extension, roundDigit);
+                this.ParamR6 = Math.Round(extensionDelta / IP_Max_Extension, roundDigit);
             }
 
             this.ParamR8 = Math.Round(Coline_Inflection - Recovery_Inflection, roundDigit);
