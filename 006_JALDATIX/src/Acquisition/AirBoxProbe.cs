@@ -4,8 +4,8 @@ namespace Acquisition
 {
     internal class AirBoxProbe : JALDATIX.ProbeEx
     {
-        internal AirBoxProbe(JALDATIX.CKPort port, int portidx, string name, string ser_num, string versNum, byte typeID) :
-                  base(port, portidx, name, ser_num, versNum, typeID)
+        internal AirBoxProbe(JALDATIX.CKPort port, int typeId, string name, string serialNumber, string version, byte address) :
+                  base(port, typeId, name, serialNumber, version, address)
         {
         }
 

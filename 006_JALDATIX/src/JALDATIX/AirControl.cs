@@ -9,8 +9,8 @@ namespace JALDATIX
     [SuppressMessage("Code Quality", "IDE0052:Ungelesene private Member entfernen")]
     public class AirControl : Probe
     {
-        internal AirControl(CKPort port, int portidx, string name, string ser_num, string versNum, byte typeID) :
-                  base(port, portidx, name, ser_num, versNum, typeID)
+        internal AirControl(CKPort port, int typeId, string name, string serialNumber, string version, byte address) :
+                  base(port, typeId, name, serialNumber, version, address)
         {
         }
 

@@ -12,7 +12,7 @@ namespace JALDATIX
         public bool WriteCalibrationDataPending { get; set; }
         public ProbeState WriteCalibrationOffset() => ReadState();
 
-        internal Colormeter(CKPort port, int adr, string adrString, string serialnumber, string version, byte broadcastAdress) : base(port, adr, adrString, serialnumber, version, broadcastAdress)
+        internal Colormeter(CKPort port, int typeId, string name, string serialNumber, string version, byte address) : base(port, typeId, name, serialNumber, version, address)
         {
             ContinousMeasurement = false;
             UsedTriggerMode = TriggerMode.ReedswitchAndApplication;

@@ -49,9 +49,9 @@ public class Frictiometer : GenericSimpleProbe, ISimpleProbe
         set => stopMotorPending = value;
     }
 
-    internal Frictiometer(CKPort Port, int comPort, string baudRate, string parity,
-        string stopBits, byte dataBits) : base(Port, comPort, baudRate, parity,
-        stopBits, dataBits)
+    internal Frictiometer(CKPort port, int typeId, string name, string serialNumber,
+        string version, byte address) : base(port, typeId, name, serialNumber,
+        version, address)
     {
         ContinousMeasurement = true;
         UsedTriggerMode = TriggerMode.ReedswitchAndApplication;

@@ -8,7 +8,7 @@ namespace JALDATIX
     /// </summary>
     public abstract class GenericSimpleProbe : Probe
     {
-        internal GenericSimpleProbe(CKPort port, int adr, string adrString, string serialnumber, string version, byte broadcastAdress) : base(port, adr, adrString, serialnumber, version, broadcastAdress)
+        internal GenericSimpleProbe(CKPort port, int typeId, string name, string serialNumber, string version, byte address) : base(port, typeId, name, serialNumber, version, address)
         {
         }
 

@@ -18,8 +18,8 @@ public class InvitroTewameter : GenericSimpleProbe, ISimpleProbe
         set => writeCalibrationDataPending = value;
     }
 
-    internal InvitroTewameter(CKPort port, int comPort, string baudRate, string parity,
-        string stopBits, byte dataBits) : base(port, comPort, baudRate, parity, stopBits, dataBits)
+    internal InvitroTewameter(CKPort port, int typeId, string name, string serialNumber,
+        string version, byte address) : base(port, typeId, name, serialNumber, version, address)
     {
         ContinousMeasurement = true;
         UsedTriggerMode = TriggerMode.ReedswitchAndApplication;

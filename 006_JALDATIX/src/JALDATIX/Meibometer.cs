@@ -12,8 +12,8 @@ namespace JALDATIX
 		MeasurementMode mode=MeasurementMode.RelativeToZeroReference; 
 		
 #region constructor
-		internal Meibometer(CKPort owningPort, int portNr, string name, string serialNr, string programVersion,byte FwVersion):
-		base ( owningPort,  portNr,  name,  serialNr,  programVersion,  FwVersion)
+		internal Meibometer(CKPort port, int typeId, string name, string serialNumber, string version,byte address):
+		base ( port,  typeId,  name,  serialNumber,  version,  address)
 		{
 		}
 		#endregion

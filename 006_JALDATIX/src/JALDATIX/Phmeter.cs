@@ -12,8 +12,8 @@ namespace JALDATIX
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private bool mWriteCalibrationDataPending;
-        internal Phmeter(CKPort port, int portidx, string name, string ser_num, string versNum, byte typeID) :
-            base(port, portidx, name, ser_num, versNum, typeID)
+        internal Phmeter(CKPort port, int typeId, string name, string serialNumber, string version, byte address) :
+            base(port, typeId, name, serialNumber, version, address)
         {
             this.ContinousMeasurement = false;
             this.UsedTriggerMode = TriggerMode.ReedswitchAndApplication;

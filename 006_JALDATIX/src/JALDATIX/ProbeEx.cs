@@ -25,7 +25,7 @@ namespace JALDATIX
         private bool _isCKDevelopment;
 
         #region development mode helpers
-        internal ProbeEx(CKPort c, int no, string sn, string name, string type, byte inst) : base(c, no, sn, name, type, inst)
+        internal ProbeEx(CKPort port, int typeId, string name, string serialNumber, string version, byte address) : base(port, typeId, name, serialNumber, version, address)
         {
         }
 

@@ -24,12 +24,12 @@ namespace JALDATIX
 		/// </summary>
 		/// <param name="port">The CK port.</param>
 		/// <param name="typeId">The type identifier.</param>
-		/// <param name="serialNo">The serial no.</param>
-		/// <param name="productionDate">The production date.</param>
-		/// <param name="description">The description.</param>
-		/// <param name="slot">The slot.</param>
-		internal Sebumeter(CKPort port, int typeId, string serialNo, string productionDate, string description, byte slot)
-			: base(port, typeId, serialNo, productionDate, description, slot)
+		/// <param name="name">The name.</param>
+		/// <param name="serialNumber">The serial number.</param>
+		/// <param name="version">The version.</param>
+		/// <param name="address">The address.</param>
+		internal Sebumeter(CKPort port, int typeId, string name, string serialNumber, string version, byte address)
+			: base(port, typeId, name, serialNumber, version, address)
 		{
 		}
 

@@ -222,8 +222,8 @@ namespace JALDATIX
         }
 
 
-        internal TW24(CKPort port, int portidx, string name, string ser_num, string versNum, byte typeID) :
-          base(port, portidx, name, ser_num, versNum, typeID)
+        internal TW24(CKPort port, int typeId, string name, string serialNumber, string version, byte address) :
+          base(port, typeId, name, serialNumber, version, address)
         {
             this.ContinousMeasurement = true;
             this.UsedTriggerMode = TriggerMode.Application;

@@ -17,7 +17,7 @@ namespace JALDATIX
             get { return _writeCalibrationDataPending; }
             set { _writeCalibrationDataPending = value; }
         }
-        internal Tewameter(CKPort c, Int32 p, String SN, String HW, String FW, byte pos) : base(c, p, SN, HW, FW, pos)
+        internal Tewameter(CKPort port, Int32 typeId, String name, String serialNumber, String version, byte address) : base(port, typeId, name, serialNumber, version, address)
         {
             ContinousMeasurement = true;
             UsedTriggerMode = TriggerMode.ReedswitchAndApplication;

@@ -110,7 +110,7 @@ namespace JALDATIX
         /// It falls back to writing fresh zero offsets when the probe holds none, and finally to an
         /// all-NaN calibration table sized from a live grid read.
         /// </summary>
-        internal TewameterHex(CKPort c, Int32 p, String SN, String HW, String FW, byte pos) : base(c, p, SN, HW, FW, pos)
+        internal TewameterHex(CKPort port, Int32 typeId, String name, String serialNumber, String version, byte address) : base(port, typeId, name, serialNumber, version, address)
         {
             ContinousMeasurement = true;
             UsedTriggerMode = TriggerMode.ReedswitchAndApplication;

@@ -13,8 +13,8 @@ namespace JALDATIX
         public bool WriteCalibrationDataPending {get;set;}
         
         #region constructor
-        internal TewameterNano(CKPort owningPort, int portNr, string name, string serialNr, string programVersion, byte FwVersion) :
-            base(owningPort, portNr, name, serialNr, programVersion, FwVersion)
+        internal TewameterNano(CKPort port, int typeId, string name, string serialNumber, string version, byte address) :
+            base(port, typeId, name, serialNumber, version, address)
         {
             // The probe measures continuously, with either trigger source, and at most one reading
             // per second.

@@ -19,8 +19,8 @@ public class TewameterProviskin : GenericSimpleProbe, ISimpleProbe
         set => writeCalibrationDataPending = value;
     }
 
-    internal TewameterProviskin(CKPort port, int comPort, string baudRate, string parity,
-        string stopBits, byte dataBits) : base(port, comPort, baudRate, parity, stopBits, dataBits)
+    internal TewameterProviskin(CKPort port, int typeId, string name, string serialNumber,
+        string version, byte address) : base(port, typeId, name, serialNumber, version, address)
     {
         ContinousMeasurement = true;
         UsedTriggerMode = TriggerMode.ReedswitchAndApplication;

@@ -16,8 +16,8 @@ namespace JALDATIX
         
         #region constructor
         //Triple Tewameter
-        internal TewameterTriple(CKPort owningPort, int portNr, string name, string serialNr, string programVersion, byte FwVersion) :
-            base(owningPort, portNr, name, serialNr, programVersion, FwVersion)
+        internal TewameterTriple(CKPort port, int typeId, string name, string serialNumber, string version, byte address) :
+            base(port, typeId, name, serialNumber, version, address)
         {
             // The probe measures continuously and a reading may be triggered either by the reed
             // switch or by the application, at most once per second.

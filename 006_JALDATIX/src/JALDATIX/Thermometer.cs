@@ -16,7 +16,7 @@ namespace JALDATIX
             set { _writeCalibrationDataPending = value; }
         }
         public ProbeState WriteCalibrationOffset() => ReadState();
-        internal Thermometer(CKPort c, Int32 p, String SN, String HW, String FW, byte pos) : base(c, p, SN, HW, FW, pos)
+        internal Thermometer(CKPort port, Int32 typeId, String name, String serialNumber, String version, byte address) : base(port, typeId, name, serialNumber, version, address)
         {
             ContinousMeasurement = false;
             UsedTriggerMode = TriggerMode.ReedswitchAndApplication;

@@ -117,9 +117,9 @@ namespace JALDATIX
         byte[] setConeHead = new byte[] { 0xB4, 0x07, 0x02 };
         byte[] SetCalibrationOffset = new byte[] { 0xB4, 0x0B, 0x05 };
 
-        internal ColorimeterFlex(CKPort port, int ProductNumber, string ProductID,
-           string ProductInfo, string ProductName, byte Type) : base(port, ProductNumber,
-           ProductID, ProductInfo, ProductName, Type)
+        internal ColorimeterFlex(CKPort port, int typeId, string name,
+           string serialNumber, string version, byte address) : base(port, typeId,
+           name, serialNumber, version, address)
         {
             // Measurements are triggered one at a time, by the reed switch or by the application.
             ContinousMeasurement = false;
@@ -425,9 +425,9 @@ namespace JALDATIX
         public bool WriteCalibrationDataPending { get; set; } = false;
         public ProbeState WriteCalibrationOffset() => ReadState();
 
-        internal Indentometer(CKPort port, int ProductNumber, string ProductID,
-            string ProductInfo, string ProductName, byte Type) : base(port, ProductNumber,
-            ProductID, ProductInfo, ProductName, Type)
+        internal Indentometer(CKPort port, int typeId, string name,
+            string serialNumber, string version, byte address) : base(port, typeId,
+            name, serialNumber, version, address)
         {
             ContinousMeasurement = false;
             UsedTriggerMode = TriggerMode.Reedswitch;
@@ -473,9 +473,9 @@ namespace JALDATIX
         public bool WriteCalibrationDataPending { get; set; } = false;
         public ProbeState WriteCalibrationOffset() => ReadState();
 
-        internal Glossymeter(CKPort port, int ProductNumber, string ProductID,
-            string ProductInfo, string ProductName, byte Type) : base(port, ProductNumber,
-            ProductID, ProductInfo, ProductName, Type)
+        internal Glossymeter(CKPort port, int typeId, string name,
+            string serialNumber, string version, byte address) : base(port, typeId,
+            name, serialNumber, version, address)
         {
             ContinousMeasurement = false;
             UsedTriggerMode = TriggerMode.ReedswitchAndApplication;
