@@ -33,10 +33,8 @@ namespace JALDATIX
 		/// Gets the black/red blink flag.
 		/// </summary>
 		/// <returns><c>true</c> if blinking black/red is set; otherwise, <c>false</c>.</returns>
-		internal new bool GetPort()
+		internal bool GetBlinkFlag()
 		{
-			// This hides the base GetPort and returns the blink flag, which is why port commands
-			// in this class go through base.GetPort().
 			return this.blinkingRedBlack;
 		}
 

@@ -78,10 +78,9 @@ public class Frictiometer : GenericSimpleProbe, ISimpleProbe
     }
 
     /// <summary>
-    /// This hides the base GetPort and sends the speed command. Inside the class, base.GetPort()
-    /// has to be used to reach the port.
+    /// Sends the speed command.
     /// </summary>
-    internal new ProbeMeasureValue GetPort()
+    internal ProbeMeasureValue SetSpeed()
     {
         var speed = MotorSpeed;
         // The speed goes out as a single byte, so MotorSpeed is clamped to 0..255 first. For

@@ -751,7 +751,7 @@ namespace JALDATIX
                         {
                             CFP.ReadHeadType();
 
-                            CFP.GetPort();
+                            CFP.ReadCalibrationData();
 
                             CFP.ReadLastZeroOffsetDateTime();
 
@@ -793,7 +793,7 @@ namespace JALDATIX
                         if (CFP.IsReadCalibrationDataPending)
                         {
                             CFP.IsReadCalibrationDataPending = false;
-                            CFP.GetPort();
+                            CFP.ReadCalibrationData();
                         }
 
                         if (CFP.IsReadLastZeroOffsetDateTimePending)
@@ -859,7 +859,7 @@ namespace JALDATIX
                     {
                         if (frictionMeter.SetSpeedPending)
                         {
-                            frictionMeter.GetPort();
+                            frictionMeter.SetSpeed();
                             frictionMeter.SetSpeedPending = false;
                             Thread.Sleep(100);
                         }

@@ -6,7 +6,7 @@ namespace JALDATIX
 	public class Meibometer : Probe
 	{
 		/// <summary>
-		/// Ticks determine the expected reply length in GetPort: 2 + 3 per tick.
+		/// Ticks determine the expected reply length in ReadTickValues: 2 + 3 per tick.
 		/// </summary>
 		int ticks=30;// default
 		MeasurementMode mode=MeasurementMode.RelativeToZeroReference; 
@@ -49,10 +49,9 @@ namespace JALDATIX
 		#endregion
 		#region Internal functions
 		/// <summary>
-		/// This hides the base GetPort, so calls inside this class that need the port must use
-		/// base.GetPort().
+		/// Sends the tick count and expects 3 reply bytes per tick after the 2-byte header.
 		/// </summary>
-		internal new ProbeState GetPort()
+		internal ProbeState ReadTickValues()
 		{
 			byte low = Util.TwoBytesFromInt(ticks)[0];
 			// With the default of 30 ticks, the expected reply is 2 + 30 × 3 = 92 bytes.

@@ -270,10 +270,10 @@ namespace JALDATIX
         }
 
         /// <summary>
-        /// Hides the base GetPort inside this class and reads the factory calibration block instead
-        /// of returning the port. It expects 46 bytes: a status byte followed by the 45-byte block.
+        /// Reads the factory calibration block. It expects 46 bytes: a status byte followed by the
+        /// 45-byte block.
         /// </summary>
-        internal new ProbeState GetPort()
+        internal ProbeState ReadCalibrationData()
         {
             ProbeState besult;
             byte[] message = GetCalibrationData;
