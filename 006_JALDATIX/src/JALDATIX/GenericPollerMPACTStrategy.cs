@@ -699,7 +699,7 @@ namespace JALDATIX
                 ColorimeterFlex colorFlex;
                 if ((colorFlex = (probe as ColorimeterFlex)) != null)
                 {
-                    if (probeError.GetFlag() == true)
+                    if (probeError.IsErrorCodeUnsupported() == true)
                         return;
 
                     broadcast.RaiseProbeError(probe, probeError);

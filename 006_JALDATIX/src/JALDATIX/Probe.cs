@@ -196,7 +196,7 @@ namespace JALDATIX
             // The flag is set for every probe except a ColorimeterFlex that passes the version
             // check.
             if (!isErrorCodeSupported())
-                error.SetFlag(true);
+                error.SetErrorCodeUnsupported(true);
 
             return error;
         }

@@ -18,13 +18,14 @@ namespace JALDATIX
         public string ErrorMessage { get; internal set; }
 
         /// <summary>
-        /// The flag is internal state only; the meaning of the flag is not exposed to callers.
+        /// Set when the probe's firmware does not support error codes; internal state only, not
+        /// exposed to callers.
         /// </summary>
-        private bool flag;
+        private bool isErrorCodeUnsupported;
 
-        internal bool GetFlag() => flag;
+        internal bool IsErrorCodeUnsupported() => isErrorCodeUnsupported;
 
-        internal void SetFlag(bool value) => flag = value;
+        internal void SetErrorCodeUnsupported(bool value) => isErrorCodeUnsupported = value;
 
         /// <summary>
         /// Set's <see cref="ErrorCode"/> and <see cref="ErrorMessage"/> of this instance.
