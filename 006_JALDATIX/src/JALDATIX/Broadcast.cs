@@ -74,14 +74,14 @@ namespace JALDATIX
         /// Every Raise method reads the handler once and calls it only when it is set, so raising
         /// with no subscribers does nothing, and an unsubscribe meanwhile cannot make it null.
         /// </summary>
-        internal void RaiseSimpleMessage(string b)
+        internal void RaiseSimpleMessage(string message)
         {
-            this.SimpleMessage?.Invoke(this, new SimpleMessageEventArgs() {Message = b});
+            this.SimpleMessage?.Invoke(this, new SimpleMessageEventArgs() {Message = message});
         }
 
-        internal void RaiseSimpleMessageEx(Probe a, string b)
+        internal void RaiseSimpleMessageEx(Probe probe, string message)
         {
-            this.SimpleMessageEx?.Invoke(this, new SimpleMessageExEventArgs(a, b));
+            this.SimpleMessageEx?.Invoke(this, new SimpleMessageExEventArgs(probe, message));
         }
 
         /// <summary>
@@ -152,9 +152,9 @@ namespace JALDATIX
             this.DeviceConnected?.Invoke(this, eventArgs);
         }
 
-        internal void RaiseDeviceDisconnected(DeviceNotificationEventArgs obj)
+        internal void RaiseDeviceDisconnected(DeviceNotificationEventArgs eventArgs)
         {
-            this.DeviceDisconnected?.Invoke(this, obj);
+            this.DeviceDisconnected?.Invoke(this, eventArgs);
         }
     }
 }

@@ -50,12 +50,12 @@ namespace JALDATIX
         /// <summary>
         /// Creates the event argument for <see cref="StepType.MeasureValues"/>
         /// </summary>
-        /// <param name="idx">The index.</param>
+        /// <param name="counter">The counter.</param>
         /// <param name="value">The value.</param>
-        internal CutometerMeasurementEventArgs(int idx, int pressure, double value, ProbeState state, List<byte> buffer)
+        internal CutometerMeasurementEventArgs(int counter, int pressure, double value, ProbeState state, List<byte> buffer)
         {
             this.step = StepType.MeasureValues;
-            this.counter = idx;
+            this.counter = counter;
             this.pressure = pressure;
             this.value = value;
             this.state = state;

@@ -67,12 +67,12 @@ namespace JALDATIX
         /// IsConnected takes the caller's value directly. On the alarm path this is "device still
         /// available", so a disconnect notification can carry true.
         /// </summary>
-        internal DeviceNotificationEventArgs(bool isConnected, Guid gui, string instanceId, MPA mmp, Exception ex = null)
+        internal DeviceNotificationEventArgs(bool isConnected, Guid interfaceGuid, string instanceId, MPA mpa, Exception ex = null)
         {
             IsConnected = isConnected;
-            InterfaceGuid = gui;
+            InterfaceGuid = interfaceGuid;
             DeviceName = instanceId;
-            MPA = mmp;
+            MPA = mpa;
             Exception = ex;
         }
     }

@@ -35,11 +35,11 @@ namespace JALDATIX
         /// <summary>
         /// Sets both properties through their internal setters; either one may be null.
         /// </summary>
-        internal SimpleMessageExEventArgs(Probe a, string b)
+        internal SimpleMessageExEventArgs(Probe probe, string message)
           : base()
         {
-            this.Probe = a;
-            this.Message = b;
+            this.Probe = probe;
+            this.Message = message;
         }
     }
 

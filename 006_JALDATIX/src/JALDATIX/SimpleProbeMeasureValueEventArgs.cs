@@ -31,10 +31,10 @@ namespace JALDATIX
         /// <summary>
         /// Stores both values as given, with no null check.
         /// </summary>
-        internal SimpleProbeMeasureValueEventArgs(Probe a, ProbeMeasureValue b) : base()
+        internal SimpleProbeMeasureValueEventArgs(Probe probe, ProbeMeasureValue measureValue) : base()
         {
-            this.Probe = a;
-            this.MeasureValue = b;
+            this.Probe = probe;
+            this.MeasureValue = measureValue;
         }
     }
 }
