@@ -57,9 +57,9 @@ namespace JALDATIX
             cutometer.SetAutoMode();
             // The baseline is the average of up to ten auto-mode readings that reported OK without
             // an error.
-            int reptitions = 10; //devnote: count.
+            int repetitions = 10; //devnote: count.
             List<double> list = new List<double>();
-            for (int index = 0; index < reptitions; ++index)
+            for (int index = 0; index < repetitions; ++index)
             {
                 ProbeMeasureValue autoModeMeasureValue = cutometer.ReadAutoModeMeasureValue();
                 // A reading that is neither OK nor in error is skipped, so fewer than ten values
@@ -96,54 +96,53 @@ namespace JALDATIX
             // above.
             this.airControl.SetAutoMode(this.mode, this.duration, this.pressure, this.offset, this.threshold);
 
-            bool state = true;
-            Queue<byte> Q = new Queue<byte>();
+            bool run = true;
+            Queue<byte> queue = new Queue<byte>();
             // This loop has no timeout: it polls the port until an end packet arrives, so a
             // missing end packet keeps it spinning.
-            while (state) {
-                Queue<byte> queue = Q;
+            while (run) {
                 var readBytes = port.ReadExisting();
                 if (readBytes.Length > 0)
                     Util.EnqueueRange(queue, readBytes);
 
                 if (queue.Count > 0)
                 {
-                    byte num1 = queue.First();
+                    byte header = queue.First();
                     // A progress packet is seven bytes: header, two bytes of milliseconds, a byte
-                    // doubled into num2, a probe state byte and two stretch bytes.
-                    if (num1 == 179 && queue.Count >= 7) //device dependent.
+                    // doubled into repeatCounter, a probe state byte and two stretch bytes.
+                    if (header == 179 && queue.Count >= 7) //device dependent.
                     {
                         // The packet is consumed only once all seven bytes are buffered, so a
                         // partial packet waits for the next read.
-                        List<byte> numList = Util.DequeueRange(queue, 7);
-                        int millisecond = Util.IntFromTwoByte(numList[1], numList[2]);
-                        int num2 = numList[3]*2;
-                        int num3 = Util.IntFromTwoByte(numList[5], numList[6]); //stretch value
+                        List<byte> packet = Util.DequeueRange(queue, 7);
+                        int millisecond = Util.IntFromTwoByte(packet[1], packet[2]);
+                        int repeatCounter = packet[3]*2;
+                        int stretch = Util.IntFromTwoByte(packet[5], packet[6]); //stretch value
                         // A stretch of 0xFFFF marks failure (IntFromTwoByte reads it signed, as
                         // -1). One Failure event is raised, and every later progress and End event
                         // is suppressed.
-                        if ((ushort)num3 == ushort.MaxValue & proceed) {
+                        if ((ushort)stretch == ushort.MaxValue & proceed) {
                             proceed = false;
                             if (broadcast != null)
                                 broadcast.RaiseCutoMeasurement(new CutometerMeasurementEventArgs() {step = CutometerMeasurementEventArgs.StepType.Failure});
                         }
                         // The stretch is scaled by 1000, so 2500 becomes 2.5.
-                        double stretchedValue = num3/1000.0;
-                        ps = new ProbeState(numList[4]);
+                        double stretchedValue = stretch/1000.0;
+                        ps = new ProbeState(packet[4]);
 
                         if (this.broadcast != null & proceed)
-                            this.broadcast.RaiseCutoMeasurement(new CutometerMeasurementEventArgs(millisecond, num2, stretchedValue, ps, numList));
+                            this.broadcast.RaiseCutoMeasurement(new CutometerMeasurementEventArgs(millisecond, repeatCounter, stretchedValue, ps, packet));
                     }
-                    else if (num1 == 180 && queue.Count >= 2) //0xB4
+                    else if (header == 180 && queue.Count >= 2) //0xB4
                     {
                         List<byte> source = Util.DequeueRange(queue, 2);
                         // The two-byte end packet stops the loop even after a failure; only the
                         // End event is withheld.
-                        state = false;
+                        run = false;
                         if (this.broadcast != null & proceed)
                             this.broadcast.RaiseCutoMeasurement(new CutometerMeasurementEventArgs() { step = CutometerMeasurementEventArgs.StepType.End, buffer = source });
                     }
-                    else if (num1 != 179 && num1 != 180) // neither header: skipped
+                    else if (header != 179 && header != 180) // neither header: skipped
                         queue.Dequeue();
                 }
             }
