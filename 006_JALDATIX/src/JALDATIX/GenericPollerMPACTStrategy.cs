@@ -23,7 +23,7 @@ namespace JALDATIX
         private CKPort ckPort;
         private Broadcast broadcast;
 
-        private List<ISimpleProbe> Probe;
+        private List<ISimpleProbe> simpleProbes;
         private bool isSebumMeasurement = false;
         private int currentSebumTicker;
         /// <summary>
@@ -102,7 +102,7 @@ namespace JALDATIX
 
             // Every probe that implements ISimpleProbe goes into the general poll, which includes
             // any sebumeter or meibometer.
-            this.Probe = mpa.ProbeList.OfType<ISimpleProbe>().ToList();
+            this.simpleProbes = mpa.ProbeList.OfType<ISimpleProbe>().ToList();
 
             timerCutDual = new System.Timers.Timer();
             timerCutDual.Elapsed += new ElapsedEventHandler(timerCutDual_Tick);
@@ -203,14 +203,14 @@ namespace JALDATIX
             {
                 // Before giving up, stops any friction motor that is still running and reports
                 // every continuous measurement as ended, so listeners are not left waiting.
-                foreach (ISimpleProbe MD in Probe)
+                foreach (ISimpleProbe simpleProbe in simpleProbes)
                 {
-                    Frictiometer frictionMeter = MD as Frictiometer;
+                    Frictiometer frictionMeter = simpleProbe as Frictiometer;
                     if (frictionMeter != null && frictionMeter.MeasurementStarted)
                         frictionMeter.StopMotor();
 
-                    if (MD.MeasurementStarted)
-                        broadcast.RaiseContinuousMeasurementEnded(MD as Probe);
+                    if (simpleProbe.MeasurementStarted)
+                        broadcast.RaiseContinuousMeasurementEnded(simpleProbe as Probe);
                 }
 
                 string comPort = string.Empty;
@@ -457,11 +457,11 @@ namespace JALDATIX
                 return;
             }
             // Raw values are divided by 1000. For example, an average of 1250 becomes 1.25.
-            double averageDisplacmentValue = measurements.Average() / 1000.0;
+            double averageDisplacementValue = measurements.Average() / 1000.0;
 
             if(broadcast != null)
             {
-                broadcast.RaiseCutoMeasurement(new CutometerMeasurementEventArgs(averageDisplacmentValue) { Probe = activeCutometerForAutoMode });
+                broadcast.RaiseCutoMeasurement(new CutometerMeasurementEventArgs(averageDisplacementValue) { Probe = activeCutometerForAutoMode });
             }
 
             probeState = airbox.SelectProbe();
@@ -535,7 +535,7 @@ namespace JALDATIX
                         var leftDistance = (double)leftCutoPressure / 1000;
                         // Test mode 0 reports the measured baseline instead of the pressure field.
                         if (testmode == 0)
-                            leftDistance = averageDisplacmentValue;
+                            leftDistance = averageDisplacementValue;
 
 
                         ProbeState PS = new ProbeState(buf[4]);
@@ -724,28 +724,28 @@ namespace JALDATIX
         /// </summary>
         private void PollEvent_Tick()
         {
-            foreach (ISimpleProbe MD in Probe)
+            foreach (ISimpleProbe simpleProbe in simpleProbes)
             {
                 ProbeState PS;
 
-                PS = MD.SelectProbe();
+                PS = simpleProbe.SelectProbe();
 
                 if (PS.isError)
                 {
-                    this.ProbeMeasureValueError(MD.Probe, MD.ReadError());
+                    this.ProbeMeasureValueError(simpleProbe.Probe, simpleProbe.ReadError());
                 }
                 else
                 {
-                    if (MD.WriteCalibrationDataPending)
+                    if (simpleProbe.WriteCalibrationDataPending)
                     {
-                        MD.WriteCalibrationDataPending = false;
-                        MD.WriteCalibrationOffset();
+                        simpleProbe.WriteCalibrationDataPending = false;
+                        simpleProbe.WriteCalibrationOffset();
                     }
 
                     ColorimeterFlex CFP;
                     // Head type, port and last zero-offset time are read once, the first time the
                     // colorimeter is seen. Pending flags then repeat single steps on request.
-                    if ((CFP = (MD as ColorimeterFlex)) != null)
+                    if ((CFP = (simpleProbe as ColorimeterFlex)) != null)
                     {
                         if (!CFP.IsInitialized)
                         {
@@ -839,13 +839,13 @@ namespace JALDATIX
                                     if (probeState.isError)
                                     {
                                         ProbeError probeError;
-                                        probeError = MD.ReadError();
-                                        this.ProbeMeasureValueError(MD.Probe, probeError);
+                                        probeError = simpleProbe.ReadError();
+                                        this.ProbeMeasureValueError(simpleProbe.Probe, probeError);
                                         CFP.IsCheckCalStartReady = true;
                                     }
                                     else
                                     {
-                                        this.broadcast.RaiseProbeMeasurement((Probe)CFP, (ProbeMeasureValue)CFP.ZeroOffsets);
+                                        this.broadcast.RaiseProbeMeasurement(CFP, CFP.ZeroOffsets);
                                     }
                                 }
                             }
@@ -855,7 +855,7 @@ namespace JALDATIX
 
                     Frictiometer frictionMeter;
 
-                    if ((frictionMeter = (MD as Frictiometer)) != null)
+                    if ((frictionMeter = (simpleProbe as Frictiometer)) != null)
                     {
                         if (frictionMeter.SetSpeedPending)
                         {
@@ -868,7 +868,7 @@ namespace JALDATIX
                     // A trigger point is either a position change reported by the device or a
                     // newly detected press since the last poll.
                     bool isPosChangeReedswitchTriggerPoint = false;
-                    if (PS.isPosChangeReedswitch || (PS.isReedswitchActiv && !MD.LastReedswitchStateActive))
+                    if (PS.isPosChangeReedswitch || (PS.isReedswitchActiv && !simpleProbe.LastReedswitchStateActive))
                     {
                         isPosChangeReedswitchTriggerPoint = true;
                     }
@@ -878,33 +878,33 @@ namespace JALDATIX
 
                     // In combined trigger mode, each trigger point toggles the measurement between
                     // start and stop. Corneometers are handled separately.
-                    if (MD.UsedTriggerMode == TriggerMode.ReedswitchAndApplication && isPosChangeReedswitchTriggerPoint && MD.GetType() != typeof(Corneometer))
+                    if (simpleProbe.UsedTriggerMode == TriggerMode.ReedswitchAndApplication && isPosChangeReedswitchTriggerPoint && simpleProbe.GetType() != typeof(Corneometer))
                     {
-                        if ((!MD.MeasurementStarted && PS.isReedswitchActiv) || (!MD.MeasurementStarted && isPosChangeReedswitchTriggerPoint))
+                        if ((!simpleProbe.MeasurementStarted && PS.isReedswitchActiv) || (!simpleProbe.MeasurementStarted && isPosChangeReedswitchTriggerPoint))
                         {
-                            MD.StartMeasurement();
+                            simpleProbe.StartMeasurement();
                         }
                         else
                         {
-                            MD.StopMeasurement();
+                            simpleProbe.StopMeasurement();
                         }
                     }
 
-                    if(MD.UsedTriggerMode == TriggerMode.Reedswitch && isPosChangeReedswitchTriggerPoint && MD.GetType() == typeof(Corneometer))
+                    if(simpleProbe.UsedTriggerMode == TriggerMode.Reedswitch && isPosChangeReedswitchTriggerPoint && simpleProbe.GetType() == typeof(Corneometer))
                     {
-                        MD.StopMeasurement ();
+                        simpleProbe.StopMeasurement ();
                     }
 
-                    if (MD.UsedTriggerMode == TriggerMode.Reedswitch &&
-                        (isPosChangeReedswitchTriggerPoint || (MD.ContinousMeasurement && PS.isReedswitchActiv)) ||
-                        MD.UsedTriggerMode != TriggerMode.Reedswitch && MD.MeasurementStarted ||
-                        MD.UsedTriggerMode == TriggerMode.Reedswitch && MD.MeasurementStarted && MD.GetType() == typeof(Corneometer))
+                    if (simpleProbe.UsedTriggerMode == TriggerMode.Reedswitch &&
+                        (isPosChangeReedswitchTriggerPoint || (simpleProbe.ContinousMeasurement && PS.isReedswitchActiv)) ||
+                        simpleProbe.UsedTriggerMode != TriggerMode.Reedswitch && simpleProbe.MeasurementStarted ||
+                        simpleProbe.UsedTriggerMode == TriggerMode.Reedswitch && simpleProbe.MeasurementStarted && simpleProbe.GetType() == typeof(Corneometer))
                     {
                         isLastMeasurementStarted = true;
 
                         // Continuous measurements are throttled. Polls that come sooner than
                         // MeasurementMinInterval after the last reading are skipped.
-                        if(MD.ContinousMeasurement && MD.TimeStampBeforeLastMeasurement != null && (DateTime.Now - (DateTime)MD.TimeStampBeforeLastMeasurement) < MD.MeasurementMinInterval)
+                        if(simpleProbe.ContinousMeasurement && simpleProbe.TimeStampBeforeLastMeasurement != null && (DateTime.Now - (DateTime)simpleProbe.TimeStampBeforeLastMeasurement) < simpleProbe.MeasurementMinInterval)
                         {
                             // Do nothing ..
                         }
@@ -912,8 +912,8 @@ namespace JALDATIX
                         {
                             if (isPosChangeReedswitchTriggerPoint)
                             {
-                                if (MD.GetType() == typeof(Corneometer) &&
-                                    ((Corneometer)MD).ContinousMeasurement == false)
+                                if (simpleProbe.GetType() == typeof(Corneometer) &&
+                                    simpleProbe.ContinousMeasurement == false)
                                 {
                                     // A single Corneometer reading waits up to 1 s for the switch
                                     // to be released. If it is still held after that, error 14 is
@@ -921,17 +921,17 @@ namespace JALDATIX
                                     // any remaining probes.
                                     if (WaitForReedswitchInactive(TimeSpan.FromMilliseconds(1000.0)) == false)
                                     {
-                                        broadcast.RaiseProbeError(MD.Probe, new ProbeError(
+                                        broadcast.RaiseProbeError(simpleProbe.Probe, new ProbeError(
                                                     14, ResourceStrings.Text116()));
                                         return;
                                     }
                                 }
-                                else if (MD.GetType() == typeof(Corneometer) &&
-                                    ((Corneometer)MD).ContinousMeasurement == true && MD.LastMeasurementStarted == false)
+                                else if (simpleProbe.GetType() == typeof(Corneometer) &&
+                                    simpleProbe.ContinousMeasurement == true && simpleProbe.LastMeasurementStarted == false)
                                 {
                                     if (WaitForReedswitchInactive(TimeSpan.FromMilliseconds(1000.0)) == false)
                                     {
-                                        broadcast.RaiseProbeError(MD.Probe, new ProbeError(
+                                        broadcast.RaiseProbeError(simpleProbe.Probe, new ProbeError(
                                                     14, ResourceStrings.Text116()));
                                         return;
                                     }
@@ -939,14 +939,14 @@ namespace JALDATIX
                             }
 
                             // Take snapshot before measurement
-                            MD.TimeStampBeforeLastMeasurement = DateTime.Now;
+                            simpleProbe.TimeStampBeforeLastMeasurement = DateTime.Now;
                             
-                            if (MD.GetType() == typeof(Indentometer) &&
-                                ((Indentometer)MD).ContinousMeasurement == false)
+                            if (simpleProbe.GetType() == typeof(Indentometer) &&
+                                simpleProbe.ContinousMeasurement == false)
                             {
                                 if (WaitForReedswitchInactive(TimeSpan.FromMilliseconds(1000.0)) == false)
                                 {
-                                    broadcast.RaiseProbeError(MD.Probe, new ProbeError(
+                                    broadcast.RaiseProbeError(simpleProbe.Probe, new ProbeError(
                                                 14, ResourceStrings.Text116()));
                                     return;
                                 }
@@ -954,20 +954,20 @@ namespace JALDATIX
 
                             // The timestamp is taken again after the possible wait, so the
                             // interval check measures from the actual read.
-                            MD.TimeStampBeforeLastMeasurement = DateTime.Now;
+                            simpleProbe.TimeStampBeforeLastMeasurement = DateTime.Now;
 
-                            if (MD.GetType() == typeof(ThermoHygrometer))
+                            if (simpleProbe.GetType() == typeof(ThermoHygrometer))
                             {
-                                if (((ThermoHygrometer)MD).ProvidesAirPressure)
+                                if (((ThermoHygrometer)simpleProbe).ProvidesAirPressure)
                                 {
-                                    ((ThermoHygrometer)MD).ReadAirPressure();
+                                    ((ThermoHygrometer)simpleProbe).ReadAirPressure();
                                 }
                             }
 
                             ProbeMeasureValue PV;
 
                             TewameterHex TH;
-                            if ((TH = (MD as TewameterHex)) != null)
+                            if ((TH = (simpleProbe as TewameterHex)) != null)
                             {
                                 if(TH.SetAirPressurePending)
                                 {
@@ -982,77 +982,77 @@ namespace JALDATIX
                                     if (PV.State.isPosChangeReedswitch)
                                     {
                                         isPosChangeReedswitchTriggerPoint = true;
-                                        MD.StopMeasurement();
+                                        simpleProbe.StopMeasurement();
                                     }
                                 }
                                 else
                                 {
-                                    PV = MD.ReadMeasureValue();
+                                    PV = simpleProbe.ReadMeasureValue();
                                     TH.LastReedswitchStateActive = PV.State.isReedswitchActiv;
                                     if (PV.State.isPosChangeReedswitch)
                                     {
                                         isPosChangeReedswitchTriggerPoint = true;
-                                        MD.StopMeasurement();
+                                        simpleProbe.StopMeasurement();
                                     }
                                 }
                             }
                             else
                             {
-                                PV = MD.ReadMeasureValue();
-                                MD.LastReedswitchStateActive = PV.State.isReedswitchActiv;
+                                PV = simpleProbe.ReadMeasureValue();
+                                simpleProbe.LastReedswitchStateActive = PV.State.isReedswitchActiv;
                                 if (PV.State.isPosChangeReedswitch)
                                 {
                                     isPosChangeReedswitchTriggerPoint = true;
-                                    MD.StopMeasurement();
+                                    simpleProbe.StopMeasurement();
                                 }
                             }
 
                             if (PV.State.isError)
                             {
                                 ProbeError probeError;
-                                probeError = MD.ReadError();
-                                this.ProbeMeasureValueError(MD.Probe, probeError);
+                                probeError = simpleProbe.ReadError();
+                                this.ProbeMeasureValueError(simpleProbe.Probe, probeError);
                             }
                             else
                             {
-                                this.broadcast.RaiseProbeMeasurement(MD.Probe, PV);
+                                this.broadcast.RaiseProbeMeasurement(simpleProbe.Probe, PV);
                             }
 
                             // Single-shot measurements stop straight after one reading. The
                             // friction motor is stopped with them.
-                            if (MD.ContinousMeasurement == false)
+                            if (simpleProbe.ContinousMeasurement == false)
                             {
-                                MD.StopMeasurement();
+                                simpleProbe.StopMeasurement();
 
-                                if (MD.GetType() == typeof(Frictiometer))
+                                if (simpleProbe.GetType() == typeof(Frictiometer))
                                 {
-                                    ((Frictiometer)MD).StopMotor();
+                                    ((Frictiometer)simpleProbe).StopMotor();
                                 }
                             }
                         }
                     }
                     else
                     {
-                        if(MD.LastMeasurementStarted && MD.ContinousMeasurement)
+                        if(simpleProbe.LastMeasurementStarted && simpleProbe.ContinousMeasurement)
                         {
                             isMeasurementStopped = true;
 
-                            if(MD.GetType() == typeof(Frictiometer))
+                            if(simpleProbe.GetType() == typeof(Frictiometer))
                             {
-                                ((Frictiometer)MD).StopMotor();
+                                ((Frictiometer)simpleProbe).StopMotor();
                             }
                         }
                     }
 
                     if (isMeasurementStopped)
                     {
-                        broadcast.RaiseContinuousMeasurementEnded(MD.Probe);
+                        broadcast.RaiseContinuousMeasurementEnded(simpleProbe.Probe);
                     }
 
                     // A measuring poll keeps the switch state the last reading gave, or this
                     // select's if pressed; a poll without a measurement takes the select's state.
-                    MD.LastReedswitchStateActive = isLastMeasurementStarted && MD.LastReedswitchStateActive || PS.isReedswitchActiv;
-                    MD.LastMeasurementStarted = isLastMeasurementStarted;
+                    simpleProbe.LastReedswitchStateActive = isLastMeasurementStarted && simpleProbe.LastReedswitchStateActive || PS.isReedswitchActiv;
+                    simpleProbe.LastMeasurementStarted = isLastMeasurementStarted;
                 }
             }
         }
