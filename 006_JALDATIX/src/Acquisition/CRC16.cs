@@ -35,11 +35,11 @@ namespace Acquisition
             {
                 var value = 0;
                 var temp = i;
-                for (byte j1 = 0; j1 < 8; ++j1)
+                for (byte bit = 0; bit < 8; ++bit)
                 {
                     if (((value ^ temp) & 0x0001) != 0)
                     {
-                        value = ((value >> 1) ^ 0xA001);
+                        value = ((value >> 1) ^ Polynomial);
                     }
                     else
                     {
