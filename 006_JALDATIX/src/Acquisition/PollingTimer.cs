@@ -10,7 +10,7 @@ namespace Acquisition
         private readonly object lockObject = new object();
 
         private readonly int pollingIntervalInMilliseconds;
-        private bool isFirstPolling;
+        private bool startToStartTiming;
         private bool isRunning;
         private bool isStopped;
         /// <summary>
@@ -21,12 +21,12 @@ namespace Acquisition
         private IWorkItem pollingTask;
         private Broadcast broadcast;
 
-        internal PollingTimer(IWorkItem pollingTask, int pollingIntervalInMilliseconds, bool isFirstPolling, Broadcast broadcast)
+        internal PollingTimer(IWorkItem pollingTask, int pollingIntervalInMilliseconds, bool startToStartTiming, Broadcast broadcast)
         {
             this.pollingTask = pollingTask;
             this.broadcast = broadcast;
             this.pollingIntervalInMilliseconds = pollingIntervalInMilliseconds;
-            this.isFirstPolling = isFirstPolling;
+            this.startToStartTiming = startToStartTiming;
             // The timer is created disabled. Each run reschedules it as one-shot, so two polls
             // never overlap.
             pollingTimer = new Timer(_DoPolling, 0, -1, -1);
@@ -71,12 +71,12 @@ namespace Acquisition
                     var nextTime = startTime.AddMilliseconds(iterationCount * pollingIntervalInMilliseconds);
                     // Schedules against start time, not the last run. With a 1000 ms interval, the
                     // 4th run ending 250 ms late waits 750 ms; the wait is never below 0. Without
-                    // isFirstPolling the wait is a fixed interval.
+                    // startToStartTiming the wait is a fixed interval.
                     var diffToNow = DateTime.Now - nextTime;
                     // increment counter
                     iterationCount++;
                     // Calculate timeToNextPolling
-                    var timeToNextPolling = isFirstPolling
+                    var timeToNextPolling = startToStartTiming
                    ? (int)Math.Max(0, pollingIntervalInMilliseconds - diffToNow.TotalMilliseconds)
                    : pollingIntervalInMilliseconds;
 

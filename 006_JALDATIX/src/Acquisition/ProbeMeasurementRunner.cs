@@ -18,12 +18,12 @@ namespace Acquisition
         private bool sebumMeasurementRunning;
         private int sebumTickCounter;
         /// <summary>
-        /// This is counted in timer ticks, not in time units; the constructor replaces it with msec
-        /// or 10.
+        /// This is counted in timer ticks, not in time units; the constructor replaces it with
+        /// sebumTicks or 10.
         /// </summary>
         private int sebumMaxTicks = 10;
 
-        public ProbeMeasurementRunner(JALDATIX.CKPort CKPort, JALDATIX.Broadcast broadcast, IReadOnlyList<JALDATIX.Probe> probes, int? msec)
+        public ProbeMeasurementRunner(JALDATIX.CKPort CKPort, JALDATIX.Broadcast broadcast, IReadOnlyList<JALDATIX.Probe> probes, int? sebumTicks)
         {
             this.broadcast = broadcast;
             port = CKPort;
@@ -34,7 +34,7 @@ namespace Acquisition
             cutoMeasurementAvailable = cutometer != null && airControl != null;
             sebumeter = probes.OfType<JALDATIX.Sebumeter>().FirstOrDefault();
             simpleProbes = probes.OfType<JALDATIX.ISimpleProbe>().ToList();
-            sebumMaxTicks = msec.HasValue ? msec.Value : 10;
+            sebumMaxTicks = sebumTicks.HasValue ? sebumTicks.Value : 10;
         }
 
         private void ReportProbeError(JALDATIX.Probe probe, JALDATIX.ProbeError error)
