@@ -307,8 +307,7 @@ namespace JALDATIX
                 {
                     try
                     {
-                        int b = _port.ReadByte();
-                        ResponseBytes[index] = (byte)b;
+                        ResponseBytes[index] = (byte)_port.ReadByte();
                     }
                     catch (TimeoutException timeOutEx)
                     {
@@ -355,7 +354,7 @@ namespace JALDATIX
                 while (_ftStatus != FTD2XX_NET.FTDI.FT_STATUS.FT_OK && DateTime.UtcNow < retryUntil);
 
                 // A mask of 3 purges both the receive and transmit buffers.
-                _ftStatus = _portFTDI.Purge((uint)3);
+                _ftStatus = _portFTDI.Purge(3);
                 // Restart the receive task
                 do
                 {
@@ -364,7 +363,7 @@ namespace JALDATIX
                 while (_ftStatus != FTD2XX_NET.FTDI.FT_STATUS.FT_OK && DateTime.UtcNow < retryUntil);
 
                 // Every clear also resets the latency timer to 2 ms.
-                _portFTDI.SetLatency((byte)2);
+                _portFTDI.SetLatency(2);
             }
             else
             {
@@ -385,9 +384,9 @@ namespace JALDATIX
 
             if (UseFtdi)
             {
-                uint ftdiDeviceCount = 0;
+                uint rxBytesAvailable = 0;
 
-                _ftStatus = _portFTDI.GetRxBytesAvailable(ref ftdiDeviceCount);
+                _ftStatus = _portFTDI.GetRxBytesAvailable(ref rxBytesAvailable);
 
 
                 if (_ftStatus != FTD2XX_NET.FTDI.FT_STATUS.FT_OK)
@@ -399,9 +398,9 @@ namespace JALDATIX
                 // Only the count taken before this pause is read; bytes arriving during it remain
                 // for later.
                 Thread.Sleep(10);
-                byte[] bytes = new byte[ftdiDeviceCount];
-                uint writtenBytes = 0;
-                _ftStatus = _portFTDI.Read(bytes, ftdiDeviceCount, ref writtenBytes);
+                byte[] bytes = new byte[rxBytesAvailable];
+                uint bytesRead = 0;
+                _ftStatus = _portFTDI.Read(bytes, rxBytesAvailable, ref bytesRead);
                 if (_ftStatus != FTD2XX_NET.FTDI.FT_STATUS.FT_OK)
                 {
                     System.Console.WriteLine(ResourceStrings.Text035()+ _ftStatus.ToString() + ResourceStrings.Text004());
@@ -423,13 +422,13 @@ namespace JALDATIX
         /// Only works in serial-port mode and silently does nothing when the port is closed. The
         /// optional break pulse lasts about 5 ms. DTR is dropped before the prefix is written.
         /// </summary>
-        private void SendSpiEnable(string prefix = "ENTER_MPA_MODE", bool breakM = true)
+        private void SendSpiEnable(string prefix = "ENTER_MPA_MODE", bool sendBreak = true)
         {
             if (_port == null || !_port.IsOpen) return;
             try
             {
                 System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
-                if (breakM)
+                if (sendBreak)
                 {
                     _port.BreakState = true;
                     Thread.Sleep(5);
@@ -462,7 +461,7 @@ namespace JALDATIX
             try
             {
                 System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
-                var fistResponse = "";
+                var firstResponse = "";
                 do
                 {
                     _port.BreakState = true;
@@ -480,8 +479,8 @@ namespace JALDATIX
                     // only the first time, this is often empty.
                     var data = new byte[_port.BytesToRead];
                     _port.Read(data, 0, data.Length);
-                    fistResponse = Encoding.ASCII.GetString(data);
-                    if (fistResponse.Contains(ResourceStrings.Text037()))
+                    firstResponse = Encoding.ASCII.GetString(data);
+                    if (firstResponse.Contains(ResourceStrings.Text037()))
                     {
                         SendSpiEnable(ResourceStrings.Text030(), false); // Reset SPI
                         Thread.Sleep(50);
@@ -494,7 +493,7 @@ namespace JALDATIX
                     if (count > 0) break;
                 } while (count < 0);
 
-                return fistResponse;
+                return firstResponse;
             }
             catch (Exception ex)
             {
