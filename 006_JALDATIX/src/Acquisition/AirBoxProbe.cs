@@ -9,14 +9,14 @@ namespace Acquisition
         {
         }
 
-        internal void ConfigureAutoMode(JALDATIX.CutometerAutoMode mode, byte rep, int pressure, int time, int time2)
+        internal void ConfigureAutoMode(JALDATIX.CutometerAutoMode mode, byte rep, int pressure, int timeOn, int timeOff)
         {
             // Pressure is limited to 0-500 and sent halved in one byte, so resolution is 2 units;
             // 301 is sent as 150.
             pressure = JALDATIX.Util.Clamp(0, 500, pressure);
             // Times are sent in units of 10 ms, e.g. 1000 ms becomes 100.
-            byte[] byTimeOn = JALDATIX.Util.TwoBytesFromInt(time / 10);
-            byte[] byTimeOff = JALDATIX.Util.TwoBytesFromInt(time2 / 10);
+            byte[] byTimeOn = JALDATIX.Util.TwoBytesFromInt(timeOn / 10);
+            byte[] byTimeOff = JALDATIX.Util.TwoBytesFromInt(timeOff / 10);
 
             byte[] ret = GetPort().DoCommand(9, new byte[] { JALDATIX.AirBoxCmd.SetAutoModeCommand, (byte)mode, rep, (byte)(pressure / 2), byTimeOn[0], byTimeOn[1], byTimeOff[0], byTimeOff[1] });
 

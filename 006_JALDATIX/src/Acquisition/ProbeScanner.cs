@@ -40,10 +40,10 @@ namespace Acquisition
             // assigned resets the count.
             int reTry = 5;
             // The addresses handed out run from 161 to 175, so at most 15 probes can be found.
-            byte idx = 161;
+            byte address = 161;
 
             byte[] rec;
-            while (reTry > 0 && idx <= 175)
+            while (reTry > 0 && address <= 175)
             {
                 WriteToLog(ResourceStrings.Text047());
                 WriteToLog(ResourceStrings.Text048());
@@ -73,14 +73,14 @@ namespace Acquisition
                 {
                     reTry = 5;
 
-                    WriteToLog(String.Format(ResourceStrings.Text052(), idx));
+                    WriteToLog(String.Format(ResourceStrings.Text052(), address));
 
-                    rec = CKPort.DoCommand(3, new byte[] { idx });
+                    rec = CKPort.DoCommand(3, new byte[] { address });
                     WriteToLog(JALDATIX.Util.BufferToString(rec));
 
                     var probeType = rec[1];
                     string version = JALDATIX.Util.VersionByteToString(rec[2]);
-                    WriteToLog(String.Format(ResourceStrings.Text053(), idx.ToString(ResourceStrings.Text054()), probeType, version));
+                    WriteToLog(String.Format(ResourceStrings.Text053(), address.ToString(ResourceStrings.Text054()), probeType, version));
 
                     rec = CKPort.DoCommand(5, new byte[] { 185 });
                     WriteToLog(JALDATIX.Util.BufferToString(rec));
@@ -90,11 +90,11 @@ namespace Acquisition
 
                     // A null result (for example an unsupported type) is skipped, but the address
                     // is still used up.
-                    JALDATIX.Probe myProbe = factory.CreateProbe(CKPort, probeType, sernr, version, idx);
+                    JALDATIX.Probe myProbe = factory.CreateProbe(CKPort, probeType, sernr, version, address);
                     if (myProbe != null)
                         probeList.Add(myProbe);
 
-                    idx++;
+                    address++;
                     WriteToLog(ResourceStrings.Text047());
                 }
             }
