@@ -85,11 +85,11 @@ namespace JALDATIX
 		Broadcast broadcast;
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private string model;
+		private string label;
 
-		internal string GetLabel() => this.model;
+		internal string GetLabel() => this.label;
 
-		internal void SetLabel(string value) => this.model = value;
+		internal void SetLabel(string value) => this.label = value;
 
 		internal string GetIdentifier() => this.serialNo;
 
@@ -160,8 +160,7 @@ namespace JALDATIX
 
                 ProbeScanner probeDetector = new ProbeScanner(this.broadcast);
 
-                var foundProbes = probeDetector.ScanProbes(this.ckPort);
-                this.ProbeList = foundProbes;
+                this.ProbeList = probeDetector.ScanProbes(this.ckPort);
             }
             catch (Exception ex)
             {
