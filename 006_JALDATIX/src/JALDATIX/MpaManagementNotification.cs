@@ -178,20 +178,20 @@ namespace JALDATIX
             else
             {
                 // Allocate storage for device info list
-                int tempscanner = 5;
+                int retriesLeft = 5;
                 // The array is allocated just above, so it is never null here and the retry loop
                 // below never runs.
                 _info = new FTDI.FT_DEVICE_INFO_NODE[ftdiDeviceCount];
 
                
-                while (ftdiDeviceCount > 0 && _info == null && tempscanner > 0)
+                while (ftdiDeviceCount > 0 && _info == null && retriesLeft > 0)
                 {
                     Thread.Sleep(500);
                     _info = new FTDI.FT_DEVICE_INFO_NODE[ftdiDeviceCount];
-                    tempscanner--;
+                    retriesLeft--;
                 }
 
-                tempscanner = 5;
+                retriesLeft = 5;
                 ftStatus = fTDI.GetDeviceList(_info);
 
 
@@ -200,21 +200,21 @@ namespace JALDATIX
                 // showing as FT_DEVICE_UNKNOWN. The list is re-read up to 5 more times, 500 ms
                 // apart, so this waits at most about 2.5 s for one entry to become known.
                 bool foundMPA = false;
-                foreach (var mpa in _info)
+                foreach (var deviceInfo in _info)
                 {
-                    foundMPA = mpa.Type != FTDI.FT_DEVICE.FT_DEVICE_UNKNOWN;
+                    foundMPA = deviceInfo.Type != FTDI.FT_DEVICE.FT_DEVICE_UNKNOWN;
                     if (foundMPA) break;
                 }
-                while (ftdiDeviceCount > 0 && !foundMPA && tempscanner > 0)
+                while (ftdiDeviceCount > 0 && !foundMPA && retriesLeft > 0)
                 {
                     Thread.Sleep(500);
                     ftStatus = fTDI.GetDeviceList(_info);
-                    foreach (var mpa in _info)
+                    foreach (var deviceInfo in _info)
                     {
-                        foundMPA = mpa.Type != FTDI.FT_DEVICE.FT_DEVICE_UNKNOWN;
+                        foundMPA = deviceInfo.Type != FTDI.FT_DEVICE.FT_DEVICE_UNKNOWN;
                         if (foundMPA) break;
                     }
-                    tempscanner--;
+                    retriesLeft--;
                 }
 
                 if (ftStatus == FTDI.FT_STATUS.FT_OK)
@@ -420,20 +420,20 @@ namespace JALDATIX
             try
             {
 
-                var _mpa = MPAs.FirstOrDefault(m => m.COMPort == comPort);
+                var mpa = MPAs.FirstOrDefault(m => m.COMPort == comPort);
 
-                if (_mpa != null)
+                if (mpa != null)
                 {
-                    _mpa.Open(isFTDI: false);
-                    _mpa.DetectProbes();
-                    if (_mpa.ProbeList.Any())
+                    mpa.Open(isFTDI: false);
+                    mpa.DetectProbes();
+                    if (mpa.ProbeList.Any())
                     {
                         // The first argument is passed as 30, with startup scanning turned off.
-                        _mpa.StartMPACTPolling(30, tryStartToStartTiming: false);
+                        mpa.StartMPACTPolling(30, tryStartToStartTiming: false);
                     }
                     else
                     {
-                        CloseMPA(_mpa);
+                        CloseMPA(mpa);
                         return false;
                     }
                 }
@@ -448,7 +448,7 @@ namespace JALDATIX
                     if (internalMPA != null)
                     {
                         // If the port is already mapped, the MPA is given the serial number from
-                        // that mapping. The first SetSerialNumber call passes the port string
+                        // that mapping. The first SetIdentifier call passes the port string
                         // itself and is then overridden by the key lookup.
                         if (ComPortDictionary.ContainsValue(comPort))
                         {
@@ -621,7 +621,6 @@ namespace JALDATIX
         /// <returns></returns>
         private bool AddMPA(MPA mPA)
         {
-            bool success = false;
             if (MPAs.Contains(mPA))
             {
                 MPAs.Remove(mPA);
@@ -632,8 +631,7 @@ namespace JALDATIX
                 AddPortNumber(mPA.GetIdentifier(), mPA.COMPort);
             }
 
-            success = true;
-            return success;
+            return true;
         }
         /// <summary>
         /// Closes the MPA.
