@@ -51,29 +51,29 @@ namespace JALDATIX
             // length check.
             if (data.Length >= 45)
             {
-                ProbeCalibrationXYZ localValue1 = new ProbeCalibrationXYZ();
-                localValue1.DEC_44 = data[0];
-                localValue1.LED_Brightness = data[1];
-                localValue1.Offset_X = BitConverter.ToInt16(data, 2);
-                localValue1.Gain_X = BitConverter.ToInt16(data, 4);
-                localValue1.Offset_Y = BitConverter.ToInt16(data, 6);
-                localValue1.Gain_Y = BitConverter.ToInt16(data, 8);
-                localValue1.Offset_Z = BitConverter.ToInt16(data, 10);
-                localValue1.Gain_Z = BitConverter.ToInt16(data, 12);
-                localValue1.X_White = BitConverter.ToInt16(data, 14);
-                localValue1.Y_White = BitConverter.ToInt16(data, 16);
-                localValue1.Z_White = BitConverter.ToInt16(data, 18);
-                localValue1.XX_Factor = BitConverter.ToInt16(data, 20);
-                localValue1.XY_Factor = BitConverter.ToInt16(data, 22);
-                localValue1.XZ_Factor = BitConverter.ToInt16(data, 24);
-                localValue1.YX_Factor = BitConverter.ToInt16(data, 26);
-                localValue1.YY_Factor = BitConverter.ToInt16(data, 28);
-                localValue1.YZ_Factor = BitConverter.ToInt16(data, 30);
-                localValue1.ZX_Factor = BitConverter.ToInt16(data, 32);
-                localValue1.ZY_Factor = BitConverter.ToInt16(data, 34);
-                localValue1.ZZ_Factor = BitConverter.ToInt16(data, 36);
-                localValue1.LastCalibrationDate = Util.BytesToDateTime(data, 38);
-                return localValue1;
+                ProbeCalibrationXYZ calibration = new ProbeCalibrationXYZ();
+                calibration.DEC_44 = data[0];
+                calibration.LED_Brightness = data[1];
+                calibration.Offset_X = BitConverter.ToInt16(data, 2);
+                calibration.Gain_X = BitConverter.ToInt16(data, 4);
+                calibration.Offset_Y = BitConverter.ToInt16(data, 6);
+                calibration.Gain_Y = BitConverter.ToInt16(data, 8);
+                calibration.Offset_Z = BitConverter.ToInt16(data, 10);
+                calibration.Gain_Z = BitConverter.ToInt16(data, 12);
+                calibration.X_White = BitConverter.ToInt16(data, 14);
+                calibration.Y_White = BitConverter.ToInt16(data, 16);
+                calibration.Z_White = BitConverter.ToInt16(data, 18);
+                calibration.XX_Factor = BitConverter.ToInt16(data, 20);
+                calibration.XY_Factor = BitConverter.ToInt16(data, 22);
+                calibration.XZ_Factor = BitConverter.ToInt16(data, 24);
+                calibration.YX_Factor = BitConverter.ToInt16(data, 26);
+                calibration.YY_Factor = BitConverter.ToInt16(data, 28);
+                calibration.YZ_Factor = BitConverter.ToInt16(data, 30);
+                calibration.ZX_Factor = BitConverter.ToInt16(data, 32);
+                calibration.ZY_Factor = BitConverter.ToInt16(data, 34);
+                calibration.ZZ_Factor = BitConverter.ToInt16(data, 36);
+                calibration.LastCalibrationDate = Util.BytesToDateTime(data, 38);
+                return calibration;
             }
             throw new Exception(ResourceStrings.Text000());
         }
@@ -275,28 +275,28 @@ namespace JALDATIX
         /// </summary>
         internal ProbeState ReadCalibrationData()
         {
-            ProbeState besult;
+            ProbeState state;
             byte[] message = GetCalibrationData;
             byte[] receivedData = base.GetPort().DoCommand(message.Length + 45, GetCalibrationData);
-            besult = new ProbeState(receivedData[0]);
+            state = new ProbeState(receivedData[0]);
             // Any parse failure leaves CalibrationData null, and the probe status is still
             // returned, so callers must check CalibrationData as well as the status.
             try
             {
-                if (!besult.isError)
+                if (!state.isError)
                 {
                     // Skipping the status byte leaves exactly 45 bytes, the minimum
                     // ProbeCalibrationFromBinary accepts.
                     CalibrationData = ProbeCalibrationXYZ.ProbeCalibrationFromBinary(receivedData.Skip(1).ToArray());
-                    return besult;
+                    return state;
                 }
                 CalibrationData = null;
-                return besult;
+                return state;
             }
             catch (Exception)
             {
                 CalibrationData = null;
-                return besult;
+                return state;
             }
         }
         /// <summary>
@@ -389,8 +389,7 @@ namespace JALDATIX
             byte[] message = new byte[] { 0xB4, 0x0C };
             byte[] receivedData = base.GetPort().DoCommand(message.Length + 10, message);
             Thread.SpinWait(2);
-            ProbeState ProbeState = new ProbeState(receivedData[1]);
-            return ProbeState;
+            return new ProbeState(receivedData[1]);
         }
 
         /// <summary>
@@ -401,8 +400,7 @@ namespace JALDATIX
             byte[] message = new byte[] { 0xB4, 0x07, 0x01 };
             byte[] receivedData = base.GetPort().DoCommand(message.Length + 2, message);
             Thread.SpinWait(2);
-            ProbeState ProbeState = new ProbeState(receivedData[message.Length]);
-            return ProbeState;
+            return new ProbeState(receivedData[message.Length]);
         }
 
         /// <summary>
@@ -413,8 +411,7 @@ namespace JALDATIX
             byte[] message = new byte[] { 0xB4, 0x07, 0x02 };
             byte[] receivedData = base.GetPort().DoCommand(message.Length + 2, message);
             Thread.SpinWait(2);
-            ProbeState ProbeState = new ProbeState(receivedData[message.Length]);
-            return ProbeState;
+            return new ProbeState(receivedData[message.Length]);
         }
     }
     /// <summary>
