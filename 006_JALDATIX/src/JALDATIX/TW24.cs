@@ -516,9 +516,7 @@ namespace JALDATIX
             for (int i = 0; i < SerialNumber.Length; i += 2) rsn[i / 2] = Convert.ToByte(SerialNumber.Substring(i, 2), 16);
             byte[] send = new byte[] { 0xbc, rsn[3], rsn[2], rsn[1], rsn[0] };
             byte[] ret = GetPort().DoCommand(6, send);
-            ProbeState pbstate = new ProbeState(ret[5]);
-
-            return pbstate;
+            return new ProbeState(ret[5]);
         }
         /// <summary>
         /// *** Just for production ***
@@ -550,9 +548,7 @@ namespace JALDATIX
             byte[] ret = GetPort().DoCommand(send.Length + 1, send);
 
             // The status is taken from the last reply byte.
-            ProbeState retunState = new ProbeState(ret.Last());
-
-            return retunState;
+            return new ProbeState(ret.Last());
 
 
         }
