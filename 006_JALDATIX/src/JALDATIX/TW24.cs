@@ -87,7 +87,7 @@ namespace JALDATIX
         /// <summary>
         /// The number of insertable Slots of a TW24 probe
         /// </summary>
-        public int InsertableSlots { get { return 6; } }
+        public int InsertableSlots { get { return SlotCount; } }
 
         /// <summary>
         /// One flag per insertable slot, all false until CheckAvailableSlots reads the probe;
@@ -113,7 +113,7 @@ namespace JALDATIX
                     if (mAvailableSlots[i])
                     {
                         // Slot i owns the four consecutive sensor indices 4*i to 4*i+3, e.g. slot
-                        // 2 gives C... no: slot 2 gives A3, B3, C3, D3 (indices 8 to 11).
+                        // 2 gives A3, B3, C3, D3 (indices 8 to 11).
                         tr.AddRange(GetSlotSensors(i));
                     }
                 }
@@ -135,11 +135,11 @@ namespace JALDATIX
         public static List<Sensor> GetSlotSensors(int idx)
         {
             List<Sensor> s = new List<Sensor>();
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < SensorsPerSlot; i++)
             {
                 // Enum values run slot by slot, so slot idx and position i map to idx*4+i; idx
                 // above 5 yields values outside the defined enum members.
-                s.Add((TW24.Sensor)(idx * 4 + i));
+                s.Add((TW24.Sensor)(idx * SensorsPerSlot + i));
             }
             return s;
         }
@@ -150,7 +150,7 @@ namespace JALDATIX
         public static List<Sensor> GetAllSensors()
         {
             List<Sensor> s = new List<Sensor>();
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < SlotCount; i++)
             {
                 s.AddRange(GetSlotSensors(i));
             }
@@ -264,8 +264,8 @@ namespace JALDATIX
                 // The probe sends TEWL values grouped by position across the six slots; this
                 // reorders them into enum order. For i = 7: 7 % 6 = 1, 4*1 + 7/6 = 5, so the value
                 // lands at B2.
-                int blck_id = i % 6;
-                blck_id = 4 * blck_id + i / 6;
+                int blck_id = i % SlotCount;
+                blck_id = SensorsPerSlot * blck_id + i / SlotCount;
                 // Raw values are in hundredths, e.g. 1234 gives 12.34.
                 tr[blck_id] = Util.IntFromTwoByte(ret[2 + i * 2], ret[3 + i * 2]) * 0.01;
             }
@@ -409,7 +409,7 @@ namespace JALDATIX
                 return pbstate;
             }
 
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < SlotCount; i++)
             {
                 this.mAvailableSlots[i] = (ret[i + 3] == 0x00) ? false : true;
             }
@@ -475,8 +475,8 @@ namespace JALDATIX
             {
                 // Same slot reordering as in ReadMeasureValue; T offsets land in 0-23 and rH
                 // offsets in 24-47.
-                int blck_id = i % 6;
-                blck_id = 4 * blck_id + i / 6;
+                int blck_id = i % SlotCount;
+                blck_id = SensorsPerSlot * blck_id + i / SlotCount;
                 tr[blck_id] = Util.IntFromTwoByte(ret[3 + i * 4], ret[4 + i * 4]) * 0.01;
                 tr[blck_id + MaxAvailableSensors] = Util.IntFromTwoByte(ret[5 + i * 4], ret[6 + i * 4]) * 0.01;
             }
@@ -540,9 +540,9 @@ namespace JALDATIX
             Int16 rhOff = Convert.ToInt16(Math.Round(deltarH * 100));
             // Converts the enum index into the probe's column-major numbering: sensorIdx 5 (B2)
             // gives row 1, col 1, index 7, sent as 9.
-            int row = sensorIdx / 4;
-            int col = sensorIdx % 4;
-            int index = col * 6 + row;
+            int row = sensorIdx / SensorsPerSlot;
+            int col = sensorIdx % SensorsPerSlot;
+            int index = col * SlotCount + row;
             byte sensorId = (byte)(2 + index);
             byte[] send = new byte[] { 0xB3, sensorId, 0xcc, 0xdd, (byte)(tOff & 0xff), (byte)(tOff >> 8), (byte)(rhOff & 0xff), (byte)(rhOff >> 8) };
             byte[] ret = GetPort().DoCommand(send.Length + 1, send);
