@@ -362,14 +362,13 @@ namespace JALDATIX
                     }
             }
             catch (Exception ex) { if (!(ex is TewameterHexNotImplementedException)) { throw ex; } }
-            ProbeMeasureValueTMHex probeMeasureValueTMHex = new ProbeMeasureValueTMHex(
+            return new ProbeMeasureValueTMHex(
                 state,
                 nRows,
                 nCols,
                 Tvalues,
                 rHvalues,
                 newTEWL: TEWL);
-            return probeMeasureValueTMHex;
 
         }
 
@@ -467,10 +466,10 @@ namespace JALDATIX
             Byte[] paramcmd = { 0xB5, 0x11, 0x12, 0x12, numbytes[0], numbytes[1] };
             Byte[] paraccmd2 = paramcmd.Concat(binaryData).ToArray();
             // Write received values to device EEPROM
-            Int32 numcol = 20;
+            Int32 msPerByte = 20;
             // The timeout grows with payload size at 20 ms per byte plus 500 ms, e.g. 300 bytes
             // give 6500 ms.
-            Int32 timeOut = numbytes0 * numcol + 500;
+            Int32 timeOut = numbytes0 * msPerByte + 500;
             Byte[] result = GetPort().DoCommandWithTimeOut(1 + paraccmd2.Length, timeOut, paraccmd2);
             ProbeState state = new ProbeState(result.Last());
             // Check state and compare values if everything is ok
