@@ -157,8 +157,8 @@ namespace JALDATIX
         public byte[] Serialize()
         {
             IEnumerable<byte> data;
-            data = BitConverter.GetBytes((ushort)calVersionMajor);
-            data = data.Concat(BitConverter.GetBytes((ushort)calVersionMinor));
+            data = BitConverter.GetBytes(calVersionMajor);
+            data = data.Concat(BitConverter.GetBytes(calVersionMinor));
             // Rows and columns are written as single bytes, so counts above 255 are truncated and
             // the length check fails on reading.
             data = data.Concat(new byte[] { (byte)nRows });

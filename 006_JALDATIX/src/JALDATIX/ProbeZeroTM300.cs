@@ -100,8 +100,8 @@ namespace JALDATIX
             // Field order and sizes must match ProbeZeroTM300FromBinary; rows and columns are
             // stored as single bytes, so values above 255 are truncated.
             IEnumerable<byte> tr = new byte[0]
-           .Concat(BitConverter.GetBytes((UInt16)calVersionMajor))
-           .Concat(BitConverter.GetBytes((UInt16)calVersionMinor))
+           .Concat(BitConverter.GetBytes(calVersionMajor))
+           .Concat(BitConverter.GetBytes(calVersionMinor))
            .Concat(new byte[] { (byte)this.nRows })
            .Concat(new byte[] { (byte)this.nCols })
            .Concat(BitConverter.GetBytes((float)this.rH_std))

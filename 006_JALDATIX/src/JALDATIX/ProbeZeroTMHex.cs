@@ -142,8 +142,8 @@ namespace JALDATIX
         public byte[] Serialize()
         {
             IEnumerable<byte> data;
-            data = BitConverter.GetBytes((ushort)calVersionMajor);
-            data = data.Concat(BitConverter.GetBytes((ushort)calVersionMinor));
+            data = BitConverter.GetBytes(calVersionMajor);
+            data = data.Concat(BitConverter.GetBytes(calVersionMinor));
             // Counts above 255 are truncated in the single-byte fields, as in the calibration
             // format.
             data = data.Concat(new byte[] { (byte)nRows });
