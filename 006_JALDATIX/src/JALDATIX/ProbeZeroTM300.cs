@@ -76,18 +76,18 @@ namespace JALDATIX
 
                 for (uint i = 0; i < nRows; i++)
                 {
-                    byte[] b0 = new byte[4];
-                    byte[] rh = new byte[4];
-                    Array.Copy(adata, soffs, b0, 0, 4);
-                    Array.Copy(adata, srhoffs, rh, 0, 4);
+                    byte[] tBytes = new byte[4];
+                    byte[] rhBytes = new byte[4];
+                    Array.Copy(adata, soffs, tBytes, 0, 4);
+                    Array.Copy(adata, srhoffs, rhBytes, 0, 4);
                     if (!BitConverter.IsLittleEndian)
                     {
-                        Array.Reverse(b0);
-                        Array.Reverse(rh);
+                        Array.Reverse(tBytes);
+                        Array.Reverse(rhBytes);
                     }
 
-                    toffs[i, j] = BitConverter.ToSingle(b0, 0);
-                    rhoffs[i, j] = BitConverter.ToSingle(rh, 0);
+                    toffs[i, j] = BitConverter.ToSingle(tBytes, 0);
+                    rhoffs[i, j] = BitConverter.ToSingle(rhBytes, 0);
                     soffs += 4;
                     srhoffs += 4;
                 }

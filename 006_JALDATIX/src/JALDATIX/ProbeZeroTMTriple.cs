@@ -43,20 +43,20 @@ namespace JALDATIX
             ushort cols = data[5];
 
 
-            ProbeZeroTMTriple pl = new ProbeZeroTMTriple(rows, cols);
-            pl.RelativeHumidityStd = BitConverter.ToSingle(data, 6);
-            pl.TemperatureStd = BitConverter.ToSingle(data, 6 + 4);
-            pl.TEWL_std = BitConverter.ToSingle(data, 6 + 4 + 4);
+            ProbeZeroTMTriple zero = new ProbeZeroTMTriple(rows, cols);
+            zero.RelativeHumidityStd = BitConverter.ToSingle(data, 6);
+            zero.TemperatureStd = BitConverter.ToSingle(data, 6 + 4);
+            zero.TEWL_std = BitConverter.ToSingle(data, 6 + 4 + 4);
             // The matrices start at byte 25, which means the date occupies 7 bytes at offsets 18
             // to 24.
-            pl.LastZeroOffsetDate = Util.BytesToDateTime(data, 6 + 4 + 4 + 4);
+            zero.LastZeroOffsetDate = Util.BytesToDateTime(data, 6 + 4 + 4 + 4);
 
             double[,] Ot, OrH;
             BytesToOffsets(data, rows, cols, out Ot, out OrH, 25);
-            pl.Toffs = Ot;
-            pl.rHoffs = OrH;
+            zero.Toffs = Ot;
+            zero.rHoffs = OrH;
 
-            return pl;
+            return zero;
         }
 
         private static void BytesToOffsets(byte[] data, uint rows, uint cols, out double[,] Ot, out double[,] OrH, int startIndex = 0)
