@@ -94,7 +94,7 @@ public class InvitroTewameter : GenericSimpleProbe, ISimpleProbe
             return state;
         }
         var data = new byte[] { 0xB3 };
-        var done = GetPort().DoCommand((byte)(0x03), data);
+        var done = GetPort().DoCommand(0x03, data);
         return new ProbeState(done[2]);
     }
 
@@ -111,7 +111,7 @@ public class InvitroTewameter : GenericSimpleProbe, ISimpleProbe
         }
         var data = new byte[] { 0xB3, 0x01 };
         // The expected reply length is 3 + 4*2 = 11 bytes. The state is read from byte 2.
-        var getData = GetPort().DoCommand((byte)(0x03 + readChannels * valuesInChannels), data);
+        var getData = GetPort().DoCommand(0x03 + readChannels * valuesInChannels, data);
         state = new ProbeState(getData[2]);
 
         if(state.isError)

@@ -96,7 +96,7 @@ public class TewameterProviskin : GenericSimpleProbe, ISimpleProbe
             return state;
         }
         var data = new byte[] { 0xB3 };
-        var done = GetPort().DoCommand((byte)(0x03), data);
+        var done = GetPort().DoCommand(0x03, data);
         // In this reply the state is read from byte 2, not from byte 1.
         return new ProbeState(done[2]);
     }
@@ -116,7 +116,7 @@ public class TewameterProviskin : GenericSimpleProbe, ISimpleProbe
         }
         var data = new byte[] { 0xB3, 0x01 };
         // The expected length is 3 + 4*2 = 11 bytes.
-        var getData = GetPort().DoCommand((byte)(0x03 + readChannels * valuesInChannels), data);
+        var getData = GetPort().DoCommand(0x03 + readChannels * valuesInChannels, data);
         state = new ProbeState(getData[2]);
 
         if(state.isError)
