@@ -25,8 +25,7 @@ namespace Acquisition {
         {
             byte[] buffer = CopyFromPointer(source, 0, length);
             // The Guid constructor requires exactly 16 bytes.
-            Guid data = new Guid(buffer);
-            return data;
+            return new Guid(buffer);
         }
 
         public static string[] ReadMultiString(IntPtr source, int length)
@@ -52,15 +51,13 @@ namespace Acquisition {
         {
             // The value is a 64-bit FILETIME counting 100-nanosecond intervals since 1601 UTC.
             long ft = System.Runtime.InteropServices.Marshal.ReadInt64(source);
-            DateTime date = DateTime.FromFileTimeUtc(ft);
-            return date;
+            return DateTime.FromFileTimeUtc(ft);
         }
 
         public static RawSecurityDescriptor ReadSecurityDescriptor(IntPtr source, int length)
         {
             byte[] descBytes = CopyFromPointer(source, 0, length);
-            RawSecurityDescriptor desc = new RawSecurityDescriptor(descBytes, 0);
-            return desc;
+            return new RawSecurityDescriptor(descBytes, 0);
         }
     }
 }
