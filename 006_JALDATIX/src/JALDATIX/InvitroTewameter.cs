@@ -132,8 +132,7 @@ public class InvitroTewameter : GenericSimpleProbe, ISimpleProbe
     {
         byte[] data = [0xB3];
         var getData = GetPort().DoCommand(2, data);
-        var state = new ProbeState(getData[1]);
-        return state;
+        return new ProbeState(getData[1]);
     }
 
     private static double SswlPerTime(double[] data)

@@ -56,8 +56,7 @@ namespace JALDATIX
 			byte low = Util.TwoBytesFromInt(ticks)[0];
 			// With the default of 30 ticks, the expected reply is 2 + 30 × 3 = 92 bytes.
 			byte[] returnValue = base.GetPort().DoCommand(2 + ticks * 3, new byte[] {0xB5, low});
-			ProbeState state = new ProbeState(returnValue[1]);
-			return state;
+			return new ProbeState(returnValue[1]);
 		}
 
 		internal ProbeMeasureValue ReadRawValue()

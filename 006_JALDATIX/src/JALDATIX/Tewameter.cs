@@ -94,8 +94,7 @@ namespace JALDATIX
         {
             Byte[] paramcmd = { 0xB3 /*do calibration*/  };
             Byte[] result = GetPort().DoCommand(2, paramcmd);
-            ProbeState state = new ProbeState(result[1]);
-            return state;
+            return new ProbeState(result[1]);
         }
 
         /// <summary>

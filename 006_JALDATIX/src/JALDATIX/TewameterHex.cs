@@ -571,8 +571,7 @@ namespace JALDATIX
             Byte[] param = paramcmd.Concat(Air_Pressure).ToArray();
 
             Byte[] result = GetPort().DoCommand(param.Length + 1, param);
-            ProbeState state = new ProbeState(result[param.Count()]);
-            return state;
+            return new ProbeState(result[param.Count()]);
         }
 
         public ProbeState ReadAirPressure(out Double AirPressure)

@@ -138,8 +138,7 @@ public class TewameterProviskin : GenericSimpleProbe, ISimpleProbe
     {
         byte[] data = [0xB3];
         var getData = GetPort().DoCommand(2, data);
-        var state = new ProbeState(getData[1]);
-        return state;
+        return new ProbeState(getData[1]);
     }
 
 

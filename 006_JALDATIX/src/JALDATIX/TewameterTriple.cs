@@ -187,8 +187,7 @@ namespace JALDATIX
             byte[] args = new byte[] { 0xB3 };
             byte[] returnValue = GetPort().DoCommand(0x02, args);
             // This reply reports its state at index 1.
-            ProbeState state = new ProbeState(returnValue[1]);
-            return state;
+            return new ProbeState(returnValue[1]);
         }
         #endregion
 
