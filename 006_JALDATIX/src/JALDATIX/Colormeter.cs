@@ -72,19 +72,19 @@ namespace JALDATIX
                 double Yr = 1;                //ref_Y = 100.000
                 double Zr = 1.08883;           //ref_Z = 108.883
 
-                Func<double, double> CalcFunc = _ =>
+                Func<double, double> CalcFunc = t =>
                 {
                     // 216/24389 is about 0.008856. Below it the cube root is replaced by a linear
                     // segment so very dark values stay finite and continuous.
-                    if (_ >= (216.0 / 24389.0))
+                    if (t >= (216.0 / 24389.0))
                     {
-                        return Math.Pow(_, 1.0 / 3.0);
+                        return Math.Pow(t, 1.0 / 3.0);
                     }
                     else
                     {
                         // At the threshold both branches give about 0.2069, so the curve has no
                         // jump.
-                        return (24389.0 / 27.0) * _ / 116.0 + 16.0 / 116.0;
+                        return (24389.0 / 27.0) * t / 116.0 + 16.0 / 116.0;
                     }
                 };
 
