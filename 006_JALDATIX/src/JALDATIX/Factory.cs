@@ -162,7 +162,8 @@ namespace JALDATIX
             try
             {
                 Console.WriteLine(ResourceStrings.Text068(), port);
-                mpa = new MPA(port, broadcast);                mpa.Open(false);
+                mpa = new MPA(port, broadcast);
+                mpa.Open(false);
                 mpa.DetectProbes();
 
                 // A port that opened but has no probes is closed before moving on.
