@@ -40,7 +40,7 @@ namespace JALDATIX
             double mel = Util.IntFromTwoByte(ret_raw[4], ret_raw[5]);
             // Raw counts are mapped linearly to 0-99: emel 990 counts and mel 800 counts reach 99,
             // then rounded and clamped.
-            if ((int)Factory.CurrentMode == 0 || this.Probe.TypeId == 19)
+            if (Factory.CurrentMode == Factory.FactoryMode.Legacy || this.Probe.TypeId == 19)
             {
                 //generate the 0 - 99.00 values
                 emel = Util.LinearInterPolation(0d, 0d, 990d, 99d, emel);
