@@ -71,7 +71,7 @@ namespace JALDATIX
         /// SelectProbe and, on error, ReadError both talk to the probe even when IsCKDevelopment is
         /// false, so logging is never free of port traffic.
         /// </summary>
-        internal virtual void LogStatus(byte b)
+        internal virtual void LogStatus(byte command)
         {
             var state = SelectProbe();
             if (state.isError)
@@ -81,12 +81,12 @@ namespace JALDATIX
             }
             else
             {
-                if (IsCKDevelopment) Console.WriteLine(ResourceStrings.Text099(), b.ToString(ResourceStrings.Text054()), Name, SerialNumber);
+                if (IsCKDevelopment) Console.WriteLine(ResourceStrings.Text099(), command.ToString(ResourceStrings.Text054()), Name, SerialNumber);
             }
         }
 
 
-        internal virtual void LogStatus(byte b, int duration)
+        internal virtual void LogStatus(byte command, int duration)
         {
             var state = SelectProbe();
             if (state.isError)
@@ -96,11 +96,11 @@ namespace JALDATIX
             }
             else
             {
-                if (IsCKDevelopment) Console.WriteLine(ResourceStrings.Text101(), b.ToString(ResourceStrings.Text054()), duration, Name, SerialNumber);
+                if (IsCKDevelopment) Console.WriteLine(ResourceStrings.Text101(), command.ToString(ResourceStrings.Text054()), duration, Name, SerialNumber);
             }
         }
 
-        internal virtual void LogStatus(byte[] bArray)
+        internal virtual void LogStatus(byte[] commandBytes)
         {
 
             var state = SelectProbe();
@@ -111,7 +111,7 @@ namespace JALDATIX
             }
             else
             {
-                if (IsCKDevelopment) Console.WriteLine(ResourceStrings.Text103(), BitConverter.ToString(bArray), Name, SerialNumber);
+                if (IsCKDevelopment) Console.WriteLine(ResourceStrings.Text103(), BitConverter.ToString(commandBytes), Name, SerialNumber);
             }
         }
 
