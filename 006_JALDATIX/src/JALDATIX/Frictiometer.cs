@@ -49,9 +49,9 @@ public class Frictiometer : GenericSimpleProbe, ISimpleProbe
         set => stopMotorPending = value;
     }
 
-    internal Frictiometer(CKPort Port, int comPort, string baudRate, string parity,
-        string stopBits, byte dataBits) : base(Port, comPort, baudRate, parity,
-        stopBits, dataBits)
+    internal Frictiometer(CKPort port, int typeId, string name, string serialNumber,
+        string version, byte address) : base(port, typeId, name, serialNumber,
+        version, address)
     {
         ContinousMeasurement = true;
         UsedTriggerMode = TriggerMode.ReedswitchAndApplication;
@@ -78,10 +78,9 @@ public class Frictiometer : GenericSimpleProbe, ISimpleProbe
     }
 
     /// <summary>
-    /// This hides the base GetPort and sends the speed command. Inside the class, base.GetPort()
-    /// has to be used to reach the port.
+    /// Sends the speed command.
     /// </summary>
-    internal new ProbeMeasureValue GetPort()
+    internal ProbeMeasureValue SetSpeed()
     {
         var speed = MotorSpeed;
         // The speed goes out as a single byte, so MotorSpeed is clamped to 0..255 first. For

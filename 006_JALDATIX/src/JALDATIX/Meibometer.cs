@@ -6,14 +6,14 @@ namespace JALDATIX
 	public class Meibometer : Probe
 	{
 		/// <summary>
-		/// Ticks determine the expected reply length in GetPort: 2 + 3 per tick.
+		/// Ticks determine the expected reply length in ReadTickValues: 2 + 3 per tick.
 		/// </summary>
 		int ticks=30;// default
 		MeasurementMode mode=MeasurementMode.RelativeToZeroReference; 
 		
 #region constructor
-		internal Meibometer(CKPort owningPort, int portNr, string name, string serialNr, string programVersion,byte FwVersion):
-		base ( owningPort,  portNr,  name,  serialNr,  programVersion,  FwVersion)
+		internal Meibometer(CKPort port, int typeId, string name, string serialNumber, string version,byte address):
+		base ( port,  typeId,  name,  serialNumber,  version,  address)
 		{
 		}
 		#endregion
@@ -49,16 +49,14 @@ namespace JALDATIX
 		#endregion
 		#region Internal functions
 		/// <summary>
-		/// This hides the base GetPort, so calls inside this class that need the port must use
-		/// base.GetPort().
+		/// Sends the tick count and expects 3 reply bytes per tick after the 2-byte header.
 		/// </summary>
-		internal new ProbeState GetPort()
+		internal ProbeState ReadTickValues()
 		{
 			byte low = Util.TwoBytesFromInt(ticks)[0];
 			// With the default of 30 ticks, the expected reply is 2 + 30 × 3 = 92 bytes.
 			byte[] returnValue = base.GetPort().DoCommand(2 + ticks * 3, new byte[] {0xB5, low});
-			ProbeState state = new ProbeState(returnValue[1]);
-			return state;
+			return new ProbeState(returnValue[1]);
 		}
 
 		internal ProbeMeasureValue ReadRawValue()

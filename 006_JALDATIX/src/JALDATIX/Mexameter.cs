@@ -12,8 +12,8 @@ namespace JALDATIX
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private bool mWriteCalibrationDataPending;
-        internal Mexameter(CKPort port, int portidx, string name, string ser_num, string versNum, byte typeID) :
-            base(port, portidx, name, ser_num, versNum, typeID)
+        internal Mexameter(CKPort port, int typeId, string name, string serialNumber, string version, byte address) :
+            base(port, typeId, name, serialNumber, version, address)
         {
             this.ContinousMeasurement = false;
             this.UsedTriggerMode = TriggerMode.ReedswitchAndApplication;
@@ -40,7 +40,7 @@ namespace JALDATIX
             double mel = Util.IntFromTwoByte(ret_raw[4], ret_raw[5]);
             // Raw counts are mapped linearly to 0-99: emel 990 counts and mel 800 counts reach 99,
             // then rounded and clamped.
-            if ((int)Factory.CurrentMode == 0 || this.Probe.TypeId == 19)
+            if (Factory.CurrentMode == Factory.FactoryMode.Legacy || this.Probe.TypeId == 19)
             {
                 //generate the 0 - 99.00 values
                 emel = Util.LinearInterPolation(0d, 0d, 990d, 99d, emel);

@@ -76,18 +76,18 @@ namespace JALDATIX
 
                 for (uint i = 0; i < nRows; i++)
                 {
-                    byte[] b0 = new byte[4];
-                    byte[] rh = new byte[4];
-                    Array.Copy(adata, soffs, b0, 0, 4);
-                    Array.Copy(adata, srhoffs, rh, 0, 4);
+                    byte[] tBytes = new byte[4];
+                    byte[] rhBytes = new byte[4];
+                    Array.Copy(adata, soffs, tBytes, 0, 4);
+                    Array.Copy(adata, srhoffs, rhBytes, 0, 4);
                     if (!BitConverter.IsLittleEndian)
                     {
-                        Array.Reverse(b0);
-                        Array.Reverse(rh);
+                        Array.Reverse(tBytes);
+                        Array.Reverse(rhBytes);
                     }
 
-                    toffs[i, j] = BitConverter.ToSingle(b0, 0);
-                    rhoffs[i, j] = BitConverter.ToSingle(rh, 0);
+                    toffs[i, j] = BitConverter.ToSingle(tBytes, 0);
+                    rhoffs[i, j] = BitConverter.ToSingle(rhBytes, 0);
                     soffs += 4;
                     srhoffs += 4;
                 }
@@ -100,8 +100,8 @@ namespace JALDATIX
             // Field order and sizes must match ProbeZeroTM300FromBinary; rows and columns are
             // stored as single bytes, so values above 255 are truncated.
             IEnumerable<byte> tr = new byte[0]
-           .Concat(BitConverter.GetBytes((UInt16)calVersionMajor))
-           .Concat(BitConverter.GetBytes((UInt16)calVersionMinor))
+           .Concat(BitConverter.GetBytes(calVersionMajor))
+           .Concat(BitConverter.GetBytes(calVersionMinor))
            .Concat(new byte[] { (byte)this.nRows })
            .Concat(new byte[] { (byte)this.nCols })
            .Concat(BitConverter.GetBytes((float)this.rH_std))

@@ -110,7 +110,7 @@ namespace JALDATIX
         /// It falls back to writing fresh zero offsets when the probe holds none, and finally to an
         /// all-NaN calibration table sized from a live grid read.
         /// </summary>
-        internal TewameterHex(CKPort c, Int32 p, String SN, String HW, String FW, byte pos) : base(c, p, SN, HW, FW, pos)
+        internal TewameterHex(CKPort port, Int32 typeId, String name, String serialNumber, String version, byte address) : base(port, typeId, name, serialNumber, version, address)
         {
             ContinousMeasurement = true;
             UsedTriggerMode = TriggerMode.ReedswitchAndApplication;
@@ -362,14 +362,13 @@ namespace JALDATIX
                     }
             }
             catch (Exception ex) { if (!(ex is TewameterHexNotImplementedException)) { throw ex; } }
-            ProbeMeasureValueTMHex probeMeasureValueTMHex = new ProbeMeasureValueTMHex(
+            return new ProbeMeasureValueTMHex(
                 state,
                 nRows,
                 nCols,
                 Tvalues,
                 rHvalues,
                 newTEWL: TEWL);
-            return probeMeasureValueTMHex;
 
         }
 
@@ -467,10 +466,10 @@ namespace JALDATIX
             Byte[] paramcmd = { 0xB5, 0x11, 0x12, 0x12, numbytes[0], numbytes[1] };
             Byte[] paraccmd2 = paramcmd.Concat(binaryData).ToArray();
             // Write received values to device EEPROM
-            Int32 numcol = 20;
+            Int32 msPerByte = 20;
             // The timeout grows with payload size at 20 ms per byte plus 500 ms, e.g. 300 bytes
             // give 6500 ms.
-            Int32 timeOut = numbytes0 * numcol + 500;
+            Int32 timeOut = numbytes0 * msPerByte + 500;
             Byte[] result = GetPort().DoCommandWithTimeOut(1 + paraccmd2.Length, timeOut, paraccmd2);
             ProbeState state = new ProbeState(result.Last());
             // Check state and compare values if everything is ok
@@ -572,8 +571,7 @@ namespace JALDATIX
             Byte[] param = paramcmd.Concat(Air_Pressure).ToArray();
 
             Byte[] result = GetPort().DoCommand(param.Length + 1, param);
-            ProbeState state = new ProbeState(result[param.Count()]);
-            return state;
+            return new ProbeState(result[param.Count()]);
         }
 
         public ProbeState ReadAirPressure(out Double AirPressure)
